@@ -1,0 +1,15 @@
+using System.IO;
+
+namespace SyteLix.Exceptions
+{
+    public class ZentevikMemoryXmlNotFoundException : SoftwareFileNotFoundException
+    {
+        /// <summary>
+        /// Shows the same texts as SoftwareFileNotFoundException.
+        /// </summary>
+        public ZentevikMemoryXmlNotFoundException(FileInfo ZentevikMemoryXmlfile) : base(ZentevikMemoryXmlfile, null)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,265 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using SyteLix.Collections;
+using SyteLix.Communication.FeederDatabaseProtocol;
+
+namespace SyteLix.FeederDatabase
+{
+	/// <summary>
+	/// Notiz-Datensatz
+	/// </summary>
+	public class NotebookData : FeederDatabaseDataSet
+	{
+		/// <summary>
+		/// Liste mit den Nummern der zu exportierenden Tiere
+		/// </summary>
+		private int[] animalNumberList;
+
+		/// <summary>
+		/// Liste mit Status-Flags der zu exportierenden Tiere
+		/// </summary>
+		private int[] animalStatusList;
+		
+		public void SetAnimalNumberList(int[] animalNumberList) 
+		{
+			this.animalNumberList = animalNumberList;
+		}
+
+		public void SetAnimalStatusList(int[] animalStatusList)
+		{
+			this.animalStatusList = animalStatusList;
+		}
+		
+		public override void ReadOldDefFile(string fileName)
+		{
+		    oldDataList = new List<DynamicStruct>();
+			
+		    oldDefFile = new FeederDatabaseDefFile();
+		    oldDefFile.ReadDataSetDescription(fileName);
+		      
+		    int[] iDList;     
+		    iDList = oldDefFile.GetDataSetIDList(DataSetType.NOTIZEN);
+		    
+		    foreach (int iD in iDList)
+		    {
+		        DynamicStruct s = new DynamicStruct();
+		        
+		        // Setze Blocklaenge
+		        s.SetBlockSize(128);
+
+		        // Fuege Struktur zur Liste hinzu
+		        oldDataList.Add(s);
+
+		        // Erstelle Eintraege
+		        CreateStruct(s,oldDefFile.GetDataSetFeldNameList(DataSetType.NOTIZEN,iD));
+            }		    
+		}
+
+		public override void ReadNewDefFile(string fileName)
+		{
+		    newDataList = new List<DynamicStruct>();
+			
+		    newDefFile = new FeederDatabaseDefFile();
+		    newDefFile.ReadDataSetDescription(fileName);
+		    
+		    for(int i=0;i<blockData.Length;i++)
+		    {
+		        blockData[i]=0;
+		    }
+		    
+		    int[] iDList;     
+		    iDList = newDefFile.GetDataSetIDList(DataSetType.NOTIZEN);
+		    
+		    foreach (int iD in iDList)
+		    {
+		        DynamicStruct s = new DynamicStruct();
+		        
+		        // Setze Blocklaenge
+		        s.SetBlockSize(128);
+
+		        // Fuege Struktur zur Liste hinzu
+		        newDataList.Add(s);
+
+		        // Erstelle Eintraege
+		        CreateStruct(s,newDefFile.GetDataSetFeldNameList(DataSetType.NOTIZEN,iD));
+		        
+                for(int i=0;i<animalNumberList.Length;i++)
+                {
+                    // check if only anitmal shoild be updated
+                    if((animalStatusList[i]<<28)!=0)
+                    {
+                        s.AddBlock(animalNumberList[i], blockData, 0);
+                    } // update animal?	
+                } // ende for(.. i<anmielaNumberList.Length()                  
+            } // ende foreach (int iD in iDList)		    
+		} // ende public override void ReadNewDefFile(.....)		
+		
+		/// <summary>
+		/// Same flow as FoodData.Convert but for note records, written with the 'N' tag.
+		/// </summary>
+		public override void Convert(FeederDataBaseFile feederDataBaseFile, BinaryWriter writer)
+		{
+		    // Schreibe alle Daten im "alten" Dateiformat in Block-Struktur
+            for (int structCounter = 0; structCounter < oldDataList.Count; structCounter++)
+            {
+                // pruefe ob Tier ueberhaupt mit in Iteration enthalten ist
+                foreach (int animal in animalNumberList) 
+                {
+                    // The index here is structCounter, so all animals follow the status of that
+                    // index, not their own.
+                    if((animalStatusList[structCounter]<<28)!=0)
+                    {
+                        feederDataBaseFile.GetData(animal, DataSetType.NOTIZEN, blockData);
+                        oldDataList[structCounter].AddBlock(animal,blockData, 0);
+                    }
+                } // check animals
+            } // check all data structurs
+		    
+		    // With no structure on either side nothing is copied or written.
+		    if((oldDataList.Count==0)||(newDataList.Count==0))
+		    {
+		        return;
+		    }
+		    
+		    // kopiere Notizen im "alten" Format auf "neue"
+		    DynamicStruct oldNotebookData = oldDataList[0];
+		    DynamicStruct newNotebookData = newDataList[0];
+		    for(int i=0;i<animalNumberList.Length;i++)
+		    {
+		        // check if only anitmal shoild be updated
+		        if((animalStatusList[i]<<28)!=0)
+		        {
+		            foreach (string Name in oldNotebookData.GetElementNameList())
+		            {
+		                // Lese Block aus
+		                var Baustein = oldNotebookData.GetValue(animalNumberList[i],Name);
+		                newNotebookData.SetValue(animalNumberList[i],Baustein);
+		            }
+		        } // update animal?	
+            }		                 
+		    
+		    // Liste aller Tiere wird durchlaufen und bei jedem Tier-Block
+		    // die Machinennummer ersetzt
+		    newNotebookData = newDataList[0];
+		    // Only animals given a block in ReadNewDefFile are written, each as a 131-byte 'N'
+		    // record.
+		    int[] animalList = newNotebookData.GetBlockIDList();
+		    for (int animalCount = 0; animalCount < animalList.Length; animalCount++) 
+		    {
+		        newNotebookData.SetValue(animalList[animalCount],"MaschinenNummer",machineNumber);
+		        newNotebookData.GetBlock(animalList[animalCount], blockData, 0);
+
+		        // Layout is 'N', ID high byte, ID low byte, then 128 data bytes.
+		        writer.Write(System.Convert.ToChar('N'));
+		        writer.Write((byte)((animalList[animalCount] & 0xFF00) >> 8));
+		        writer.Write((byte)((animalList[animalCount] & 0x00FF)));
+		        writer.Write(blockData, 0, 128);
+		    }	
+		}
+		
+		/// <summary>
+		/// Writes one "Notizen" section per selected animal, fields padded to 100 characters.
+		/// </summary>
+		public override void WriteTextFile(FeederDataBaseFile dataFile, StreamWriter writer)
+		{
+		    // Schreibe alle Daten im "alten" Dateiformat in Block-Struktur
+            for (int structCounter = 0; structCounter < oldDataList.Count; structCounter++)
+            {
+                foreach (int animal in animalNumberList) 
+                {
+                    if((animalStatusList[structCounter]<<28)!=0)
+                    {
+                        dataFile.GetData(animal, DataSetType.NOTIZEN, blockData);
+                        oldDataList[structCounter].AddBlock(animal,blockData, 0);
+                    } // koennen Daten schreiben?        
+                }
+            }
+            
+            if( oldDataList.Count<=0)
+            {
+                return;
+            }
+            
+            // Schreibe alle Tiere mit Notizen
+            DynamicStruct s = oldDataList[0];
+            string[] elementNameList = s.GetElementNameList();
+            for(int animalCount=0;animalCount<animalNumberList.Length;animalCount++)
+            {
+                if((animalStatusList[animalCount]<<28)!=0)
+                {
+                    writer.WriteLine("{0,-100}: {1}","Notizen",animalNumberList[animalCount]);
+                    foreach (string Name in elementNameList) 
+                    {
+                        // Lese Block aus
+                        var Baustein = s.GetValue(animalNumberList[animalCount],Name);
+                        writer.WriteLine("{0,-100}: {1}", Baustein.Item1, Baustein.Item2);
+                    } 
+                    writer.WriteLine();
+                    writer.WriteLine();
+                }
+            }
+            writer.WriteLine();
+            writer.WriteLine();			    
+		}
+
+		/// <summary>
+		/// Only the low 16 bits of each animal number go into the record header.
+		/// </summary>
+		public override void ReceiveFromFeederDatabase(SyteLix.Communication.FeederDatabaseProtocol.FeederDatabaseClient client,BinaryWriter writer)
+		{
+		    StartCommunication(client);
+		    
+            // Lese von eingabe aus und schreibe in Datei
+            for(int i=0;i<animalNumberList.Length;i++)
+            {
+                if((animalStatusList[i]<<28)!=0) // update Tier?
+                {                
+                    GetData(client,animalNumberList[i],DataSetType.NOTIZEN, blockData);
+                    writer.Write(System.Convert.ToChar('N'));
+                    writer.Write((byte)((animalNumberList[i] & 0xFF00) >> 8));
+                    writer.Write((byte)(animalNumberList[i] & 0x00FF));
+                    writer.Write(blockData, 0, 128);
+                }
+            }
+		    EndCommunication(client);
+		}		
+		/// <summary>
+		/// Only 'N' records are sent; any other tag in the same file is skipped.
+		/// </summary>
+		public override void SendToFeederDatabase(SyteLix.Communication.FeederDatabaseProtocol.FeederDatabaseClient client, String fileName)
+		{
+		    byte[] blockTypeLength = new byte[131];
+		    byte[] data = new byte[128];
+		    
+                FileStream myfs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+                BinaryReader mybw = new BinaryReader(myfs);
+                
+                // Sende Daten aus Datei zur Futtermanagement
+                StartCommunication(client);
+                while (true)
+                {
+                    int count = mybw.Read(blockTypeLength,0,131);
+                    // A trailing partial record shorter than 131 bytes ends the loop unsent.
+                    if(count < 131)
+                    {
+                        break;
+                    }
+                    
+                    // Konvertiere aus Programmblock in Datenblock 
+                    if(blockTypeLength[0] == 'N')
+                    {
+                        int id = blockTypeLength[1];
+                        id = id << 8;
+                        id = id | blockTypeLength[2];					
+                        Array.Copy(blockTypeLength, 3, data, 0, 128);					
+                        SetData(client,id,DataSetType.NOTIZEN,data);
+                    }
+                } // Ende while(true)
+
+                // Schließe Datein
+                mybw.Close();	
+                EndCommunication(client);
+		}
+	} // ende class
+} // ende namespace
