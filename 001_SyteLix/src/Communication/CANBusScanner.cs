@@ -188,7 +188,7 @@ namespace SyteLix.Communication {
       if (client.Status != MCNetClientStatus.OK) {
         return string.Empty;
       }
-      if (reqHardwaretype.Status != MCNetCommandStatus.SUCCESS) {
+      if (reqHardwaretype.Status != MCNetCommandStatus.OK) {
         return string.Empty;
       }
       return reqHardwaretype.HardwareType;

@@ -630,6 +630,50 @@ namespace SyteLix.Communication
             return String.Empty;
         }
 
+        public void Write(string text)
+        {
+            byte[] buffer = this.Encoding.GetBytes(text);
+            Write(buffer, 0, buffer.Length);
+        }
+
+        public void Write(char[] buffer, int offset, int count)
+        {
+            byte[] bytes = this.Encoding.GetBytes(buffer, offset, count);
+            Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>
+        /// Lists the adapters that the driver sees, with their serial numbers and descriptions.
+        /// </summary>
+        public unsafe DEVICE_LIST_INFO_NODE[] GetDeviceInfoList()
+        {
+            int count = this.NumDevice;
+            FT_DEVICE_LIST_INFO_NODE[] nodes = new FT_DEVICE_LIST_INFO_NODE[count];
+            if (count == 0)
+            {
+                return new DEVICE_LIST_INFO_NODE[0];
+            }
+            fixed (FT_DEVICE_LIST_INFO_NODE* nodePointer = nodes)
+            {
+                if (FT_GetDeviceInfoList(nodePointer, out count) != FT_STATUS.FT_OK)
+                {
+                    return new DEVICE_LIST_INFO_NODE[0];
+                }
+                DEVICE_LIST_INFO_NODE[] list = new DEVICE_LIST_INFO_NODE[count];
+                for (int i = 0; i < count; i++)
+                {
+                    FT_DEVICE_LIST_INFO_NODE* node = &nodePointer[i];
+                    list[i].Flags = node->Flags;
+                    list[i].Type = node->Type;
+                    list[i].ID = node->ID;
+                    list[i].LocId = node->LocId;
+                    list[i].SerialNumber = Marshal.PtrToStringAnsi((IntPtr)node->SerialNumber);
+                    list[i].Description = Marshal.PtrToStringAnsi((IntPtr)node->Description);
+                }
+                return list;
+            }
+        }
+
         public void WriteLine(string text)
         {
             int lengthText;

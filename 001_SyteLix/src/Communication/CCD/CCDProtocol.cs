@@ -76,7 +76,7 @@ namespace SyteLix.Communication.CCD
                         continue;
                     }
 
-                    int blockSize = Math.Min(this.message.Length - 2, Math.Min(6, this.message.Data.Length - 2));
+                    int blockSize = System.Math.Min(this.message.Length - 2, System.Math.Min(6, this.message.Data.Length - 2));
 
                     if (this.message.Data[1] > numBlocks)
                     {
@@ -105,7 +105,7 @@ namespace SyteLix.Communication.CCD
             int bytesRead = 0;
             for (int i = 0; i <= numBlocks; i++)
             {
-                sourceSize = Math.Min((int)this.receiveBuffer[(numBlocks - i) * 7], 6);
+                sourceSize = System.Math.Min((int)this.receiveBuffer[(numBlocks - i) * 7], 6);
                 int destinationIndex = offset + i * 6;
                 if (destinationIndex < 0 || destinationIndex + sourceSize > data.Length)
                 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SyteLix.Core.Protocol;
 
 namespace SyteLix.Communication.Zentevik
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SyteLix.Core.Protocol;
 using SyteLix.Core;
 
 namespace SyteLix.Communication.Zentevik

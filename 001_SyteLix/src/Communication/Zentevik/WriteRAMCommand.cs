@@ -1,5 +1,4 @@
 using System;
-using SyteLix.Core.Protocol;
 
 namespace SyteLix.Communication.Zentevik
 {

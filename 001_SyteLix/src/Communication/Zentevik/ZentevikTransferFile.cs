@@ -51,7 +51,7 @@ namespace SyteLix.Communication.Zentevik
 
         public Boolean SimulateModus { get; set; }
 
-        public IntelHexFile.BinMemoryFile File { get; set; }
+        public SyteLix.File.IntelHexFile.BinMemoryFile File { get; set; }
 
         public uint FreeRAMBlockAddress { get; set; }
 

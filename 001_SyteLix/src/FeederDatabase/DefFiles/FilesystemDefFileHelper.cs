@@ -18,7 +18,7 @@ namespace SyteLix.FeederDatabase.DefFiles
         /// </summary>
         public bool ExistsDefFile(Version highFeederApplicationVersion)
         {
-            return File.Exists(DatabaseHelper.GetDefFileInfo(highFeederApplicationVersion, defFileDirectoryInfo).FullName);
+            return System.IO.File.Exists(DatabaseHelper.GetDefFileInfo(highFeederApplicationVersion, defFileDirectoryInfo).FullName);
         }
 
         public void CheckDefFileAvailablility(Version highFeederApplicationVersion)
@@ -27,7 +27,7 @@ namespace SyteLix.FeederDatabase.DefFiles
 
             // The message shows the expected file name and folder so the user knows which file to
             // supply.
-            if (!File.Exists(defFileInfo.FullName))
+            if (!System.IO.File.Exists(defFileInfo.FullName))
             {
                 throw new MissingDefFileException(defFileInfo, highFeederApplicationVersion);
             }

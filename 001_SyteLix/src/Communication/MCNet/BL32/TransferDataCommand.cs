@@ -235,7 +235,7 @@ namespace SyteLix.Communication.MCNet.BL32
                 {
                     LZOCompress.LZOReturnCode lzo = compressLib.Compress(transData, transOffset, compressData, 0, transCount);
 
-                    if (lzo == LZOCompress.LZOReturnCode.OKAY)
+                    if (lzo == LZOCompress.LZOReturnCode.OK)
                     {
                         // If compressing does not shrink the data, for example 512 bytes in and
                         // 520 out, the raw 512 bytes are sent instead.
@@ -347,7 +347,7 @@ namespace SyteLix.Communication.MCNet.BL32
                             count - MCNetSettings.TRANSFER_DATA_UPLOAD_ANSWER_COMMAND_HEADER_LENGTH
                             );
 
-                        if (r != LZOCompress.LZOReturnCode.OKAY)
+                        if (r != LZOCompress.LZOReturnCode.OK)
                         {
                             answerLength = 0;
                             errorCode = MCNetCommandStatus.COMPRESS_ERROR;
