@@ -10,8 +10,6 @@ namespace SyteLix.NetTerminal
     using SyteLix.Communication;
     using SyteLix.Properties;
 
-    using global::NetTerminal;
-
     /// <summary>
     /// Defines the client object to communicate with the FenlaTix application.
     /// </summary>
@@ -200,10 +198,20 @@ namespace SyteLix.NetTerminal
                 // rethrown.
                 if (errorCode != 10057)
                 {
-                    System.Windows.MessageBox.Show(string.Format("Errorcode: {0}, ErrorMessage: {1}", ex.ErrorCode, ex.Message));
+                    ShowSocketError(ex);
                     throw;
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows a socket error in a message box. The WPF call stays in a method of its own, so
+        /// that Close runs where WPF is missing.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowSocketError(SocketException ex)
+        {
+            System.Windows.MessageBox.Show(string.Format("Errorcode: {0}, ErrorMessage: {1}", ex.ErrorCode, ex.Message));
         }
 
         /// <summary>
@@ -489,7 +497,7 @@ namespace SyteLix.NetTerminal
             TerminalDisplayStatus status = display.Status;
             // The status flags are independent, so one CAN message can raise several events. An
             // event is only raised when it has subscribers.
-            if ((status & TerminalDisplayStatus.DisplayContextChanged) > 0 && this.TextChanged != null)
+            if ((status & TerminalDisplayStatus.TEXT_CHANGED) > 0 && this.TextChanged != null)
             {
                 var args = new TerminalDisplayEventArgs();
                 args.Text = display.Text;
@@ -508,7 +516,7 @@ namespace SyteLix.NetTerminal
                 this.TextChanged(this, args);
             }
 
-            if ((status & TerminalDisplayStatus.LEDChanged) > 0 && this.LEDChanged != null)
+            if ((status & TerminalDisplayStatus.LED_CHANGED) > 0 && this.LEDChanged != null)
             {
                 var args = new TerminalLEDEventArgs();
 
@@ -517,7 +525,7 @@ namespace SyteLix.NetTerminal
                 this.LEDChanged(this, args);
             }
 
-            if ((status & TerminalDisplayStatus.ButtonChanged) > 0 && this.KeyChanged != null)
+            if ((status & TerminalDisplayStatus.KEY_CHANGED) > 0 && this.KeyChanged != null)
             {
                 var args = new TerminalButtonEventArgs();
 
@@ -527,7 +535,7 @@ namespace SyteLix.NetTerminal
                 this.KeyChanged(this, args);
             }
 
-            if ((status & TerminalDisplayStatus.SpecialLetterChanged) > 0 && this.BitmapChanged != null)
+            if ((status & TerminalDisplayStatus.BITMAP_CHANGED) > 0 && this.BitmapChanged != null)
             {
                 var args = new TerminalDisplayEventArgs();
 
@@ -536,7 +544,7 @@ namespace SyteLix.NetTerminal
                 this.BitmapChanged(this, args);
             }
 
-            if ((status & TerminalDisplayStatus.DisplayResolutionChanged) > 0 && this.ResolutionDisplayChanged != null)
+            if ((status & TerminalDisplayStatus.RESOLUTION_DISPLAY_CHANGED) > 0 && this.ResolutionDisplayChanged != null)
             {
                 var args = new TerminalDisplayEventArgs();
 

@@ -122,10 +122,9 @@ namespace SyteLix.NetTerminal
             get
             {
                 this.text = string.Empty;
-                foreach (string row in rows)
+                foreach (string row in this.Rows)
                 {
-
-                    this.text += Environment.NewLine;
+                    this.text += row + Environment.NewLine;
                 }
                 return this.text;
             }
@@ -247,7 +246,7 @@ namespace SyteLix.NetTerminal
             // The timer is refreshed for every message at this address, before processing, so a
             // message that later throws still keeps the terminal alive.
             this.startTimer = Environment.TickCount; // Zeit auffrischen
-            if (message.Direction == MessageDirection.monitoring)
+            if (message.Direction == CANDirection.MasterToSlave)
             {
                 try
                 {
@@ -261,7 +260,7 @@ namespace SyteLix.NetTerminal
                     Console.WriteLine("SetMessage: Exception source: {0} row: {1}", ex.Source, message);
                 }
             }
-            else if (message.Direction == MessageDirection.reception)
+            else if (message.Direction == CANDirection.SlaveToMaster)
             {
                 this.ReceiveTerminal(message);
             }
@@ -395,10 +394,8 @@ namespace SyteLix.NetTerminal
                 this.rowCount = row;
             }
 
-            // The width is accepted only if it is no larger than the current columnCount, so the
-            // column count can only shrink from 21. For example, 16 is taken, but a later 21 is
-            // ignored.
-            if (column >= 0 && column <= this.columnCount)
+            // The width is accepted up to the 21 columns that the display array holds.
+            if (column >= 0 && column <= DisplayWidth)
             {
                 this.columnCount = column;
             }
@@ -515,13 +512,13 @@ namespace SyteLix.NetTerminal
                             // the one-based row used for clearing. If Data[3] is absent, the
                             // column is left unchanged.
                             this.indexX = message.Data[2];
-                            if (message.Data.Length > 3)
+                            if (message.Length > 3)
                             {
                                 this.indexY = message.Data[3];
                             }
                             break;
                         case 0x02: // 0000 0010
-                            for (int index = 2; index < message.Data.Length; index++)
+                            for (int index = 2; index < message.Length; index++)
                             {
                                 this.SetLetter(message.Data[index]);
                             }
