@@ -47,7 +47,7 @@ namespace SyteLix.Collections
             // The block is 40 bytes: fields of 6, 16, 5, 5 and 4 characters, each followed by one
             // separator byte except the last. The loop counters run over the 1-based byte
             // positions, so positions 7, 24, 30 and 36 are the separators.
-            if (data.Length <= 40)
+            if (offset + 40 > data.Length)
             {
                 return false;
             }
@@ -136,7 +136,7 @@ namespace SyteLix.Collections
             }
             DataManagement = DataManagement.Trim();
 
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace SyteLix.Collections
             int index = offset;
 
             //Überprüfung, ob genügend platz vorhanden ist
-            if (offset + 40 >= data.Length)
+            if (offset + 40 > data.Length)
             {
                 return false;
             }

@@ -44,8 +44,7 @@ namespace SyteLix.NetTerminal
 		}
 
 		/// <summary>
-		/// Port numbers are not written, so after a save and load each server's PortNumber is left
-		/// at 0.
+		/// Writes the window frame, then each server with its port number and displays.
 		/// </summary>
 		public void Save(string fileName)
 		{
@@ -86,6 +85,9 @@ namespace SyteLix.NetTerminal
 						xw.WriteStartElement("Server");
 						 xw.WriteStartElement("IPAddress");
 						 xw.WriteString(Convert.ToString(i.IPAddress));
+						 xw.WriteEndElement();
+						 xw.WriteStartElement("PortNumber");
+						 xw.WriteString(Convert.ToString(i.PortNumber));
 						 xw.WriteEndElement();
 						// get all display of server
 						ConfigFileDisplay[] displays = GetDisplayProperty(i.ID);
@@ -185,6 +187,7 @@ namespace SyteLix.NetTerminal
 				{
 					result[index] = new SettingsData();
 					result[index].IPAddress		= i.IPAddress;
+					result[index].PortNumber	= i.PortNumber;
 					result[index].DisplayName	= k.Name;
 					result[index].DisplayAddress = k.Address;
 					result[index].Visible		= k.Visible;

@@ -63,10 +63,11 @@ namespace SyteLix.File.FileContainer
             // Reset before parsing because the validation handler only ever sets it to false.
             isXMLFileValid = true;
 
-            XmlReader reader = XmlReader.Create(fileName, settings);
-
             XmlDocument document = new XmlDocument();
-            document.Load(reader);
+            using (XmlReader reader = XmlReader.Create(fileName, settings))
+            {
+                document.Load(reader);
+            }
 
             // Errors are collected during Load rather than thrown, so validity is only known after
             // the whole document has been read.

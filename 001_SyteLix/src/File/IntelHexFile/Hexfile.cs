@@ -361,8 +361,7 @@ namespace SyteLix.File.IntelHexFile
                     else
                     {                                // Sonst hänge den Daten-Record an den vorhandenen Record mit an.
                         // Unsigned subtraction: a record below the previous end wraps to a huge
-                        // value and opens a new section. A gap equal to CountOfFillBytes matches
-                        // neither branch, so its data is appended without padding.
+                        // value and opens a new section, as does a gap of CountOfFillBytes or more.
                         if ((currentFlashAddress - lastFlashAddress) < CountOfFillBytes)
                         {
                             for (int i = 0; i < currentFlashAddress - lastFlashAddress; i++)
@@ -370,9 +369,7 @@ namespace SyteLix.File.IntelHexFile
                                 area.Write(fillBuffer, 0, 1);
                             }
                         }
-                        else
-
-                            if ((currentFlashAddress - lastFlashAddress) > CountOfFillBytes)
+                        else if (currentFlashAddress != lastFlashAddress)
                         {
                             MemoryDataArea newDataRecord = new MemoryDataArea(areaNumber);
                             blockStructure.Add(newDataRecord);
@@ -493,10 +490,10 @@ namespace SyteLix.File.IntelHexFile
 
                     // Grenze des Flash-Blocks erkannt
                     sdKBlockBoundaryAddress = flashAddr | 0xFFFF;
-                    // If a chunk reaches the last byte of the current 64 KB page, it is cut there
+                    // If a chunk runs past the last byte of the current 64 KB page, it is cut there
                     // so that the 16-bit offset does not wrap. For example, at 0x1FFF8 only 8
                     // bytes are written, then a new address record follows.
-                    if ((sdKBlockBoundaryAddress > flashAddr) && (sdKBlockBoundaryAddress <= nextFlashAddr))
+                    if (sdKBlockBoundaryAddress < nextFlashAddr)
                     {
                         length = sdKBlockBoundaryAddress - flashAddr + 1;
                         record.Data = new Byte[length];

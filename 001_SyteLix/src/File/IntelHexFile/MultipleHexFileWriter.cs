@@ -123,13 +123,19 @@ namespace SyteLix.File.IntelHexFile
 
             for (int i = 0; i < fileNames.Length; i++)
             {
-                fileList.Add(new BinMemoryFile(fileNames[i]));
+                fileList.Add(new BinMemoryFile { FileInfo = fileNames[i] });
                 fileList[i].CountOfFillBytes = countOfFillBytes;
 
-                // Opened by the bare file name, so it is resolved against the current directory.
-                FileStream fs = new FileStream(fileNames[i].Name, FileMode.Open, FileAccess.Read);
+                FileStream fs = new FileStream(fileNames[i].FullName, FileMode.Open, FileAccess.Read);
                 IntelHexFileReader reader = new IntelHexFileReader(fs);
-                fileList[i].ConvertToBin(reader);
+                try
+                {
+                    fileList[i].ConvertToBin(reader);
+                }
+                finally
+                {
+                    reader.Close();
+                }
             }
 
             UInt32[] nextStartAddress = new UInt32[fileList.Count];
