@@ -117,11 +117,11 @@ namespace SyteLix.Collections
         
 
         /// <summary>
-        /// Appends at the current stream position, so this relies on no read having moved the
-        /// position since the last add or Clear.
+        /// Appends after the last record, wherever a read has left the stream position.
         /// </summary>
         public void AddBlock(int id, byte[] data, int offset)
         {
+            memStream.Seek(blockCount * (blockSize + blockIDSize), SeekOrigin.Begin);
             memStream.WriteByte((byte)((id >> 24) & 0xff));
             memStream.WriteByte((byte)((id >> 16) & 0xff));
             memStream.WriteByte((byte)((id >> 8) & 0xff));
@@ -191,7 +191,10 @@ namespace SyteLix.Collections
             {
                 if (valueName == elementList[i].Name)
                 {
-                    SelectBlock(id);
+                    if (!SelectBlock(id))
+                    {
+                        return false;
+                    }
 
                     if (elementList[i].Type == DynamicStructEntryType.INT32)
                     {
@@ -226,14 +229,14 @@ namespace SyteLix.Collections
         /// Caches one block in register; repeat access to the same ID skips the scan and the stream
         /// read.
         /// </summary>
-        private void SelectBlock(int id)
+        private bool SelectBlock(int id)
         {
             int ident = 0;
 
             // This check relies on register always matching the stream, which SetValue keeps true
             // by writing back every change.
             if (id == selectedBlockID)
-                return;
+                return true;
 
             for (int ii = 0; ii < blockCount; ii++)
             {
@@ -257,9 +260,10 @@ namespace SyteLix.Collections
 
                     memStream.Read(register, 0, blockSize);
                     
-                    break;
+                    return true;
                 }
             }
+            return false;
         }
 
         /// <summary>
