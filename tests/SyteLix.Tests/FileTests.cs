@@ -10,6 +10,7 @@ using SyteLix.File.IntelHexFile;
 using SyteLix.File.MemoryTable;
 using SyteLix.NetTerminal;
 using Xunit;
+using static SyteLix.Tests.TestData;
 
 namespace SyteLix.Tests
 {
@@ -22,51 +23,11 @@ namespace SyteLix.Tests
             dir.Dispose();
         }
 
-        private static byte[] Pattern(int length, int seed)
-        {
-            return Enumerable.Range(0, length).Select(i => (byte)(i * 7 + seed)).ToArray();
-        }
-
-        /// <summary>Writes records of up to 16 bytes for each (address, data) block.</summary>
         private string WriteHex(string name, params Tuple<uint, byte[]>[] blocks)
         {
-            string path = dir.File(name);
-            var writer = new IntelHexFileWriter(new FileStream(path, FileMode.Create));
-            foreach (var block in blocks)
-            {
-                for (int i = 0; i < block.Item2.Length; i += 16)
-                {
-                    uint address = block.Item1 + (uint)i;
-                    writer.WriteExtendedLinearAddressRecord(address);
-                    writer.WriteRecord(new IntelHexRecord
-                    {
-                        RecordType = IntelHexRecordType.DATA_RECORD,
-                        Offset = (int)(address & 0xFFFF),
-                        Data = block.Item2.Skip(i).Take(16).ToArray()
-                    });
-                }
-            }
-            writer.WriteEndOfFileRecord();
-            writer.Close();
-            return path;
+            return TestData.WriteHex(dir.File(name), blocks);
         }
 
-        private static BinMemoryFile ReadHex(string path)
-        {
-            var file = new BinMemoryFile();
-            var reader = new IntelHexFileReader(new FileStream(path, FileMode.Open));
-            Assert.True(file.ConvertToBin(reader));
-            reader.Close();
-            return file;
-        }
-
-        private static byte[] Bytes(MemoryDataArea area)
-        {
-            byte[] data = new byte[area.Size];
-            area.Seek(0, SeekOrigin.Begin);
-            area.Read(data, 0, data.Length);
-            return data;
-        }
 
         [Fact]
         public void HexImageGoesThroughBinFileAndBackUnchanged()
@@ -287,17 +248,6 @@ namespace SyteLix.Tests
             Assert.Equal(3, settings.Length);
             Assert.Equal(30001, settings[2].PortNumber);
             Assert.Equal(26, settings[0].DisplayAddress);
-        }
-    }
-
-    internal static class BinMemoryFileExtensions
-    {
-        public static MemoryDataArea[] ToList(this BinMemoryFile file)
-        {
-            var list = new List<MemoryDataArea>();
-            var it = file.GetEnumerator();
-            while (it.MoveNext()) list.Add(it.Current);
-            return list.ToArray();
         }
     }
 }

@@ -78,11 +78,19 @@ namespace SyteLix.Communication.Zentevik
                     if (uucoderReader.Ready)
                     {
                         int dataCount = uucoderReader.Position - startPosition;
-                        int checksum = uucoderReader.ComputeChecksum(startPosition, dataCount);
+                        if (dataCount == 0)
+                        {
+                            // The last group was already accepted with its checksum.
+                            state = 2;
+                        }
+                        else
+                        {
+                            int checksum = uucoderReader.ComputeChecksum(startPosition, dataCount);
 
-                        // send checksum of the remaining lines
-                        client.WriteLine(string.Format("{0}", checksum));
-                        state = 1;
+                            // send checksum of the remaining lines
+                            client.WriteLine(string.Format("{0}", checksum));
+                            state = 1;
+                        }
                     }
                     else
                     {

@@ -204,6 +204,11 @@ namespace SyteLix.Communication.Zentevik
 
                         // Write buffer to RAM
                         result = WriteMemory(buffer, 0, bufferSize, FreeRAMBlockAddress);
+                        if (!result)
+                        {
+                            logger.Trace("WriteMemory gescheitert. AreaNumber: {0}", section.AreaNumber);
+                            return false;
+                        }
 
                         if (!SimulateModus)
                         {
@@ -315,7 +320,7 @@ namespace SyteLix.Communication.Zentevik
 
                 while (true)
                 {
-                    int bytesRead = section.Read(buffer, arrayIndexer.Index, arrayIndexer.Size);
+                    int bytesRead = section.Read(buffer, 0, bufferSize);
                     if (bytesRead <= 0) break;
                     if (bytesRead < bufferSize)
                     {
@@ -324,7 +329,7 @@ namespace SyteLix.Communication.Zentevik
                             buffer[i] = 0xFF;
                         }
                     }
-                    bool result = WriteMemory(buffer, 0, bufferSize, FreeRAMBlockAddress);
+                    bool result = WriteMemory(buffer, 0, bufferSize, flashAddress);
                     if (!result)
                         return false;
 
