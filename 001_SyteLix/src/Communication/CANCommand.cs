@@ -121,9 +121,7 @@ namespace SyteLix.Communication
                 }
             }
 
-            // Returns true even on timeout or a rejected reply, so the result cannot tell whether
-            // the bootloader started.
-            return true;
+            return false;
         }
 
         public bool GetCanIdentifier()
@@ -228,7 +226,7 @@ namespace SyteLix.Communication
             gateway.WriteCANMessage(sendMsg);
 
             int readLength = reader.ReadData(receiveData, 0, 100);
-            if (readLength > 0)
+            if (readLength >= 2)
             {
                 // Skips two header bytes; a read of exactly 2 bytes gives an empty identifier but
                 // still returns true.
@@ -300,9 +298,7 @@ namespace SyteLix.Communication
                 }
             }
 
-            // When time runs out with no final reply, the backup is still reported as complete.
-            SetProgress(100);
-            return true;
+            return false;
         }
 
         public bool FeederDeleteBackup()

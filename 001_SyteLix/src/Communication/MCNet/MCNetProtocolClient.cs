@@ -345,9 +345,10 @@ namespace SyteLix.Communication.MCNet
 
             while (true)
             {
+                // returnCode is NO_RECEIVE unless out-of-sequence messages already made it
+                // DISCONNECT.
                 if (staticProtocol.IsReceiveTimeout())
                 {
-                    returnCode = MCNetClientStatus.NO_RECEIVE;
                     break;
                 }
 

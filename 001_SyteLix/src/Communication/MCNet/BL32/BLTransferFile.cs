@@ -578,8 +578,8 @@ namespace SyteLix.Communication.MCNet.BL32
         /// <returns>True, wenn das Schreiben der Datei gegückt ist, ansonste false.</returns>
         public bool WriteFileToRAM()
         {
-            // Every chunk goes to FreeRAMBlockAddress, so each write overwrites the last one and
-            // only the final chunk stays in RAM. Neither address nor the CRC result is used.
+            // The sections go one after another into RAM from FreeRAMBlockAddress on. The CRC
+            // result is not used.
             bool retVal = false;
             if (!CheckFreeRAMBlock())
                 return false;
@@ -606,7 +606,7 @@ namespace SyteLix.Communication.MCNet.BL32
 
                     crc.ComputeChecksum(buffer, 0, length);
 
-                    WriteMemory(buffer, 0, length, FreeRAMBlockAddress);
+                    WriteMemory(buffer, 0, length, address);
 
                     // Stops at the first failed chunk with false, but the outer loop still moves
                     // on to the next section, which can set retVal back to true.
@@ -671,8 +671,8 @@ namespace SyteLix.Communication.MCNet.BL32
 
 
         /// <summary>
-        /// False only when no free RAM size is set. Sizes below MAX_BUFFER_SIZE limit bufferSize to
-        /// the 512-multiple that LowerFactor returns.
+        /// False only when no free RAM size is set. Sizes below the buffer's length limit bufferSize
+        /// to the 512-multiple that LowerFactor returns.
         /// </summary>
         private bool CheckFreeRAMBlock()
         {
@@ -682,7 +682,7 @@ namespace SyteLix.Communication.MCNet.BL32
                 return false;
 
             bufferSize = buffer.Length;
-            if (FreeRAMBlockSize < MCNetSettings.MAX_BUFFER_SIZE)
+            if (FreeRAMBlockSize < buffer.Length)
                 bufferSize = factor;
       
             return true;

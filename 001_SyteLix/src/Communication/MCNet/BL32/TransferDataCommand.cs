@@ -313,6 +313,7 @@ namespace SyteLix.Communication.MCNet.BL32
 
                 answerLength = count;
                 errorCode = MCNetCommandStatus.OK;
+                return;
             }
             else
             {
