@@ -1,7 +1,8 @@
 // Stand-in for a feeder's controller as a node on the CAN bus. It answers the node commands of
 // SyteLix.Communication.CANCommand: start the bootloaders (16 00 / 16 04), the software identifier
 // (32, answered as CCD fragments), and the database backup (33 00 start, 33 01 progress, 33 02
-// delete). It keeps what it was asked.
+// delete). As CCD command 40 it answers the feeder-database protocol from its FeederDatabaseStore.
+// It keeps what it was asked.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -11,6 +12,7 @@ namespace Devices
 {
     public class FeederNode : CANNode
     {
+        private const byte DatabaseCommand = 40;
         private readonly List<byte> ccd = new List<byte>();
 
         public FeederNode(int address) : base(address, 0x16, new Version(2, 4, 7))
@@ -19,6 +21,8 @@ namespace Devices
         }
 
         public Dictionary<int, string> Identifiers { get; private set; }
+
+        public FeederDatabaseStore Database { get; } = new FeederDatabaseStore();
 
         /// <summary>The bootloader the node was asked to start: 0 for its own, 4 for Zentevik; -1 none.</summary>
         public int Bootloader { get; private set; } = -1;
@@ -36,6 +40,10 @@ namespace Devices
         {
             switch (message.Data[0])
             {
+                case DatabaseCommand:
+                    byte[] request = CollectCCD(message, ccd);
+                    if (request != null) SendCCD(DatabaseCommand, Database.Answer(request));
+                    break;
                 case 0x16:
                     if (!RefuseBootloader) Bootloader = message.Data[1];
                     Send(CANPriority.Low, 0x16, (byte)(RefuseBootloader ? 0x01 : 0x00));

@@ -86,7 +86,10 @@ namespace SyteLix.FeederDatabase
                     int tierNumber = animalNumberList[k];
                     if ((animalStatusList[k] & 0x0F) != 0)
                     {
-                        dataFile.GetData(tierNumber, DataSetType.TRAENKE_DATEN, blockData);
+                        if (!dataFile.GetData(tierNumber, DataSetType.TRAENKE_DATEN, blockData))
+                        {
+                            throw new ArgumentException(String.Format("Fehler beim Einlesen der Tränkedaten, bei Tier: {0}", tierNumber));
+                        }
                         oldDataList[i].AddBlock(tierNumber, blockData, 0);
                     }
                 }
@@ -141,7 +144,10 @@ namespace SyteLix.FeederDatabase
                     int tierNumber = animalNumberList[k];
                     if ((animalStatusList[k] & 0x0F) != 0)
                     {
-                        dataFile.GetData(tierNumber, DataSetType.TRAENKE_DATEN, blockData);
+                        if (!dataFile.GetData(tierNumber, DataSetType.TRAENKE_DATEN, blockData))
+                        {
+                            throw new ArgumentException(String.Format("Fehler beim Einlesen der Tränkedaten, bei Tier: {0}", tierNumber));
+                        }
                         oldDataList[i].AddBlock(tierNumber, blockData, 0);
                     }
                 }

@@ -25,6 +25,7 @@ namespace SyteLix.FeederDatabase
 		    
 		    // Loads the whole file into memory; GetData then scans it in 131-byte steps.
 		    dataBuffer = myfReader.ReadBytes((int)fileInfo.Length);
+		    myfReader.Close();
 		    
 		    return true;
 		}

@@ -126,8 +126,8 @@ namespace SyteLix.FeederDatabase
                     }
                     if (retries == 0)
                     {
-                        this.logger.Trace(string.Format("Fehler beim StartCommunication command: Status {0}, ErrorCode: 0x{1:X}", command.Status, command.ErrorCode));
-                        throw new ArgumentException(string.Format("Fehler beim StartCommunication command: Status {0}, ErrorCode: 0x{1:X}", command.Status, command.ErrorCode));
+                        this.logger.Trace(string.Format("Fehler beim EndCommunication command: Status {0}, ErrorCode: 0x{1:X}", command.Status, command.ErrorCode));
+                        throw new ArgumentException(string.Format("Fehler beim EndCommunication command: Status {0}, ErrorCode: 0x{1:X}", command.Status, command.ErrorCode));
                     }
                 }
                 --retries;
@@ -169,7 +169,7 @@ namespace SyteLix.FeederDatabase
                     }
                     if (retries == 0)
                     {
-                        this.logger.Trace(string.Format("Fehler beim StartCommunication command: Status {0}, ErrorCode: 0x{1:X}", dataCommand.Status, dataCommand.ErrorCode));
+                        this.logger.Trace(string.Format("Fehler beim Lesen von Daten: Status {0}, ErrorCode: 0x{1:X}, Type: {2}, Nummer: {3}", dataCommand.Status, dataCommand.ErrorCode, type, blockNumber));
                         throw new ArgumentException(String.Format(
                             "Fehler beim Lesen von Daten: Status {0}, ErrorCode: 0x{1:X}, Type: {2}, Nummer: {3}",
                             dataCommand.Status, dataCommand.ErrorCode, type, blockNumber));

@@ -115,13 +115,15 @@ namespace SyteLix.FeederDatabase
 		    // Schreibe alle Daten im "alten" Dateiformat in Block-Struktur
             for (int structCounter = 0; structCounter < oldDataList.Count; structCounter++)
             {
-                foreach (int animal in animalNumberList) 
+                for (int k = 0; k < animalNumberList.Length; k++)
                 {
-                    // This tests the status of the structure index, not of the animal, so with one
-                    // structure every animal follows animalStatusList[0].
-                    if((animalStatusList[structCounter]<<28)!=0)
+                    int animal = animalNumberList[k];
+                    if((animalStatusList[k]<<28)!=0)
                     {
-                        dataFile.GetData(animal, DataSetType.KRAFT_FUTTER, blockData);
+                        if (!dataFile.GetData(animal, DataSetType.KRAFT_FUTTER, blockData))
+                        {
+                            throw new ArgumentException(String.Format("Fehler beim Einlesen der Kraftfutterdaten, bei Tier: {0}", animal));
+                        }
                         oldDataList[structCounter].AddBlock(animal,blockData, 0);
                     } // koennen Daten schreiben?
                 }
@@ -186,13 +188,15 @@ namespace SyteLix.FeederDatabase
 		    // Schreibe alle Daten im "alten" Dateiformat in Block-Struktur
             for (int structCounter = 0; structCounter < oldDataList.Count; structCounter++)
             {
-                foreach (int animal in animalNumberList) 
+                for (int k = 0; k < animalNumberList.Length; k++)
                 {
-                    // As in Convert, the index used here is structCounter and not the animal's own
-                    // status.
-                    if((animalStatusList[structCounter]<<28)!=0)
+                    int animal = animalNumberList[k];
+                    if((animalStatusList[k]<<28)!=0)
                     {                
-                        dataFile.GetData(animal, DataSetType.KRAFT_FUTTER, blockData);
+                        if (!dataFile.GetData(animal, DataSetType.KRAFT_FUTTER, blockData))
+                        {
+                            throw new ArgumentException(String.Format("Fehler beim Einlesen der Kraftfutterdaten, bei Tier: {0}", animal));
+                        }
                         oldDataList[structCounter].AddBlock(animal,blockData, 0);
                     } // koennen Daten schreiben?
                 }

@@ -104,13 +104,15 @@ namespace SyteLix.FeederDatabase
             for (int structCounter = 0; structCounter < oldDataList.Count; structCounter++)
             {
                 // pruefe ob Tier ueberhaupt mit in Iteration enthalten ist
-                foreach (int animal in animalNumberList) 
+                for (int k = 0; k < animalNumberList.Length; k++)
                 {
-                    // The index here is structCounter, so all animals follow the status of that
-                    // index, not their own.
-                    if((animalStatusList[structCounter]<<28)!=0)
+                    int animal = animalNumberList[k];
+                    if((animalStatusList[k]<<28)!=0)
                     {
-                        feederDataBaseFile.GetData(animal, DataSetType.NOTIZEN, blockData);
+                        if (!feederDataBaseFile.GetData(animal, DataSetType.NOTIZEN, blockData))
+                        {
+                            throw new ArgumentException(String.Format("Fehler beim Einlesen der Notizen, bei Tier: {0}", animal));
+                        }
                         oldDataList[structCounter].AddBlock(animal,blockData, 0);
                     }
                 } // check animals
@@ -166,11 +168,15 @@ namespace SyteLix.FeederDatabase
 		    // Schreibe alle Daten im "alten" Dateiformat in Block-Struktur
             for (int structCounter = 0; structCounter < oldDataList.Count; structCounter++)
             {
-                foreach (int animal in animalNumberList) 
+                for (int k = 0; k < animalNumberList.Length; k++)
                 {
-                    if((animalStatusList[structCounter]<<28)!=0)
+                    int animal = animalNumberList[k];
+                    if((animalStatusList[k]<<28)!=0)
                     {
-                        dataFile.GetData(animal, DataSetType.NOTIZEN, blockData);
+                        if (!dataFile.GetData(animal, DataSetType.NOTIZEN, blockData))
+                        {
+                            throw new ArgumentException(String.Format("Fehler beim Einlesen der Notizen, bei Tier: {0}", animal));
+                        }
                         oldDataList[structCounter].AddBlock(animal,blockData, 0);
                     } // koennen Daten schreiben?        
                 }

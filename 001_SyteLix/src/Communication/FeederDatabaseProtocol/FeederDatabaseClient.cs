@@ -85,8 +85,8 @@ namespace SyteLix.Communication.FeederDatabaseProtocol
 		{
 			sendBufferLength = command.Create (sendBuffer);
 			this.countOfReadBytes = command.CountOfReadBytes;
-			// Incoming bytes are skipped until this command byte appears, which keeps stray bytes
-			// out of the reply.
+			// Incoming bytes are skipped until this command byte or an error reply appears, which
+			// keeps stray bytes out of the reply.
 			this.startByte = command.Command;
 			
 			ProcessCommand ();
@@ -134,8 +134,13 @@ namespace SyteLix.Communication.FeederDatabaseProtocol
 							for (int tst=0; tst<stream.BytesToRead; tst++)
 							{
 								stream.Read (readBuffer, 0, 1);
-								if (readBuffer [0] == this.startByte)
+								// An error reply starts with 'F' and has the 5 bytes of a short answer.
+								if (readBuffer [0] == this.startByte || readBuffer [0] == (byte)'F')
 								{
+									if (readBuffer [0] == (byte)'F')
+									{
+										readBytesLeft = 5;
+									}
 									receiveBuffer [0] = readBuffer [0];
 									receiveBufferIndex++;
 									readBytesLeft--;
