@@ -254,7 +254,7 @@ namespace SyteLix.Communication
             get
             {
                 return String.Format("{0}{2} {1}. Serial number: {3}", this.PortName, this.FriendlyName, 
-                                    (this.FriendlyName.Length == 0) ? String.Empty : ":", this.SerialNumber);
+                                    String.IsNullOrEmpty(this.FriendlyName) ? String.Empty : ":", this.SerialNumber);
             }
         }
 
@@ -593,7 +593,8 @@ namespace SyteLix.Communication
 
             int tickCount = Environment.TickCount;
 
-            while ((Environment.TickCount - tickCount) <= this.ReadTimeout)
+            // A ReadTimeout of 0 waits for the whole line without a time limit.
+            while (this.ReadTimeout == 0 || (Environment.TickCount - tickCount) <= this.ReadTimeout)
             {
                 if (this.BytesToRead > 0)
                 {
@@ -782,7 +783,7 @@ namespace SyteLix.Communication
 
         int IComparable.CompareTo(object objectComparator)
         {
-            return String.Compare(this.PortName, (((FTDIDriver)objectComparator)).PortName);
+            return String.Compare(this.PortName, (((ISerialPort)objectComparator)).PortName);
         }
 
         #endregion
