@@ -16,7 +16,6 @@ namespace CyneVan
     using ExceptionReporting;
     using Microsoft.Practices.Unity;
     using Microsoft.Practices.Unity.Configuration;
-    using Properties;
     using GalaSoft.MvvmLight.Threading;
     using CyneVan.Resources.ViewModel;
     using CyneVan.Resources.Views;

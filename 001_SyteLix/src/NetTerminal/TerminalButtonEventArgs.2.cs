@@ -60,7 +60,43 @@ namespace SyteLix.NetTerminal
         /// <summary>
         /// UPDATE follows the buttons as 16.
         /// </summary>
-        UPDATE = 16
+        UPDATE = 16,
+
+        // The twelve-key keypad, key by key.
+        F1 = BUTTON_01,
+        F2 = BUTTON_02,
+        F3 = BUTTON_03,
+        UP = BUTTON_04,
+        ESC = BUTTON_05,
+        C = BUTTON_06,
+        DOWN = BUTTON_07,
+        ENTER = BUTTON_08,
+        LEFT = BUTTON_09,
+        MULTIPLY = BUTTON_0A,
+        RIGHT = BUTTON_0B,
+
+        // The multilyser keypad, key by key.
+        PLUS = BUTTON_01,
+        MINUS = BUTTON_02,
+        PLUS_MINUS = BUTTON_03,
+        POSITIVE = BUTTON_04,
+        ZERO = BUTTON_05,
+        NEGATIVE = BUTTON_06,
+        RED = BUTTON_07,
+        GREEN = BUTTON_08,
+        BLUE = BUTTON_09,
+        CLEAR = BUTTON_0A,
+        SELECT = BUTTON_0B,
+        ESCAPE = BUTTON_0C,
+
+        // The keys that KeyboardToClient names: the same keys as above where they do the same.
+        Up = UP,
+        Down = DOWN,
+        Escape = ESCAPE,
+        IO = UP,
+        Call = DOWN,
+        Func2 = ESC,
+        RadioButton = BUTTON_0D
     }
 
     /// <summary>
@@ -73,6 +109,14 @@ namespace SyteLix.NetTerminal
         /// </summary>
         PRESSED = 0,
 
-        RELEASED = 1
+        RELEASED = 1,
+
+        Pressed = PRESSED,
+
+        Released = RELEASED,
+
+        DOWN = PRESSED,
+
+        UP = RELEASED
     }
 }

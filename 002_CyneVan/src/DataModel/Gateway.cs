@@ -1,5 +1,4 @@
 using System.Net;
-using CyneVan.Sockets;
 using CyneVan.Logic;
 using SyteLix.NetTerminal;
 namespace CyneVan.DataModel

@@ -21,7 +21,7 @@ namespace CyneVan.ViewModels
     /// reacts to messenger notifications and turns toolbar and keyboard input into actions on the
     /// selected node.
     /// </summary>
-    public class DeviceTreeViewModel : ViewModelBase
+    public class DeviceTreeViewModel : Cinch.ViewModelBase
     {
         private FeedingPlantViewModel feedingPlantViewModel;
 

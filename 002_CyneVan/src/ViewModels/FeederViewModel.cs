@@ -55,7 +55,7 @@ namespace CyneVan.ViewModels
         
         public string FeederParameters
         {
-            get { return DeviceTree.TOOLTIP_FEEDER_NODEFormat(Feeder.Handheld.CanAddress);}
+            get { return Resources.Views.DeviceTree.TOOLTIP_FEEDER_NODEFormat(Feeder.Handheld.CanAddress);}
         }
         
         public LocalizedRadPane FeederTab { get; set; }

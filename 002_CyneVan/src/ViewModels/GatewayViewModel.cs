@@ -101,7 +101,7 @@ namespace CyneVan.ViewModels
                 (
                 (dummyObject) =>
                 {
-                    Microsoft.Practices.Unity.UnityContainer unityContainer = CyneVan.SFE.NetTerminalPlusApp.UnityContainer;
+                    Microsoft.Practices.Unity.UnityContainer unityContainer = CyneVan.NetTerminalPlusApp.UnityContainer;
                    // The resolved scan has its logAction parameter overridden by name; the
                    // override name must match the constructor parameter of the registered
                    // IFeederScan.

@@ -19,11 +19,11 @@ namespace CyneVan.Helpers.GUI
         {
             // The order must match the menu item order of the pane's context menu.
             localizedheaderText = new string[5];
-            localizedheaderText[0] = MainWindow.CONTEXT_MENU_RADPANE_HEADER_FLOATING;
-            localizedheaderText[1] = MainWindow.CONTEXT_MENU_RADPANE_HEADER_DOCKABLE;
-            localizedheaderText[2] = MainWindow.CONTEXT_MENU_RADPANE_HEADER_TABBED_DOCUMENT; 
-            localizedheaderText[3] = MainWindow.CONTEXT_MENU_RADPANE_HEADER_AUTO_HIDE;
-            localizedheaderText[4] = MainWindow.CONTEXT_MENU_RADPANE_HEADER_HIDE;
+            localizedheaderText[0] = CyneVan.Resources.Views.MainWindow.CONTEXT_MENU_RADPANE_HEADER_FLOATING;
+            localizedheaderText[1] = CyneVan.Resources.Views.MainWindow.CONTEXT_MENU_RADPANE_HEADER_DOCKABLE;
+            localizedheaderText[2] = CyneVan.Resources.Views.MainWindow.CONTEXT_MENU_RADPANE_HEADER_TABBED_DOCUMENT; 
+            localizedheaderText[3] = CyneVan.Resources.Views.MainWindow.CONTEXT_MENU_RADPANE_HEADER_AUTO_HIDE;
+            localizedheaderText[4] = CyneVan.Resources.Views.MainWindow.CONTEXT_MENU_RADPANE_HEADER_HIDE;
 
             // Menus with more than five items would go out of range here, and any item that is not
             // a RadMenuItem makes the cast throw.
