@@ -4,6 +4,7 @@
 // Each terminal behind it has a screen with a menu. A refresh request (01 04 ...) makes the terminal
 // send its whole screen: size, clear, cursor, text, LED, one special letter and code page. A key
 // frame (14 state key) moves the menu (Up and Down of the twelve-key layout) and shows the last key.
+// A bus scan's identifier request (01) is answered with the handheld's type (15) and version.
 //
 // Run: mono GatewayStandIn.exe PORT [CAN address ...]
 using System;
@@ -197,7 +198,12 @@ namespace GatewayStandIn
                         int address = Address(id);
                         foreach (Terminal terminal in Terminals)
                         {
-                            if (terminal.Address == address && terminal.Take(data, body[12]))
+                            if (terminal.Address == address && data[0] == 0x01 && body[12] == 1)
+                            {
+                                // The identifier request of a bus scan: a handheld (type 15) answers.
+                                socket.Send(Frame(terminal.Address, new byte[] { 0x01, 0x15, 0x00, 0x02, 0x04, 0x00, 0x07 }, 0));
+                            }
+                            else if (terminal.Address == address && terminal.Take(data, body[12]))
                             {
                                 foreach (byte[] frame in terminal.ScreenFrames())
                                 {
@@ -227,10 +233,10 @@ namespace GatewayStandIn
             return address;
         }
 
-        /// <summary>A frame from the terminal's master to the terminal (direction 1, priority 2).</summary>
-        public static byte[] Frame(int address, byte[] data)
+        /// <summary>A frame of priority 2, by default from the terminal's master to the terminal (direction 1).</summary>
+        public static byte[] Frame(int address, byte[] data, uint direction = 1)
         {
-            uint id = (2u << 9) | 1;
+            uint id = (2u << 9) | direction;
             for (int bit = 0; bit < 8; bit++)
             {
                 id |= (uint)((address >> bit) & 1) << (8 - bit);

@@ -161,5 +161,19 @@ namespace SyteLix.Tests
                 Assert.Equal(0x0050C2123456L, reader.ReadMACAddress());
             }
         }
+
+        [Fact]
+        public void BusScanThroughTheGatewayFindsTheHandhelds()
+        {
+            using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
+                socket.Connect(IPAddress.Loopback, gateway.Port);
+                var scanner = new CANBusScanner(new SocketGateway(socket)) { ScanTime = 500 };
+                scanner.Scan();
+                Assert.Equal(new[] { Address }, scanner.GetCANAddressList());
+                Assert.Equal("H", scanner.GetSoftwareName(Address));
+                Assert.Equal(new Version(2, 4, 7, 0), scanner.GetVersion(Address));
+            }
+        }
     }
 }

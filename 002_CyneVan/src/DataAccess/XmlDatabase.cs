@@ -161,9 +161,9 @@ namespace CyneVan.DataAccess
                                       select el;
                     foreach (var feederNode in feederNodes)
                     {
-                        // The feeder takes the element's text content as its initial name, and the
-                        // Name attribute then replaces it.
-                        Feeder feeder = new Feeder(feederNode.Value, 1, KeyboardType.FIFTEEN_KEYS)
+                        // The feeder is built with its stored name, from which its handheld's name
+                        // is derived.
+                        Feeder feeder = new Feeder(feederNode.Attribute("Name").Value, 1, KeyboardType.FIFTEEN_KEYS)
                         {
                             Guid = new Guid(feederNode.Attribute("Guid").Value),
                             Name = feederNode.Attribute("Name").Value,
@@ -174,8 +174,7 @@ namespace CyneVan.DataAccess
                         var handheldNodes = from el in feederNode.Descendants(XFtNameSpace + "Handheld")
                                             select el;
                         // Single throws unless each feeder has exactly one Handheld element. The
-                        // handheld name comes from the default one the Feeder constructor built,
-                        // so it reads "Handheld " plus the element text, not the stored name.
+                        // handheld keeps the name the Feeder constructor built from the stored name.
                         feeder.Handheld = new Handheld(feeder.Handheld.Name,
                                           int.Parse(handheldNodes.Single().Attribute("CANAddress").Value, NumberStyles.HexNumber),
                                           (KeyboardType)Enum.Parse(typeof(KeyboardType), handheldNodes.Single().Attribute("KeyboardType").Value));

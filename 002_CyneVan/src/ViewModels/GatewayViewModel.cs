@@ -107,13 +107,13 @@ namespace CyneVan.ViewModels
                    // IFeederScan.
                    DataModel.IFeederScan feederScan = unityContainer.Resolve<DataModel.IFeederScan>(
                                 new Microsoft.Practices.Unity.ParameterOverrides()
-                                { { "logAction", "dd" } }
+                                { { "logAction", "dd" }, { "gateway", Gateway } }
                                 );
 
 
                     foreach (CyneVan.DataModel.Feeder feeder in feederScan.AllHandhelds)
                     {
-
+                        AddFeeder(feeder);
                     }
 
                 }
@@ -423,8 +423,12 @@ namespace CyneVan.ViewModels
             uiVisualizerService.Unregister("GatewayPropertiesView");
         }
 
+        /// <summary>
+        /// Adds a feeder through the feeder dialog, as Add does.
+        /// </summary>
         public override void Insert(IUIVisualizerService uiVisualizerService)
         {
+            Add(uiVisualizerService);
         }
 
         public override void Add(IUIVisualizerService uiVisualizerService)
@@ -434,28 +438,38 @@ namespace CyneVan.ViewModels
 
             if (uiVisualizerService.ShowDialog("FeederParametersView", viewModel) == true)
             {
-                CyneVan.DataModel.Feeder feeder = new DataModel.Feeder(viewModel.DescriptionFeeder, viewModel.CANAddressTerminal, viewModel.SelectedKeyboardType);
-                FeederViewModel feederViewModel = new FeederViewModel(feeder, this);
-                // A new feeder inherits the gateway's current state, since the IsConnected setter
-                // only reaches feeders that already exist.
-                feederViewModel.IsConnected = IsConnected;
-                Children.Add(feederViewModel);
-                // Added to both trees before Save so the file matches the view; the tab message
-                // follows so the tab refers to a stored feeder.
-                Gateway.Children.Add(feeder);
-                DataAccess.XmlDatabase.Save();
-                Messenger.Default.Send(new NotificationMessage<Telerik.Windows.Controls.RadPane>(this, feederViewModel.FeederTab, "Title"), "Add");
-                feederViewModel.RefreshTerminal();
-                NotifyPropertyChanged("HasChildren");
+                AddFeeder(new DataModel.Feeder(viewModel.DescriptionFeeder, viewModel.CANAddressTerminal, viewModel.SelectedKeyboardType));
             }
 
 
             uiVisualizerService.Unregister("FeederParametersView");
         }
 
+        /// <summary>
+        /// Puts a feeder below this gateway, stores it and opens its tab.
+        /// </summary>
+        private void AddFeeder(CyneVan.DataModel.Feeder feeder)
+        {
+            FeederViewModel feederViewModel = new FeederViewModel(feeder, this);
+            // A new feeder inherits the gateway's current state, since the IsConnected setter
+            // only reaches feeders that already exist.
+            feederViewModel.IsConnected = IsConnected;
+            Children.Add(feederViewModel);
+            // Added to both trees before Save so the file matches the view; the tab message
+            // follows so the tab refers to a stored feeder.
+            Gateway.Children.Add(feeder);
+            DataAccess.XmlDatabase.Save();
+            Messenger.Default.Send(new NotificationMessage<Telerik.Windows.Controls.RadPane>(this, feederViewModel.FeederTab, "Title"), "Add");
+            feederViewModel.RefreshTerminal();
+            NotifyPropertyChanged("HasChildren");
+        }
+
         public override void Connect()
         {
-            ConnectToGateway();
+            if (ConnectGatewayCommand.CanExecute(null))
+            {
+                ConnectToGateway();
+            }
         }
 
         public override void Disconnect()

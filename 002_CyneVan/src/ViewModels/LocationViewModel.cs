@@ -250,11 +250,13 @@ namespace CyneVan.ViewModels
             if (uiVisualizerService.ShowDialog("AddGatewayWizard", viewModel) == true)
             {
                 CyneVan.DataModel.Gateway gateway = new DataModel.Gateway(viewModel.DescriptionGateway, viewModel.IPAddressGateway, viewModel.PortNumberGateway);
-                Children.Add(new GatewayViewModel(gateway, this));
+                GatewayViewModel gatewayViewModel = new GatewayViewModel(gateway, this);
+                Children.Add(gatewayViewModel);
                 // The view model is added before the data object; both must be in place before
                 // Save so the file matches the tree.
                 Location.Children.Add(gateway);
                 CyneVan.DataAccess.XmlDatabase.Save();
+                gatewayViewModel.ConnectGatewayCommand.Execute(null);
 
                 Messenger.Default.Send(new NotificationMessage<DeviceViewModel>(this, this, "Gateway added"), "RefreshCollection");
             }

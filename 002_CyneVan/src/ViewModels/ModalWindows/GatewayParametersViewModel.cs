@@ -135,9 +135,9 @@ namespace CyneVan.ViewModels.ModalWindows
 
             set 
             {
-                // Values outside 30000 to 30003 are ignored without any error, so the property
-                // keeps its previous value.
-                if (value == portNumberGateway || value < 30000 || value > 30003)
+                // Any TCP port is taken; values outside 1 to 65535 are ignored without any error,
+                // so the property keeps its previous value.
+                if (value == portNumberGateway || value < 1 || value > 65535)
                     return;
 
                 portNumberGateway = value;
@@ -254,7 +254,7 @@ namespace CyneVan.ViewModels.ModalWindows
                     return false;
 
             // Falls der Benutzer auch einen Feeder hinzufügen will -> Feederbeschreibung geprüfen.
-            if (feederParametersViewModel != null && string.IsNullOrEmpty(feederParametersViewModel.DescriptionFeeder))
+            if (AddFeeder && feederParametersViewModel != null && string.IsNullOrEmpty(feederParametersViewModel.DescriptionFeeder))
             {
                 return false;
             }
