@@ -44,12 +44,24 @@ namespace CyneVan.Views {
         }
 
         private void DeviceTreePreviewKeyDown(object sender, KeyEventArgs keyEventArgs) {
+            // Every key goes to the view model first, so Alt+Enter still reaches the properties.
+            this.viewModel.KeyPressedCommand.Execute(
+                new Cinch.EventToCommandArgs(sender, this.viewModel.KeyPressedCommand, null, keyEventArgs));
+
             // While Alt is held, keys arrive as Key.System. Handling them stops the tree from
             // reacting.
             if (keyEventArgs.Key == Key.System &&
                         Keyboard.Modifiers == ModifierKeys.Alt) {
                 keyEventArgs.Handled = true;
             }         
+        }
+
+        /// <summary>
+        /// A double click with the left button on a feeder opens its terminal tab.
+        /// </summary>
+        private void FeederMouseLeftButtonDown(object sender, MouseButtonEventArgs eventArgs) {
+            var feeder = (CyneVan.ViewModels.FeederViewModel)((FrameworkElement)sender).DataContext;
+            feeder.ActivateFeederViaDoubleClickCommand.Execute(eventArgs);
         }
     }
 }

@@ -23,5 +23,12 @@ namespace CyneVan.Views.GatewayWizard {
             // and runs their data-error checks. Hook only TextBoxes with a bound Text.
             txt.GetBindingExpression(TextBox.TextProperty).UpdateSource();
         }
+
+        /// <summary>
+        /// Goes on to the second step of the wizard.
+        /// </summary>
+        void ShowNextStep(object sender, System.Windows.RoutedEventArgs e) {
+            ((CyneVan.Views.ModalWindows.GatewayWizard.GatewayWizardWindow)System.Windows.Window.GetWindow(this)).ShowStep2();
+        }
     }
 }

@@ -25,10 +25,21 @@ namespace CyneVan.Views.ModalWindows.GatewayWizard {
             routeCatalog.MapRoute("gatewayWizard/{action}", new { controller = "GatewayWizard" });
 
             var navigatorFactory = new NavigatorFactory(routeCatalog);
-            var navigator = navigatorFactory.CreateNavigator(this.MainFrame);
+            navigator = navigatorFactory.CreateNavigator(this.MainFrame);
+            // The pages in the frame work on the wizard's view model.
+            MainFrame.Navigated += (sender, e) => ((FrameworkElement)e.Content).DataContext = DataContext;
 
             // kick it off
             navigator.Navigate<GatewayWizardController>(x => x.Step1());
+        }
+
+        private readonly INavigator navigator;
+
+        /// <summary>
+        /// Shows the second step of the wizard.
+        /// </summary>
+        public void ShowStep2() {
+            navigator.Navigate<GatewayWizardController>(x => x.Step2());
         }
     }
 }
