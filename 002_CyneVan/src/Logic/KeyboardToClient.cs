@@ -42,7 +42,7 @@ namespace CyneVan.Logic
                     {
                         case KeyboardType.FIFTEEN_KEYS: return SyteLix.NetTerminal.TerminalButtonName.Up;
                         case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.IO;
-                        case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.Call;
+                        case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.GREEN;
                         default: return SyteLix.NetTerminal.TerminalButtonName.RadioButton;
                     }
                 case Key.Down:
@@ -50,7 +50,7 @@ namespace CyneVan.Logic
                     {
                         case KeyboardType.FIFTEEN_KEYS: return SyteLix.NetTerminal.TerminalButtonName.Down;
                         case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.Call;
-                        case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.Up;
+                        case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.CLEAR;
                         default: return SyteLix.NetTerminal.TerminalButtonName.RadioButton;
                     }
                 case Key.Escape:
@@ -61,6 +61,15 @@ namespace CyneVan.Logic
                         case KeyboardType.FIFTEEN_KEYS:
                         case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.Escape;
                         case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.Func2;
+                        default: return SyteLix.NetTerminal.TerminalButtonName.RadioButton;
+                    }
+                case Key.Return:
+                    switch (keyboardType)
+                    {
+                        // Return is the key that opens the selected menu item.
+                        case KeyboardType.FIFTEEN_KEYS:
+                        case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.ENTER;
+                        case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.SELECT;
                         default: return SyteLix.NetTerminal.TerminalButtonName.RadioButton;
                     }
                 default:

@@ -74,9 +74,36 @@ namespace CyneVan.ViewModels
         #endregion
 
     #region Public Methods
+        /// <summary>
+        /// Sends a key or character typed on the PC as a press and release of the terminal button
+        /// that this keypad maps it to. The parameter carries the KeyEventArgs or the
+        /// TextCompositionEventArgs of the typed input.
+        /// </summary>
         public virtual void ExecuteKeyPressedCommand(object commandParameter)
         {
+            var buttonEventArgs = new TerminalButtonEventArgs { GuidTerminal = feederGuid };
+            EventArgs input = ((EventToCommandArgs)commandParameter).EventArgs;
+            bool mapped = input is KeyEventArgs keyEventArgs
+                ? ProcessKeystroke(keyEventArgs.Key, ref buttonEventArgs)
+                : ProcessTextInput(((TextCompositionEventArgs)input).Text, ref buttonEventArgs);
+            if (mapped)
+            {
+                this.ProcessMouseEvent(buttonEventArgs.ButtonName, TerminalButtonState.DOWN);
+                this.ProcessMouseEvent(buttonEventArgs.ButtonName, TerminalButtonState.UP);
+            }
+        }
 
+        /// <summary>
+        /// Sends a key that the screen asks for, such as Up, Down or Return when the mouse picks a
+        /// menu row, as this keypad maps it.
+        /// </summary>
+        public void ExecuteKeystroke(Key key, TerminalButtonState buttonState)
+        {
+            var buttonEventArgs = new TerminalButtonEventArgs { GuidTerminal = feederGuid };
+            if (ProcessKeystroke(key, ref buttonEventArgs))
+            {
+                this.ProcessMouseEvent(buttonEventArgs.ButtonName, buttonState);
+            }
         }
 
     #endregion

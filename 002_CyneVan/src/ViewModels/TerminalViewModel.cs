@@ -1,4 +1,6 @@
 using System.Drawing;
+using System;
+using System.Windows.Input;
 using Cinch;
 using CyneVan.DataModel;
 using CyneVan.Keyboards;
@@ -26,6 +28,7 @@ namespace CyneVan.ViewModels
             Screen = new ScreenOfDisplayViewModel(numberOfRows, numberOfColumns, client, display, feeder);
             Feeder = feeder;
             SetKeyboard(feeder.Handheld.KeyboardType);
+            Mediator.Instance.Register(this);
         }
 
         public Feeder Feeder { get; private set; }
@@ -62,6 +65,9 @@ namespace CyneVan.ViewModels
                 case KeyboardType.MULTILYSER:
                     Keyboard = new KeyboardMultilyserViewModel(client, Feeder.Guid);
                     break;
+                case KeyboardType.FIFTEEN_KEYS:
+                    Keyboard = new KeyboardFifteenKeysViewModel(client, Feeder.Guid);
+                    break;
                 default:
                     Keyboard = null;
                     break;
@@ -75,6 +81,18 @@ namespace CyneVan.ViewModels
         {
             display.TerminalAddress = canAddress;
             RefreshDisplay();
+        }
+
+        /// <summary>
+        /// Receives the keys that this terminal's screen asks for and sends them through the keypad.
+        /// </summary>
+        [MediatorMessageSink("SendKeyStroke")]
+        private void SendKeyStroke(Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel> keystroke)
+        {
+            if (keystroke.Item3 == Screen && Keyboard != null)
+            {
+                Keyboard.ExecuteKeystroke(keystroke.Item1, keystroke.Item2);
+            }
         }
 
         /// <summary>

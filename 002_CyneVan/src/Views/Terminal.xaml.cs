@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
@@ -15,6 +16,28 @@ namespace CyneVan.Views
             // first resolve.
             DataContext = terminalViewModel;
             InitializeComponent();
+        }
+        #endregion
+
+        #region Eventhandler
+        // Keys and characters typed while the tab has the focus go to the keypad.
+        private void TerminalKeyDown(object sender, KeyEventArgs e)
+        {
+            SendToKeypad(e);
+        }
+
+        private void TerminalTextInput(object sender, TextCompositionEventArgs e)
+        {
+            SendToKeypad(e);
+        }
+
+        private void SendToKeypad(System.EventArgs e)
+        {
+            ViewModels.KeyboardBaseViewModel keyboard = ((ViewModels.TerminalViewModel)DataContext).Keyboard;
+            if (keyboard != null)
+            {
+                keyboard.ExecuteKeyPressedCommand(new Cinch.EventToCommandArgs(this, null, null, e));
+            }
         }
         #endregion
     }
@@ -44,6 +67,16 @@ namespace CyneVan.Views
             Keyboard.Focus();
         }
 
+        private void KeyButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            KeypadButton.Press(this, sender, true);
+        }
+
+        private void KeyButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            KeypadButton.Press(this, sender, false);
+        }
+
         #endregion
     }
 
@@ -67,8 +100,41 @@ namespace CyneVan.Views
             Keyboard.Focus();
         }
 
+        private void KeyButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            KeypadButton.Press(this, sender, true);
+        }
+
+        private void KeyButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            KeypadButton.Press(this, sender, false);
+        }
+
         #endregion
     }
 
+    #endregion
+
+    #region KeypadButton ############################################################
+    /// <summary>
+    /// A keypad button sends its TerminalButtonName (its Tag) to the keypad view model when it is
+    /// pressed and when it is released.
+    /// </summary>
+    internal static class KeypadButton
+    {
+        public static void Press(FrameworkElement keypad, object button, bool pressed)
+        {
+            var viewModel = (ViewModels.KeyboardBaseViewModel)keypad.DataContext;
+            object name = ((FrameworkElement)button).Tag;
+            if (pressed)
+            {
+                viewModel.ButtonMouseDownCommand.Execute(name);
+            }
+            else
+            {
+                viewModel.ButtonMouseUpCommand.Execute(name);
+            }
+        }
+    }
     #endregion
 }

@@ -68,10 +68,10 @@ namespace CyneVan.ViewModels.Display
                                                       switch (selectedItem)
                                                       {
                                                           case VarioMenuItem.UNSELECTED:
-                                                              Mediator.Instance.NotifyColleagues("MoveToMenuItem", rowNumber);
+                                                              Mediator.Instance.NotifyColleagues("MoveToMenuItem", this);
                                                               break;
                                                           case VarioMenuItem.SELECTED_HAS_SUBMENUS:
-                                                              Mediator.Instance.NotifyColleagues("DoubleClickItem",rowNumber);
+                                                              Mediator.Instance.NotifyColleagues("DoubleClickItem", this);
                                                               break;
                                                       }
                                                   }
@@ -87,6 +87,14 @@ namespace CyneVan.ViewModels.Display
         }
 
         public SimpleCommand<Object, Object> MouseLeftButtonDownCommand { get; private set; }
+
+        /// <summary>
+        /// The index of this row on its screen.
+        /// </summary>
+        public int RowNumber
+        {
+            get { return rowNumber; }
+        }
         /// <summary>
         /// Written by SetText from an arbitrary thread and read by the click command on the UI
         /// thread.

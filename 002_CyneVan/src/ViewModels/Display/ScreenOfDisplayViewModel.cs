@@ -178,8 +178,9 @@ namespace CyneVan.ViewModels.Display
                 writeableRows = rows.Count;
             }
 
-            // Each row's first character marks its menu state; selectedRow ends up holding the
-            // last row examined, so a later plain row resets it to -1.
+            // Each row's first character marks its menu state; selectedRow holds the selected menu
+            // row of this screen, or -1 when none is selected.
+            this.selectedRow = -1;
             for (var row = 0; row < writeableRows; row++)
             {
                 // check if current row is a menu
@@ -203,17 +204,14 @@ namespace CyneVan.ViewModels.Display
                             if (args.Rows[row].Substring(1, 1)[0] == '2')
                             {
                                 rows[row].IsMenuItem = VarioMenuItem.NONE;
-                                this.selectedRow = -1;
                             }
                             else
                             {
                                 rows[row].IsMenuItem = VarioMenuItem.UNSELECTED;
-                                this.selectedRow = row;
                             }
                             break;
                         default:
                             rows[row].IsMenuItem = VarioMenuItem.NONE;
-                            this.selectedRow = -1;
                             break;
                     }
                 }
@@ -389,10 +387,20 @@ namespace CyneVan.ViewModels.Display
             {
                 image = new Bitmap(20, 20);
             }
-            // GetHbitmap creates a GDI handle per call, and nothing here releases it.
+            // GetHbitmap creates a GDI handle per call; it is released once the image is copied.
             IntPtr ptr = image.GetHbitmap();
-            return Imaging.CreateBitmapSourceFromHBitmap(ptr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(ptr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(ptr);
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// Handle event to set a special character (bitmap), please note, that currently special characters are not used in application.
@@ -461,8 +469,15 @@ namespace CyneVan.ViewModels.Display
         /// distance, e.g. selected 5 and target 2 gives three Up presses.
         /// </summary>
         [MediatorMessageSink("MoveToMenuItem")]
-        private void MoveToMenuItem(Int32 targetRow)
+        private void MoveToMenuItem(RowOfDisplayViewModel clickedRow)
         {
+            // Every screen hears the message; only the one that holds the row acts on it.
+            if (!rows.Contains(clickedRow))
+            {
+                return;
+            }
+            Int32 targetRow = clickedRow.RowNumber;
+
             // With no known selection, selectedRow is -1, so the difference is negative and Down
             // is sent targetRow + 1 times.
             Int32 numberOfKeystrokes = selectedRow - targetRow;
@@ -472,20 +487,13 @@ namespace CyneVan.ViewModels.Display
             {
                 if (numberOfKeystrokes > 0)
                 {
-                    Mediator.Instance.NotifyColleagues("SendKeyStroke",
-                                                       new EventToCommandArgs(this, null,
-                                                                              TerminalButtonState.Pressed,
-                                                                              new KeyEventArgs(null,
-                                                                                               new HwndSource(
-                                                                                                   new
-                                                                                                       HwndSourceParameters()),
-                                                                                               0, Key.Up)));
-                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState>(Key.Up, TerminalButtonState.Released));
+                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Up, TerminalButtonState.Pressed, this));
+                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Up, TerminalButtonState.Released, this));
                 }
                 else if (numberOfKeystrokes < 0)
                 {
-                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState>(Key.Down, TerminalButtonState.Pressed));
-                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState>(Key.Down, TerminalButtonState.Released));
+                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Down, TerminalButtonState.Pressed, this));
+                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Down, TerminalButtonState.Released, this));
                 }
             }
         }
@@ -495,10 +503,15 @@ namespace CyneVan.ViewModels.Display
         /// device acts on its current selection.
         /// </summary>
         [MediatorMessageSink("DoubleClickItem")]
-        private void DoubleClickItem(Int32 dummyRow)
+        private void DoubleClickItem(RowOfDisplayViewModel clickedRow)
         {
-            Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState>(Key.Return, TerminalButtonState.Pressed));
-            Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState>(Key.Return, TerminalButtonState.Released));
+            if (!rows.Contains(clickedRow))
+            {
+                return;
+            }
+
+            Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Return, TerminalButtonState.Pressed, this));
+            Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Return, TerminalButtonState.Released, this));
         }
     }
 }
