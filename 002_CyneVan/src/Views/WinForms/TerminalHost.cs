@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms.Integration;
-using CyneVan.DataAccess;
 using CyneVan.DataModel;
 using CyneVan.Keyboards;
 using CyneVan.ViewModels;
@@ -19,12 +18,14 @@ namespace CyneVan.Views.WinForms
         public TerminalHost(string ipAddressGateway = "192.168.1.1", int portNumberGateway = 30001, int canAddressTerminal = 1, KeyboardType keyboardtype = KeyboardType.FIFTEEN_KEYS)
         {
             Gateway gateway = new Gateway("Gateway 1", ipAddressGateway, portNumberGateway);
-            gatewayViewModel = new GatewayViewModel(gateway, new LocationViewModel(new Location("Location 1"), new FeedingPlantViewModel(XmlDatabase.Locations)));
+            gatewayViewModel = new GatewayViewModel(gateway, new LocationViewModel(new Location("Location 1"), new FeedingPlantViewModel(new System.Collections.ObjectModel.Collection<Location>())));
 
             feeder = new Feeder("Feeder 1", canAddressTerminal, keyboardtype);
 
             var terminal = new Terminal(new TerminalViewModel(gatewayViewModel.TerminalClient, feeder, 8, 21));
             Child = terminal;
+            // Only this host's own location, gateway and feeder exist; its gateway is connected here.
+            gatewayViewModel.Connect();
         }
 
         /// <summary>
