@@ -91,6 +91,9 @@ namespace CyneVan
         /// <param name="eventArgs">StartupEventArgs</param>
         protected override void OnStartup(StartupEventArgs eventArgs)
         {
+            // The language from the settings is applied first, so the splash is shown in it.
+            CyneVan.ViewModels.MainWindowViewModel.SelectLanguageUICommand.Execute(ConfigurationManager.AppSettings["StartupLanguage"].ToLowerInvariant());
+
             // The CultureManager is capable of adapting to changes to the current culture
             String appendString = CultureManager.UICulture.TwoLetterISOLanguageName == "de" || CultureManager.UICulture.TwoLetterISOLanguageName == "fr" ? "_" + CultureManager.UICulture.TwoLetterISOLanguageName : String.Empty;
 
@@ -197,9 +200,10 @@ namespace CyneVan
             }
             // File name is stamped to the minute at type initialisation, so each start gets its
             // own log; e.g. 9 March 2024 14:05 gives NetTerminalPlus20240309_1405.log. Two starts
-            // within the same minute share one file.
+            // within the same minute share one file. The time is read once, so its parts agree.
+            DateTime now = DateTime.Now;
             LogFileInfo = new FileInfo(String.Format("{0}{1}CrashReports{1}NetTerminalPlus{2:d4}{3:d2}{4:d2}_{5:d2}{6:d2}.log", appDataDefaultFolder, 
-                                                    Path.DirectorySeparatorChar, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute));
+                                                    Path.DirectorySeparatorChar, now.Year, now.Month, now.Day, now.Hour, now.Minute));
 
             LoggingConfiguration loggingConfig = new LoggingConfiguration();
            

@@ -26,7 +26,7 @@ namespace CyneVan
     #region Instance Variables
     /// <summary>
     /// Static so the static SetTranslationsAutomaticUpdater can reach it. It stays null until a
-    /// MainWindow constructor has run, so translations must not be set before that.
+    /// MainWindow constructor has run; until then setting the translations does nothing.
     /// </summary>
     private static wyDay.Controls.AutomaticUpdater AutoUpdaterNetTerminalPlus;
     #endregion Instance Variables
@@ -67,6 +67,10 @@ namespace CyneVan
           MenuItemLanguageFrenchClicked(null, null);
           break;
       }
+
+      // The toolbar shows the logo of the stored brand, and follows when the brand is changed.
+      ShowLogo(NetTerminalPlusApp.UnityContainer.Resolve<Helpers.QueryBranding.IBrandingProvider>().GetBranding());
+      Helpers.QueryBranding.RegistryBrandingProvider.BrandingChanged += (sender, args) => ShowLogo(args.Value);
 
       // Listen to the event that shows a new FeederWindow message.
       GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<GalaSoft.MvvmLight.Messaging.NotificationMessage<RadPane>>(
@@ -115,10 +119,9 @@ namespace CyneVan
       }
       catch (TypeInitializationException e)
       {
-        // A TypeInitializationException here comes from XmlDatabase's static setup; only an inner
-        // XmlException, meaning a malformed settings file, offers to delete the file. Any other
-        // inner cause skips the prompt.
-        if (e.InnerException is XmlException)
+        // A TypeInitializationException here comes from XmlDatabase's static setup, so the
+        // settings file cannot be read: it is malformed XML or holds a bad value, such as an
+        // invalid IP address. Either way the user is told why and offered to delete the file.
           if (MessageBox.Show(CyneVan.Resources.ViewModel.DeviceTreeViewModel.TEXT_MESSAGEBOX_XML_ERROR_READING_DEVICE_TREEFormat(NetTerminalPlusApp.SETTINGS_NET_TERMINAL_PLUS, e.InnerException.Message), CyneVan.Resources.ViewModel.DeviceTreeViewModel.HEADER_MESSAGEBOX_XML_ERROR_READING_DEVICE_TREE, MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes)
             try
             {
@@ -152,6 +155,12 @@ namespace CyneVan
     /// </summary>
     internal static void SetTranslationsAutomaticUpdater()
     {
+      // Before the main window exists there is no updater to translate.
+      if (AutoUpdaterNetTerminalPlus == null)
+      {
+        return;
+      }
+
       AutoUpdaterNetTerminalPlus.Translation.AlreadyUpToDate = SyteLix.Properties.Resources.AUTOMATIC_UPDATER_ALREADY_UP_TO_DATE;
       AutoUpdaterNetTerminalPlus.Translation.CancelCheckingMenu = SyteLix.Properties.Resources.AUTOMATIC_UPDATER_CANCEL_CHECKING_MENU;
       AutoUpdaterNetTerminalPlus.Translation.CancelUpdatingMenu = SyteLix.Properties.Resources.AUTOMATIC_UPDATER_CANCEL_UPDATING_MENU;
@@ -187,6 +196,7 @@ namespace CyneVan
     #region Event Handlers
     private void MenuItemLanguageAutomaticClicked(object sender, RoutedEventArgs eventArgs)
     {
+      MainWindowViewModel.SelectLanguageUICommand.Execute("auto");
       // The four language handlers keep exactly one language item checked.
       MenuItemLanguageAutomatic.IsChecked = true;
       MenuItemLanguageEnglish.IsChecked = false;
@@ -196,6 +206,7 @@ namespace CyneVan
 
     private void MenuItemLanguageEnglishClicked(object sender, RoutedEventArgs eventArgs)
     {
+      MainWindowViewModel.SelectLanguageUICommand.Execute("en");
       MenuItemLanguageAutomatic.IsChecked = false;
       MenuItemLanguageEnglish.IsChecked = true;
       MenuItemLanguageFrench.IsChecked = false;
@@ -204,6 +215,7 @@ namespace CyneVan
 
     private void MenuItemLanguageFrenchClicked(object sender, RoutedEventArgs eventArgs)
     {
+      MainWindowViewModel.SelectLanguageUICommand.Execute("fr");
       MenuItemLanguageAutomatic.IsChecked = false;
       MenuItemLanguageEnglish.IsChecked = false;
       MenuItemLanguageFrench.IsChecked = true;
@@ -212,6 +224,7 @@ namespace CyneVan
 
     private void MenuItemLanguageGermanClicked(object sender, RoutedEventArgs eventArgs)
     {
+      MainWindowViewModel.SelectLanguageUICommand.Execute("de");
       MenuItemLanguageAutomatic.IsChecked = false;
       MenuItemLanguageEnglish.IsChecked = false;
       MenuItemLanguageFrench.IsChecked = false;
@@ -250,7 +263,30 @@ namespace CyneVan
     /// </summary>
     private void MainWindowInitialized(object sender, System.EventArgs e)
     {
+      // On the first start, before the settings file exists, the reseller picks the design.
+      bool isFirstStart = !System.IO.File.Exists(NetTerminalPlusApp.SETTINGS_NET_TERMINAL_PLUS);
       RefreshVisibilityDeviceHint();
+      if (isFirstStart)
+      {
+        var uiVisualizerService = new Cinch.WPFUIVisualizerService();
+        uiVisualizerService.Register("QueryBrandingView", typeof(QueryBrandingView));
+        uiVisualizerService.ShowDialog("QueryBrandingView", new ViewModels.ModalWindows.QueryBrandingViewModel());
+        uiVisualizerService.Unregister("QueryBrandingView");
+      }
+    }
+
+    /// <summary>
+    /// Shows the logo of the chosen brand in the toolbar.
+    /// </summary>
+    private void ShowLogo(Enums.Branding branding)
+    {
+      switch (branding)
+      {
+        case Enums.Branding.Pririnor: BrandLogo.Content = new Views.Common.LogoPririnor(); break;
+        case Enums.Branding.Brinebex: BrandLogo.Content = new Views.Common.LogoBrinebex(); break;
+        case Enums.Branding.IxleRa: BrandLogo.Content = new Views.Common.LogoIxleRa(); break;
+        default: BrandLogo.Content = new Views.Common.LogoJaldelor(); break;
+      }
     }
 
     private void MenuItem_Click(object sender, RoutedEventArgs e)

@@ -65,6 +65,8 @@ namespace wyDay.Controls
                 {
                     menuItem.Header = Translation.CheckForUpdatesMenu;
                     menuItem.Click += CheckForUpdates;
+                    // The menu shows the current translation whenever it is shown.
+                    menuItem.IsVisibleChanged += (s, e) => menuItem.Header = Translation.CheckForUpdatesMenu;
                 }
             }
         }

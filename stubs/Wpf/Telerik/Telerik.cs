@@ -98,9 +98,28 @@ namespace Telerik.Windows.Controls
     {
     }
 
-    /// <summary>A pane: a tab whose Title is its header.</summary>
+    /// <summary>
+    /// A pane: a tab whose Title is its header. Its context menu offers Floating, Dockable, Tabbed
+    /// document, Auto hide and Hide; this docking has no floating windows, so the first three keep
+    /// the pane docked where it is.
+    /// </summary>
     public class RadPane : TabItem
     {
+        public RadPane()
+        {
+            var menu = new RadContextMenu();
+            foreach (string header in new[] { "Floating", "Dockable", "Tabbed document", "Auto hide", "Hide" })
+            {
+                menu.Items.Add(new RadMenuItem { Header = header });
+            }
+            ((RadMenuItem)menu.Items[0]).Click += (s, e) => IsPinned = true;
+            ((RadMenuItem)menu.Items[1]).Click += (s, e) => IsPinned = true;
+            ((RadMenuItem)menu.Items[2]).Click += (s, e) => IsPinned = true;
+            ((RadMenuItem)menu.Items[3]).Click += (s, e) => IsPinned = false;
+            ((RadMenuItem)menu.Items[4]).Click += (s, e) => IsHidden = true;
+            RadContextMenu.SetContextMenu(this, menu);
+        }
+
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
             "Title", typeof(object), typeof(RadPane), new PropertyMetadata(null, (d, e) => ((RadPane)d).Header = e.NewValue));
 

@@ -82,9 +82,9 @@ namespace CyneVan.ViewModels.ModalWindows
 			set
 			{
 				if (isDesignIxleRa == value) return;
-				// Whenever a flag changes value, its setter records that branding, so the most
-				// recently changed flag decides what is saved.
-				this.selectedBranding = Enums.Branding.IxleRa;
+				// A flag that is set records its branding, so the most recently checked box
+				// decides what is saved.
+				if (value) this.selectedBranding = Enums.Branding.IxleRa;
 				isDesignIxleRa = value;
 				NotifyPropertyChanged("IsDesignIxleRa");
 			}
@@ -96,7 +96,7 @@ namespace CyneVan.ViewModels.ModalWindows
 			set
 			{
 				if (isDesignBrinebex == value) return;
-				this.selectedBranding = Enums.Branding.Brinebex;
+				if (value) this.selectedBranding = Enums.Branding.Brinebex;
 				isDesignBrinebex = value;
 				NotifyPropertyChanged("IsDesignBrinebex");
 			}
@@ -108,7 +108,7 @@ namespace CyneVan.ViewModels.ModalWindows
 			set
 			{
 				if (isDesignPririnor == value) return;
-				this.selectedBranding = Enums.Branding.Pririnor;
+				if (value) this.selectedBranding = Enums.Branding.Pririnor;
 				isDesignPririnor = value;
 				NotifyPropertyChanged("IsDesignPririnor");
 			}
@@ -120,7 +120,7 @@ namespace CyneVan.ViewModels.ModalWindows
 			set
 			{
 				if (isDesignNeutral == value) return;
-				this.selectedBranding = Enums.Branding.Neutral;
+				if (value) this.selectedBranding = Enums.Branding.Neutral;
 				isDesignNeutral = value;
 				NotifyPropertyChanged("IsDesignNeutral");
 			}

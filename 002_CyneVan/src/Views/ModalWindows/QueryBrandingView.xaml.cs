@@ -9,8 +9,8 @@ namespace CyneVan.Views.ModalWindows {
         /// [ctor] Initialize the components of the view.
         /// </summary>
         public QueryBrandingView() {
-            // The checkbox and command bindings use the DataContext, which this constructor never
-            // sets.
+            // The checkbox and command bindings use the DataContext, a QueryBrandingViewModel that
+            // the IUIVisualizerService sets.
             InitializeComponent();
         }
     }
