@@ -164,21 +164,14 @@ namespace SyteLix.Tests
         [Fact]
         public void SectorTableIsLookedUpByMicrocontrollerID()
         {
-            string xml = dir.File("Memory.xml");
-            System.IO.File.WriteAllText(xml,
-                "<MemoryDescription><MicrocontrollerTable><Microcontroller><Name>LPC2148</Name><SectorTableID>1</SectorTableID>" +
-                "<SectorCount>2</SectorCount><IDCode>402FF25</IDCode><FreeRAMSize><StartAddress>40000200</StartAddress><Size>1000</Size></FreeRAMSize>" +
-                "</Microcontroller></MicrocontrollerTable><SectorTable><Table><ID>1</ID>" +
-                "<Sector><Number>0</Number><StartAddress>0</StartAddress><Size>1000</Size></Sector>" +
-                "<Sector><Number>1</Number><StartAddress>1000</StartAddress><Size>1000</Size></Sector>" +
-                "</Table></SectorTable></MemoryDescription>");
+            string xml = WriteSectorTable(dir.File("Memory.xml"));
             var file = new MemorySectionFile(new FileInfo(xml));
 
             MemorySectionItem item = file.GetMicrocontroller(0x402FF25);
-            Assert.Equal("LPC2148", item.Name);
+            Assert.Equal("LPC", item.Name);
             Assert.Equal(0x40000200u, item.FreeRAM.StartAddress);
             MemoryArea[] sectors = file.GetMemorySectorTable(0x402FF25);
-            Assert.Equal(2, sectors.Length);
+            Assert.Equal(3, sectors.Length);
             Assert.Equal(0x1000u, sectors[1].StartAddress);
             Assert.Equal(0x1FFFu, sectors[1].EndAddress);
 

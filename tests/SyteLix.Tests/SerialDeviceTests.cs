@@ -230,16 +230,7 @@ namespace SyteLix.Tests
 
         private MemorySectionFile SectorTable()
         {
-            string xml = dir.File("Memory.xml");
-            System.IO.File.WriteAllText(xml,
-                "<MemoryDescription><MicrocontrollerTable><Microcontroller><Name>LPC</Name><SectorTableID>1</SectorTableID><SectorCount>3</SectorCount>" +
-                "<IDCode>402FF25</IDCode><FreeRAMSize><StartAddress>40000200</StartAddress><Size>1000</Size></FreeRAMSize></Microcontroller></MicrocontrollerTable>" +
-                "<SectorTable><Table><ID>1</ID>" +
-                "<Sector><Number>0</Number><StartAddress>0</StartAddress><Size>1000</Size></Sector>" +
-                "<Sector><Number>1</Number><StartAddress>1000</StartAddress><Size>1000</Size></Sector>" +
-                "<Sector><Number>2</Number><StartAddress>2000</StartAddress><Size>1000</Size></Sector>" +
-                "</Table></SectorTable></MemoryDescription>");
-            return new MemorySectionFile(new FileInfo(xml));
+            return new MemorySectionFile(new FileInfo(WriteSectorTable(dir.File("Memory.xml"))));
         }
 
         [Fact]

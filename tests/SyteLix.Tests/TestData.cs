@@ -56,6 +56,20 @@ namespace SyteLix.Tests
             return data;
         }
 
+        /// <summary>Writes a sector table for one microcontroller (ID 402FF25) with three 4 KB sectors.</summary>
+        public static string WriteSectorTable(string path)
+        {
+            System.IO.File.WriteAllText(path,
+                "<MemoryDescription><MicrocontrollerTable><Microcontroller><Name>LPC</Name><SectorTableID>1</SectorTableID><SectorCount>3</SectorCount>" +
+                "<IDCode>402FF25</IDCode><FreeRAMSize><StartAddress>40000200</StartAddress><Size>1000</Size></FreeRAMSize></Microcontroller></MicrocontrollerTable>" +
+                "<SectorTable><Table><ID>1</ID>" +
+                "<Sector><Number>0</Number><StartAddress>0</StartAddress><Size>1000</Size></Sector>" +
+                "<Sector><Number>1</Number><StartAddress>1000</StartAddress><Size>1000</Size></Sector>" +
+                "<Sector><Number>2</Number><StartAddress>2000</StartAddress><Size>1000</Size></Sector>" +
+                "</Table></SectorTable></MemoryDescription>");
+            return path;
+        }
+
         public static MemoryDataArea[] ToList(this BinMemoryFile file)
         {
             var list = new List<MemoryDataArea>();

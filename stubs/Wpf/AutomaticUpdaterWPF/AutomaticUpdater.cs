@@ -50,6 +50,8 @@ namespace wyDay.Controls
         public AutomaticUpdater()
         {
             Translation = new Translation();
+            // A click on the control on the toolbar checks as the menu item does.
+            MouseLeftButtonUp += (s, e) => ForceCheckForUpdate();
         }
 
         public Translation Translation { get; set; }
