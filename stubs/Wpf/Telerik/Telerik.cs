@@ -180,7 +180,7 @@ namespace Telerik.Windows.Controls
     /// <summary>A context menu, attached to an element with SetContextMenu.</summary>
     public class RadContextMenu : ContextMenu
     {
-        public static readonly DependencyProperty ContextMenuProperty = DependencyProperty.RegisterAttached(
+        public static new readonly DependencyProperty ContextMenuProperty = DependencyProperty.RegisterAttached(
             "ContextMenu", typeof(RadContextMenu), typeof(RadContextMenu), new PropertyMetadata(null, (d, e) =>
             {
                 if (d is FrameworkElement element) element.ContextMenu = (ContextMenu)e.NewValue;
