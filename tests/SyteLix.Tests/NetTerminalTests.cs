@@ -101,6 +101,23 @@ namespace SyteLix.Tests
         }
 
         [Fact]
+        public void ConnectAfterCloseShowsTheScreenAgain()
+        {
+            thread.Close();
+            thread.Connect(client);
+            client.RefreshTerminal(display);
+            Assert.True(WaitFor(() => ScreenShows("No key")));
+
+            thread.Close();
+            thread.Close();
+            lock (texts) texts.Clear();
+            thread.Connect(client);
+            client.RefreshTerminal(display);
+            Assert.True(WaitFor(() => ScreenShows("No key")));
+            Assert.True(thread.IsConnected);
+        }
+
+        [Fact]
         public void LEDSpecialLetterAndResolutionAreRaised()
         {
             bool? led = null;

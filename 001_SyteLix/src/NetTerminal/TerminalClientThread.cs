@@ -36,6 +36,14 @@ namespace SyteLix.NetTerminal
         /// <param name="client">Client von dem die Verbingung aufgebaut werden soll.</param>
         public void Connect(TerminalClient client)
         {
+            // A loop that was asked to close ends first, because its end closes the client. The
+            // flag is reset here, so a Close with no loop running does not stop the new loop.
+            if (closeThread && workerThread != null)
+            {
+                workerThread.Join();
+            }
+
+            closeThread = false;
             // If client.Connect throws, no thread is started.
             client.Connect();
             this.StartThread(client);
@@ -74,9 +82,7 @@ namespace SyteLix.NetTerminal
                 }
                 finally
                 {
-                    // The flag is reset so that a later Connect starts a running loop. The client
-                    // is closed here also when ProcessMessage returns false or throws.
-                    closeThread = false;
+                    // The client is closed here also when ProcessMessage returns false or throws.
                     client.Close();
                 }
             });

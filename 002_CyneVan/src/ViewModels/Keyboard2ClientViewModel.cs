@@ -88,6 +88,9 @@ namespace CyneVan.ViewModels
                 : ProcessTextInput(((TextCompositionEventArgs)input).Text, ref buttonEventArgs);
             if (mapped)
             {
+                // A mapped key goes no further: the numpad's Multiply is not sent again as the
+                // text "*", and arrow keys do not switch the feeder tabs.
+                ((RoutedEventArgs)input).Handled = true;
                 this.ProcessMouseEvent(buttonEventArgs.ButtonName, TerminalButtonState.DOWN);
                 this.ProcessMouseEvent(buttonEventArgs.ButtonName, TerminalButtonState.UP);
             }

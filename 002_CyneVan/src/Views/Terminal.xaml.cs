@@ -20,7 +20,7 @@ namespace CyneVan.Views
         #endregion
 
         #region Eventhandler
-        // Keys and characters typed while the tab has the focus go to the keypad.
+        // Keys and characters typed on the screen or the keypad go to the keypad.
         private void TerminalKeyDown(object sender, KeyEventArgs e)
         {
             SendToKeypad(e);

@@ -135,9 +135,9 @@ namespace CyneVan.ViewModels.ModalWindows
 
             set 
             {
-                // Any TCP port is taken; values outside 1 to 65535 are ignored without any error,
-                // so the property keeps its previous value.
-                if (value == portNumberGateway || value < 1 || value > 65535)
+                // Values outside 30000 to 30003 are ignored without any error, so the property
+                // keeps its previous value.
+                if (value == portNumberGateway || value < 30000 || value > 30003)
                     return;
 
                 portNumberGateway = value;
