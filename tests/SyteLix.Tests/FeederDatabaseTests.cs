@@ -161,6 +161,12 @@ namespace SyteLix.Tests
                 Assert.Equal(4 * 131, new FileInfo(backup).Length);
 
                 node.Database.Records.Remove(Tuple.Create('T', 5));
+                client.ProcessCommand(new ConnectionStartCommand());
+                var missing = new ReceiveDataCommand { Type = DataSetType.TRAENKE_DATEN, Number = 5 };
+                client.ProcessCommand(missing);
+                Assert.Equal(FeederClientStatus.SUCCESS, client.Status);
+                Assert.Equal(FeederDatabaseCommandStatus.ERROR_MESSAGE, missing.Status);
+                Assert.Equal(FeederDatabaseStore.NoRecord, missing.ErrorCode);
                 var animals = new AnimalData();
                 animals.SetAnimalNumberList(blocks.GetAnimalNumberList());
                 animals.SetAnimalStatusList(blocks.GetAnimalStatusList());

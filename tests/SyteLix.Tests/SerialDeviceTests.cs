@@ -49,10 +49,10 @@ namespace SyteLix.Tests
             Assert.Equal(BTwoCommandStatus.SUCCESS, Run(new SetMailboxCommand { Receiver = 3, Message = 0x0A05 }).Status);
             Assert.Equal(0x0A05, device.MailboxMessage);
 
-            var set = Run(new MilchMobilSetParametersCommand { Parameter = MilchMobilParametersCommandBase.MilchMobilParameter.CalibrationValue, Quantity = 0x0B0B12 });
+            var set = Run(new MilchMobilSetParametersCommand { Parameter = MilchMobilParametersCommandBase.MilchMobilParameter.CalibrationValue, Quantity = 0x0B120B0B });
             Assert.Equal(BTwoCommandStatus.POSITIVE_ACKNOWLEDGE, set.Status);
             var get = Run(new MilchMobilGetParametersCommand { Parameter = MilchMobilParametersCommandBase.MilchMobilParameter.CalibrationValue });
-            Assert.Equal(0x0B0B12, get.Quantity);
+            Assert.Equal(0x0B120B0B, get.Quantity);
 
             Assert.Equal(BTwoCommandStatus.POSITIVE_ACKNOWLEDGE, Run(new FeederDatabaseCommand { DatabaseTask = FeederDatabaseCommand.Task.StartBackup }).Status);
             Assert.Equal(25, Run(new FeederDatabaseCommand { DatabaseTask = FeederDatabaseCommand.Task.ReceiveProgress }).Progress);

@@ -134,7 +134,8 @@ namespace SyteLix.Communication.BTwo
 		public static string Remove0BDuplications (string commandFrame)
 		{
 			StringBuilder result = new StringBuilder ();
-			for (int i=0; i<=commandFrame.Length-4; i=i+2)
+			int i;
+			for (i=0; i<=commandFrame.Length-4; i=i+2)
 			{
 				if (commandFrame.Substring(i, 4) == "0B0B")
 				{
@@ -146,8 +147,10 @@ namespace SyteLix.Communication.BTwo
 					result.Append (commandFrame.Substring (i, 2));
 				}
 			}
-			// The loop stops before the final byte, which is appended here unchanged.
-			result.Append (commandFrame.Substring (commandFrame.Length-2, 2));
+			// The loop stops before the final byte, which is appended here unchanged, unless an
+			// escaped 0B0B pair at the end has already taken it.
+			if (i == commandFrame.Length-2)
+				result.Append (commandFrame.Substring (commandFrame.Length-2, 2));
 			return result.ToString ();
 		}
 

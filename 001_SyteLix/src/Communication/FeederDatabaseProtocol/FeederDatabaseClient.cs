@@ -174,7 +174,9 @@ namespace SyteLix.Communication.FeederDatabaseProtocol
 					readBytes = transfer.ReadData (this.receiveBuffer, receiveBufferIndex, readBytesLeft);
 					receiveBufferIndex += readBytes;
 					readBytesLeft -= readBytes;
-					if (readBytesLeft <= 0)
+					// An error reply starts with 'F' and has the 5 bytes of a short answer, as in
+					// the serial read.
+					if (readBytesLeft <= 0 || (receiveBufferIndex >= 5 && this.receiveBuffer [0] == (byte)'F'))
 					{
 						break;
 					}
