@@ -20,7 +20,16 @@ namespace CyneVan.Views
         #endregion
 
         #region Eventhandler
-        // Keys and characters typed on the screen or the keypad go to the keypad.
+        // A click on the screen moves the focus into the content; a keypad button then takes it.
+        private void FocusContentOnMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (!((UIElement)sender).IsKeyboardFocusWithin)
+            {
+                ((UIElement)sender).Focus();
+            }
+        }
+
+        // Keys and characters typed on the tab, the screen or the keypad go to the keypad.
         private void TerminalKeyDown(object sender, KeyEventArgs e)
         {
             SendToKeypad(e);
