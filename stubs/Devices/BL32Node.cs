@@ -56,6 +56,7 @@ namespace Devices
         public uint? GoAddress { get; private set; }
         public int LargestDownload { get; private set; }
         public int Resets { get; private set; }
+        public int MailboxMessage { get; private set; }
 
         /// <summary>Acknowledges to leave out, as if they were lost on the bus.</summary>
         public int DropAcknowledges { get; set; }
@@ -65,6 +66,12 @@ namespace Devices
 
         /// <summary>Downloads to store with one byte spoiled, as after a fault on the way.</summary>
         public int SpoilDownloads { get; set; }
+
+        /// <summary>Download and upload requests to refuse with an address range error.</summary>
+        public int RefuseTransfers { get; set; }
+
+        /// <summary>When set, every erase is refused as if the sectors were protected.</summary>
+        public bool RefuseErase { get; set; }
 
         public byte this[uint address]
         {
@@ -221,6 +228,11 @@ namespace Devices
                 case 0x01:
                     if (d[2] == 0x01 && !SupportsCompression) return error(0x0F);
                     if (d[3] != 0x44) return error(0x0A);
+                    if (RefuseTransfers > 0)
+                    {
+                        RefuseTransfers--;
+                        return error(0x01);
+                    }
                     download = command == 0x00;
                     transferAddress = Word(d, 4);
                     transferLength = (int)Word(d, 8);
@@ -279,7 +291,7 @@ namespace Devices
                     return ok(Bytes(crc.ComputeChecksum(range, 0, range.Length)));
                 case 0x05:
                     uint eraseAt = Word(d, 3), eraseLength = Word(d, 7);
-                    if (Sectors(eraseAt, eraseLength).Any(s => Protected.Contains(s.AreaNumber))) return error(0x0C);
+                    if (RefuseErase || Sectors(eraseAt, eraseLength).Any(s => Protected.Contains(s.AreaNumber))) return error(0x0C);
                     foreach (MemoryArea s in Sectors(eraseAt, eraseLength))
                         for (uint a = s.StartAddress; a < s.StartAddress + s.Size; a++) Memory.Remove(a);
                     return ok(new byte[0]);
@@ -322,6 +334,7 @@ namespace Devices
                     // One external flash chip: vendor code BF, device code 258D, 8-bit organisation.
                     return ok(new byte[] { 0x12, 0xBF, 0x25, 0x8D, 0x01, 0x08 });
                 case 0x0E:
+                    MailboxMessage = d[4] << 8 | d[5];
                     return ok(new byte[0]);
                 default:
                     return error(0x08);

@@ -55,6 +55,16 @@ namespace SyteLix.Tests
             Assert.True(command.ReceiveIdentifier(1));
             Assert.Equal("IFS V02.04.007", command.SoftwareIdentifier);
 
+            // A read of 6 bytes at offset 4 leaves the rest of a larger buffer alone.
+            var request = new CANMessage { Address = 5, Priority = CANPriority.High, Direction = CANDirection.MasterToSlave, Length = 2 };
+            request.Data[0] = 0x32;
+            request.Data[1] = 1;
+            card.WriteCANMessage(request);
+            byte[] buffer = Enumerable.Repeat((byte)0xEE, 32).ToArray();
+            Assert.Equal(6, new CCDProtocol(card) { CommandNumber = 0x32, TargetAddress = 5, Timeout = 2000 }.ReadData(buffer, 4, 6));
+            Assert.Equal(new byte[] { 1, 0, (byte)'I', (byte)'F', (byte)'S', (byte)' ' }, buffer.Skip(4).Take(6));
+            Assert.All(buffer.Skip(10), b => Assert.Equal(0xEE, b));
+
             var progress = new List<int>();
             command.Progress = progress.Add;
             Assert.True(command.FeederStartBackup());
@@ -136,11 +146,16 @@ namespace SyteLix.Tests
             Assert.Equal(MCNetClientStatus.OK, client.Connect());
             Assert.Equal("BL32", Run(new RequestHardwareTypeCommand()).HardwareType);
             Assert.Equal(new Version(1, 5, 2), Run(new ProgramVersionCommand { ProgramNumber = 1 }).Version);
+            var noVersion = new ProgramVersionCommand();
+            noVersion.Parse(new byte[] { 0x01, 0x00, 0x01, 0x03, 0x40, (byte)'B', (byte)'L', (byte)'3', (byte)'2' }, 9);
+            Assert.Equal(MCNetCommandStatus.INVALID_LENGTH_BYTE, noVersion.Status);
             var cpu = Run(new CPUTypeCommand());
             Assert.Equal("LPC2378", cpu.CPUName);
             Assert.Equal(0x1700FF35u, cpu.CPUID);
             Assert.Equal(12000, cpu.XTALFrequency);
             Assert.Equal(MCNetCommandStatus.OK, Run(new MemoryTypeExternCommand()).Status);
+            Assert.Equal(MCNetCommandStatus.OK, Run(new SetMailboxCommand { Receiver = 2, Message = 0x1A5C }).Status);
+            Assert.Equal(0x1A5C, node.MailboxMessage);
 
             var utility = new BLUtility(client);
             Assert.True(utility.GetFlashMemory());
@@ -188,10 +203,16 @@ namespace SyteLix.Tests
         public void ErrorRepliesLostAcknowledgesAndSilenceAreHandled()
         {
             Assert.Equal(MCNetClientStatus.OK, client.Connect());
+            BinMemoryFile image = Image();
             Assert.Equal(MCNetCommandStatus.COMPRESS_NOT_SUPPORT, Run(new RequestDownloadCommand { Address = 0x40000000, Length = 600, Compress = true }).Status);
             node.Memory[0x8002] = 0x00;
             Assert.Equal(MCNetCommandStatus.FLASH_MEMORY_NOT_ERASED, Run(new ProgramCommand { TargetAddress = 0x8000, SourceAddress = 0x40000000, Length = 4 }).Status);
             Assert.Equal(MCNetCommandStatus.INVALID_PROGRAM_NUMBER, Run(new ProgramVersionCommand { ProgramNumber = 9 }).Status);
+
+            // A node that keeps refusing to erase ends a flash with Failed.
+            node.RefuseErase = true;
+            Assert.Equal(FlashResult.Failed, new BLTransferFile(client) { File = image, FreeRAMBlockAddress = 0x40000000, FreeRAMBlockSize = 0x1200 }.Flash());
+            node.RefuseErase = false;
 
             // The acknowledge of message 31 of this 512-byte request is lost; the client sends it again.
             Run(new RequestDownloadCommand { Address = 0x40000000, Length = 505 });
@@ -247,6 +268,8 @@ namespace SyteLix.Tests
             var readBack = new BLTransferFile(client) { File = new BinMemoryFile(), FreeRAMBlockAddress = 0x40000000, FreeRAMBlockSize = 0x2000 };
             Assert.True(readBack.ReadMemory(0x0100, 5000));
             Assert.Equal(Pattern(5000, 7), Bytes(readBack.File.ToList()[0]));
+            node.RefuseTransfers = 3;
+            Assert.False(readBack.ReadMemory(0x0100, 5000));
             Assert.True(readBack.ReadWriteBinData());
         }
 
@@ -259,6 +282,10 @@ namespace SyteLix.Tests
             var transfer = new BLTransferFile(client) { File = image, FreeRAMBlockAddress = 0x40000000, FreeRAMBlockSize = 0x4000 };
             Assert.True(transfer.WriteFileToRAM());
             Assert.Equal(Pattern(700, 1).Concat(Pattern(300, 2)), Enumerable.Range(0, 1000).Select(i => node[0x40000000u + (uint)i]));
+
+            // A refused first section is not hidden by a later one that is written.
+            node.RefuseTransfers = 1;
+            Assert.False(transfer.WriteFileToRAM());
         }
     }
 }

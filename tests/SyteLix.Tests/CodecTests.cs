@@ -26,6 +26,8 @@ namespace SyteLix.Tests
                 Assert.Equal(0x2189u, Crc(16, 0x1021, 0, true, 0, method).ComputeChecksum(Check, 0, Check.Length));
                 Assert.Equal(0x340BC6D9u, Crc(32, 0x04C11DB7, 0xFFFFFFFF, true, 0, method).ComputeChecksum(Check, 0, Check.Length));
                 Assert.Equal(0x31C3u, Crc(16, 0x1021, 0, false, 0, method).ComputeChecksum(Check, 0, Check.Length));
+                // The defaults: order 32, polynomial 04C11DB7, non-direct start value and final XOR FFFFFFFF, not reflected.
+                Assert.Equal(0xC8C3A78Fu, new CRCChecksum { CRCMethod = method }.ComputeChecksum(Check, 0, Check.Length));
 
                 CRCChecksum stream = Crc(32, 0x04C11DB7, 0xFFFFFFFF, true, 0, method);
                 stream.StartChecksum();
@@ -88,7 +90,8 @@ namespace SyteLix.Tests
             Assert.Equal(data, unpacked);
             Assert.Equal(LZOCompress.LZOReturnCode.OK, lzo.Decompress(packed, 0, unpacked, 0, packedLength));
 
-            Assert.Equal(LZOCompress.LZOReturnCode.OUTPUT_OVERRUN, lzo.DecompressSafe(packed, 0, new byte[100], 0, packedLength));
+            // From index 4 on, an array of the data's length has 4 bytes too few.
+            Assert.Equal(LZOCompress.LZOReturnCode.OUTPUT_OVERRUN, lzo.DecompressSafe(packed, 0, new byte[data.Length], 4, packedLength));
         }
 
         [Fact]

@@ -144,6 +144,19 @@ namespace SyteLix.Tests
             Assert.Equal(BigEndian(4, 2).Concat(BigEndian(1200, 4)), berta.Take(6));
             Assert.Equal("Berta   ", Encoding.ASCII.GetString(berta, 10, 8));
             Assert.Equal("Emma    ", Encoding.ASCII.GetString(feeder.Database['T', 9], 10, 8));
+
+            // A block that the file lacks is reported, not sent.
+            string empty = dir.File("empty.bin");
+            System.IO.File.WriteAllBytes(empty, new byte[0]);
+            Assert.Throws<ArgumentException>(() => blocks.SendToFeederDatabase(client, empty));
+
+            // A write frame is built from the given part of a longer buffer.
+            var send = new SendDataCommand();
+            byte[] source = Enumerable.Range(0, 140).Select(i => (byte)i).ToArray();
+            send.SetData(source, 3, 128);
+            byte[] frame = new byte[130];
+            Assert.Equal(130, send.Create(frame));
+            Assert.Equal(source.Skip(3).Take(128), frame.Take(128));
         }
 
         [Fact]

@@ -174,6 +174,8 @@ namespace SyteLix.Tests
             Assert.Equal(3, sectors.Length);
             Assert.Equal(0x1000u, sectors[1].StartAddress);
             Assert.Equal(0x1FFFu, sectors[1].EndAddress);
+            Assert.Equal("LPC2", file.GetMicrocontroller(0x8F00FF35).Name);
+            Assert.Equal(3, file.GetMemorySectorTable(0x8F00FF35).Length);
 
             Assert.Null(file.GetMicrocontroller(0x1234));
             Assert.Null(file.GetMemorySectorTable(0x1234));

@@ -75,6 +75,7 @@ namespace SyteLix.Tests
             Assert.Equal(4, last.RowCount);
             Assert.Equal(string.Join("", last.Rows.Select(r => r + Environment.NewLine)), last.Text);
             Assert.Equal(Resources(), texts[0].Text);
+            Assert.True(new TerminalDisplay().IsTextEmpty);
         }
 
         private static string Resources()

@@ -46,8 +46,8 @@ namespace SyteLix.Tests
             Assert.Equal(BTwoCommandStatus.SUCCESS, Run(new BaudrateCommand { Baudrate = 115200 }).Status);
             Assert.Equal(4, device.BaudrateIndex);
             Assert.Equal(128, Run(new ReceiveBufferSizeCommand()).BufferSize);
-            Assert.Equal(BTwoCommandStatus.SUCCESS, Run(new SetMailboxCommand { Receiver = 3, Message = 0x0A05 }).Status);
-            Assert.Equal(0x0A05, device.MailboxMessage);
+            Assert.Equal(BTwoCommandStatus.SUCCESS, Run(new SetMailboxCommand { Receiver = 3, Message = 0x0A5C }).Status);
+            Assert.Equal(0x0A5C, device.MailboxMessage);
 
             var set = Run(new MilchMobilSetParametersCommand { Parameter = MilchMobilParametersCommandBase.MilchMobilParameter.CalibrationValue, Quantity = 0x0B120B0B });
             Assert.Equal(BTwoCommandStatus.POSITIVE_ACKNOWLEDGE, set.Status);
@@ -226,6 +226,10 @@ namespace SyteLix.Tests
             var compare = new CompareCommand { SourceAddress = 0x2000, TargetAddress = 0x0000, Count = 64 };
             Assert.Equal(ISPReturnCode.COMPARE_ERROR, Code(compare));
             Assert.Equal(0x10, compare.OffsetOfMismatch);
+
+            // With echo on, the echoed command line is no return code.
+            Assert.Equal(ISPReturnCode.CMD_SUCCESS, Code(new EchoCommand { Echo = true }));
+            Assert.Equal(ISPReturnCode.UNKNOWN_ERROR, Code(new ReadMemoryCommand { Address = 0x1000, Length = 4 }));
         }
 
         private MemorySectionFile SectorTable()

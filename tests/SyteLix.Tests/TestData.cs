@@ -56,12 +56,13 @@ namespace SyteLix.Tests
             return data;
         }
 
-        /// <summary>Writes a sector table for one microcontroller (ID 402FF25) with three 4 KB sectors.</summary>
+        /// <summary>Writes a sector table for two microcontrollers (IDs 402FF25 and 8F00FF35) with the same three 4 KB sectors.</summary>
         public static string WriteSectorTable(string path)
         {
             System.IO.File.WriteAllText(path,
                 "<MemoryDescription><MicrocontrollerTable><Microcontroller><Name>LPC</Name><SectorTableID>1</SectorTableID><SectorCount>3</SectorCount>" +
-                "<IDCode>402FF25</IDCode><FreeRAMSize><StartAddress>40000200</StartAddress><Size>1000</Size></FreeRAMSize></Microcontroller></MicrocontrollerTable>" +
+                "<IDCode>402FF25</IDCode><FreeRAMSize><StartAddress>40000200</StartAddress><Size>1000</Size></FreeRAMSize></Microcontroller>" +
+                "<Microcontroller><Name>LPC2</Name><SectorTableID>1</SectorTableID><SectorCount>3</SectorCount><IDCode>8F00FF35</IDCode></Microcontroller></MicrocontrollerTable>" +
                 "<SectorTable><Table><ID>1</ID>" +
                 "<Sector><Number>0</Number><StartAddress>0</StartAddress><Size>1000</Size></Sector>" +
                 "<Sector><Number>1</Number><StartAddress>1000</StartAddress><Size>1000</Size></Sector>" +

@@ -77,8 +77,8 @@ namespace SyteLix.Core
                         return false;
                     }
                     // Surrounding quotes are stripped only when both the first and last characters
-                    // are quotes.
-                    if ((value[0] == '\"') && (value[value.Length - 1] == '\"'))
+                    // are quotes; a lone quote is kept as the value.
+                    if ((value.Length > 1) && (value[0] == '\"') && (value[value.Length - 1] == '\"'))
                     {
                         value = value.Substring(1, value.Length - 2);
                     }

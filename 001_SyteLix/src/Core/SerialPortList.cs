@@ -97,9 +97,10 @@ namespace SyteLix.Core
                         // port "COM1".
                         if(description.Contains(port.PortName))
                         {
-                            // When the name has no "(" this is -1 and Substring throws.
+                            // A name without "(" is taken whole.
                             index = description.LastIndexOf("(");
-                            description = description.Substring(0 , index);                                                 
+                            if (index >= 0)
+                                description = description.Substring(0 , index);                                                 
                             port.FriendlyName = description.Trim();
                         }
                     }

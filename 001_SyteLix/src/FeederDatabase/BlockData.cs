@@ -156,6 +156,7 @@ namespace SyteLix.FeederDatabase
             for (int i = 0; i < dataSetIDList.Length; i++)
             {
                 GetData(client, dataSetIDList[i], DataSetType.BLOCK_DATEN, blockData);
+                oldDataList[i].Clear();
                 oldDataList[i].AddBlock(dataSetIDList[i], blockData, 0);
                 writer.Write('B');
                 writer.Write((byte)((dataSetIDList[i] & 0xFF00) >> 8));
@@ -178,7 +179,11 @@ namespace SyteLix.FeederDatabase
             int[] sendIDList = newDefFile.GetSendBlockDatenList();
             foreach (int blockID in sendIDList)
             {
-                dataFile.GetData(blockID, DataSetType.BLOCK_DATEN, data);
+                if (!dataFile.GetData(blockID, DataSetType.BLOCK_DATEN, data))
+                {
+                    throw new ArgumentException(String.Format("Fehler beim Einlesen der Blockdaten, " +
+                        "bei Index: {0}", blockID));
+                }
                 SetData(client, blockID, DataSetType.BLOCK_DATEN, data);
             }
             EndCommunication(client);

@@ -312,9 +312,10 @@ namespace SyteLix.FeederDatabase
             // bereite alle Geräteverwaltungsdaten auf und schreibe sie zu Geradeverwaltung
             foreach (int id in deviceIDList)
             {
-                // The GetData result is not checked; an ID not in the file sends whatever the
-                // buffer held before.
-                dataFile.GetData(id, DataSetType.GERAETE_DATEN, block);
+                if (!dataFile.GetData(id, DataSetType.GERAETE_DATEN, block))
+                {
+                    throw new ArgumentException(string.Format("Fehler beim Einlesen der Gerätedaten, bei Index: {0}", id));
+                }
                 SetData(client,id,DataSetType.GERAETE_DATEN, block);
             }
             

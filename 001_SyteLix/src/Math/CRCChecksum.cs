@@ -82,9 +82,8 @@ namespace SyteLix.Math
         /// </summary>
         public CRCChecksum()
         {
-            // The constructor sets the parameters but builds neither crctab nor the derived start
-            // values. Until some property setter has run, the table is all zero and crcinit_direct
-            // and crcinit_nondirect are 0.
+            // The constructor sets the parameters, then builds crctab and the derived start values
+            // from them, as every property setter does.
             this.order = 32;
             this.polynom = 0x04C11DB7;
             this.crcinit = 0xFFFFFFFF;
@@ -99,6 +98,8 @@ namespace SyteLix.Math
             this.crcmask = (((1U << (this.order - 1)) - 1U) << 1) | 1U;
             // Top bit of an order-bit register, e.g. 0x8000 for order 16.
             this.crchighbit = (1U << (this.order - 1));
+            generate_crc_table();
+            ComputeInitValue();
         }
 
 

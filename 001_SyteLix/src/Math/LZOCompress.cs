@@ -174,9 +174,8 @@ namespace SyteLix.Math
                 {
                     fixed (UInt32* pwrkmem = workMemory)
                     {
-                        // The whole destination array length is given as the limit, even when
-                        // destinationIndex is greater than zero.
-                        destLen = (UInt32)destinationArray.Length;
+                        // The limit is the room left in the destination array from destinationIndex on.
+                        destLen = (UInt32)(destinationArray.Length - destinationIndex);
                         returnCode = LZOCompress.lzo1x_decompress_safe(psrc, (UInt32)length, pdst, ref destLen, pwrkmem);
                     }
                 }

@@ -116,7 +116,15 @@ namespace SyteLix.NetTerminal
         /// <param name="display">The display.</param>
         public void RemoveDisplay(TerminalDisplay display)
         {
-            this.display.Remove(display);
+            this.displayLock.EnterWriteLock();
+            try
+            {
+                this.display.Remove(display);
+            }
+            finally
+            {
+                this.displayLock.ExitWriteLock();
+            }
         }
 
         /// <summary>
@@ -124,7 +132,15 @@ namespace SyteLix.NetTerminal
         /// </summary>
         public void ClearDisplays()
         {
-            this.display.Clear();
+            this.displayLock.EnterWriteLock();
+            try
+            {
+                this.display.Clear();
+            }
+            finally
+            {
+                this.displayLock.ExitWriteLock();
+            }
         }
 
         /// <summary>
@@ -288,19 +304,27 @@ namespace SyteLix.NetTerminal
 
             if (this.state == 0)
             {
-                foreach (TerminalDisplay disp in this.display)
+                this.displayLock.EnterReadLock();
+                try
                 {
-                    if (disp.IsTimeout)
+                    foreach (TerminalDisplay disp in this.display)
                     {
-                        // The timed-out display is told before the gateway is probed. The text
-                        // depends on isGatewayAlive as it stands now.
-                        this.ViewMessageText(disp);
+                        if (disp.IsTimeout)
+                        {
+                            // The timed-out display is told before the gateway is probed. The text
+                            // depends on isGatewayAlive as it stands now.
+                            this.ViewMessageText(disp);
 
-                        this.startGatewayTimer = 500;
-                        this.gatewayVersionReceived = false;
-                        this.gateway.WriteGatewayVersionMessage();
-                        this.state = 1;
+                            this.startGatewayTimer = 500;
+                            this.gatewayVersionReceived = false;
+                            this.gateway.WriteGatewayVersionMessage();
+                            this.state = 1;
+                        }
                     }
+                }
+                finally
+                {
+                    this.displayLock.ExitReadLock();
                 }
             }
             else if (this.state == 1)
@@ -324,12 +348,20 @@ namespace SyteLix.NetTerminal
                         // ViewMessageText to the gateway-not-connected text.
                         this.isGatewayAlive = false;
 
-                        foreach (TerminalDisplay disp in this.display)
+                        this.displayLock.EnterReadLock();
+                        try
                         {
-                            if (disp.IsTimeout)
+                            foreach (TerminalDisplay disp in this.display)
                             {
-                                this.ViewMessageText(disp);
+                                if (disp.IsTimeout)
+                                {
+                                    this.ViewMessageText(disp);
+                                }
                             }
+                        }
+                        finally
+                        {
+                            this.displayLock.ExitReadLock();
                         }
                     }
                 }

@@ -453,6 +453,7 @@ namespace SyteLix.NetTerminal
 
             this.TerminalAddress = 0;
             this.startTimer = Environment.TickCount;
+            this.text = string.Empty;
         } //end method Initialize
 
         /// <summary>

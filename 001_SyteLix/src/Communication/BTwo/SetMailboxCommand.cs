@@ -10,10 +10,9 @@ namespace SyteLix.Communication.BTwo
         {
             data[0] = 0x19; // SET_MAILBOX
             data[1] = (byte)Receiver;
-            // Both bytes are masked to 4 bits, so only bits 0-3 and 8-11 of Message are sent;
-            // 0x0A5C goes out as 0A 0C.
-            data[2] = (byte)((Message >> 8) & 0x0f);
-            data[3] = (byte)(Message & 0x0f);
+            // Message goes out big-endian in its low 16 bits; 0x0A5C goes out as 0A 5C.
+            data[2] = (byte)((Message >> 8) & 0xff);
+            data[3] = (byte)(Message & 0xff);
             return 4;
         }
 

@@ -40,8 +40,8 @@ namespace SyteLix.Communication.BTwo {
           Status = BTwoCommandStatus.NEGATIVE_ACKNOWLEDGE;
           return true;  
         case AUTO_ACK:
-          // Appends to the existing value, which starts as null, so reusing one instance
-          // concatenates versions.
+          // Each reply replaces the version read before.
+          SoftwareVersion = String.Empty;
           for (int i = 1; i < 6; i++) {
             SoftwareVersion += Convert.ToChar(data[i]);  
           }

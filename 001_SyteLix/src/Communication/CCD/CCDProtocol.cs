@@ -107,7 +107,7 @@ namespace SyteLix.Communication.CCD
             {
                 sourceSize = System.Math.Min((int)this.receiveBuffer[(numBlocks - i) * 7], 6);
                 int destinationIndex = offset + i * 6;
-                if (destinationIndex < 0 || destinationIndex + sourceSize > data.Length)
+                if (destinationIndex < 0 || destinationIndex + sourceSize > System.Math.Min(data.Length, offset + count))
                 {
                     break;
                 }

@@ -33,8 +33,7 @@ namespace SyteLix.Communication.FeederDatabaseProtocol
 		/// <param name="count">The number of bytes to read from the byte array.</param>
 		public void SetData (byte[] data, int offset, int count)
 		{
-			// Always copies 128 bytes from index 0. The offset and count arguments are not used.
-			Array.Copy (data, 0, register, 0, 128);
+			Array.Copy (data, offset, register, 0, count);
 		}
 		/// <summary>
 		/// Creates the dataframe to be sent.

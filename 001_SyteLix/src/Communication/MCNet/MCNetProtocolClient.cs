@@ -345,10 +345,9 @@ namespace SyteLix.Communication.MCNet
 
             while (true)
             {
-                // returnCode is NO_RECEIVE unless out-of-sequence messages already made it
-                // DISCONNECT.
                 if (staticProtocol.IsReceiveTimeout())
                 {
+                    returnCode = MCNetClientStatus.NO_RECEIVE;
                     break;
                 }
 
@@ -413,14 +412,13 @@ namespace SyteLix.Communication.MCNet
                         }
                         else
                         {
-                            // After three out-of-sequence messages the result becomes DISCONNECT,
-                            // but the loop continues in the same state until the receive timeout
-                            // ends it.
+                            // After three out-of-sequence messages the read ends with DISCONNECT.
                             counter--;
                             if (counter == 0)
                             {
                                 returnCode = MCNetClientStatus.DISCONNECT;
-                                continue;
+                                staticProtocol.TimerReceive = startTimer;
+                                return returnCode;
                             }
                             else
                             {
@@ -486,6 +484,8 @@ namespace SyteLix.Communication.MCNet
                         {
                             // Here break only leaves the switch, so the loop simply polls again.
                             if (receiveMessage.Direction != 0)
+                                break;
+                            if (receiveMessage.Priority != 3)
                                 break;
 
                             staticProtocol.ResetReceiveTimeout();

@@ -74,8 +74,16 @@ namespace SyteLix.Communication.Zentevik
         finish:
             int result_state_1 = 0;
             receiveString = client.ReadLine();
-            // A non-numeric answer makes Convert.ToInt32 throw FormatException.
-            result_state_1 = Convert.ToInt32(receiveString);
+            try
+            {
+                result_state_1 = Convert.ToInt32(receiveString);
+            }
+            catch (FormatException)
+            {
+                // A non-numeric answer, such as an echoed command line, is mapped to -1,
+                // UNKNOWN_ERROR.
+                result_state_1 = -1;
+            }
             ReturnCode = (ISPReturnCode)result_state_1;
 
         }

@@ -87,9 +87,16 @@ namespace SyteLix.Communication.Zentevik
                     int expectedChecksum = uucoderWriter.ComputeChecksum(startPosition, dataCount);
 
                     int actualChecksum = 0;
-                    // The checksum line must be a decimal integer. Convert.ToInt32 throws on
-                    // anything else.
-                    actualChecksum = Convert.ToInt32(receivedLine);
+                    // The checksum line must be a decimal integer. Anything else is taken as -1,
+                    // which no byte sum matches, so the group is asked for again.
+                    try
+                    {
+                        actualChecksum = Convert.ToInt32(receivedLine);
+                    }
+                    catch (FormatException)
+                    {
+                        actualChecksum = -1;
+                    }
 
 
                     if (expectedChecksum != actualChecksum)

@@ -97,6 +97,7 @@ namespace SyteLix.Communication.Zentevik
             // Read to end
             BinaryReader reader = new BinaryReader(fileStream);
             byte[] data = reader.ReadBytes((Int32) fileStream.Length);
+            reader.Close();
 
             // Memory Write
             return WriteMemory(data, 0, data.Length, address);

@@ -1011,7 +1011,7 @@ namespace SyteLix.Collections
         }
 
         /// <summary>
-        /// Leaves the stream position at the end of the data. Callers must Seek before reading
+        /// Leaves the stream position after the bytes it read. Callers must Seek before reading
         /// again.
         /// </summary>
         public UInt32 ComputeChecksum(int offset, int count)
@@ -1031,10 +1031,11 @@ namespace SyteLix.Collections
             crc.StartChecksum();
             do
             {
-                len = this.Read(buffer, 0, bufferSize);
+                len = this.Read(buffer, 0, System.Math.Min(bufferSize, count));
                 if (len > 0)
                 {
                     crc.ContinueChecksum(buffer, 0, len);
+                    count -= len;
                 }
                 
             } while (len > 0);

@@ -121,8 +121,14 @@ namespace SyteLix.File.IntelHexFile
             IntelHexFileReader reader = new IntelHexFileReader(fileStream);
 
             BinMemoryFile memoryFile = new BinMemoryFile();
-            memoryFile.ConvertToBin(reader);
-            reader.Close();
+            try
+            {
+                memoryFile.ConvertToBin(reader);
+            }
+            finally
+            {
+                reader.Close();
+            }
 
             // Liste loeschen
             memoryFileList.Clear();

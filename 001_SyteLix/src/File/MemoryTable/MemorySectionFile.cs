@@ -104,11 +104,11 @@ namespace SyteLix.File.MemoryTable
         public MemorySectionItem GetMicrocontroller(uint microcontrollerIDCode)
         {
             // Returns a copy of the first entry with a matching ID; later duplicates are never
-            // found. The int IDCode and the uint argument are compared as long, so an entry whose
-            // IDCode is negative never matches.
+            // found. The int IDCode is compared by its bits, so an IDCode of 80000000 or more
+            // matches too.
             for (int i = 0; i < this.microcontroller.Count; i++)
             {
-                if (this.microcontroller[i].IDCode == microcontrollerIDCode)
+                if ((uint)this.microcontroller[i].IDCode == microcontrollerIDCode)
                 {
                     // The copy still shares its FreeRAM object with the stored entry.
                     return (MemorySectionItem)microcontroller[i].Clone();
@@ -129,7 +129,7 @@ namespace SyteLix.File.MemoryTable
 
             foreach (MemorySectionItem item in this.microcontroller)
             {
-                if (item.IDCode == microcontrollerIDCode)
+                if ((uint)item.IDCode == microcontrollerIDCode)
                 {
                     index = item.SectorTableID;
                     break;

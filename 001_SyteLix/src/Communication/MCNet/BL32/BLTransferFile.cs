@@ -197,7 +197,8 @@ namespace SyteLix.Communication.MCNet.BL32
                 // Up to three tries per chunk. After a lost connection it waits one second and
                 // reconnects. A chunk only goes into the section when the command is OK and the
                 // host CRC matches the checksum the device reports.
-                for (int repetition = 0; repetition < 3; repetition++)
+                int repetition;
+                for (repetition = 0; repetition < 3; repetition++)
                 {
                     uint readChecksum;
                     uint crc;
@@ -219,8 +220,11 @@ namespace SyteLix.Communication.MCNet.BL32
                     }
                 }
 
-                // The address moves forward even when all three tries failed, so that chunk is
-                // left out of the section and the method still returns true.
+                // A chunk that failed all three tries ends the read with false.
+                if (repetition == 3)
+                {
+                    return false;
+                }
                 progress += progressFactor * arrayIndexer.Size;
                 commandAddress += (uint)arrayIndexer.Size;
                 arrayIndexer.Next();
@@ -247,9 +251,13 @@ namespace SyteLix.Communication.MCNet.BL32
         {
             // Runs a state machine per flash partition: 0 get the data sections, 1 compare device
             // CRCs, 2 unprotect and erase, 3 next section, 4 read a chunk, 5 stage it in RAM, 6
-            // program, 7 compare RAM with flash, 8 blank check. A partition ends only when
-            // finishResult leaves Failed, so a device that keeps failing holds this loop forever.
+            // program, 7 compare RAM with flash, 8 blank check. A partition ends when finishResult
+            // leaves Failed. A step that fails stays in its state, and state 8 is only reached
+            // after a failed program step; more than three such retries without a chunk written
+            // in between fail the whole flash.
             int state = 0;
+            int previousState;
+            int retries;
             
             FlashResult overallResult = FlashResult.Failed;
             FlashResult finishResult = FlashResult.Failed;
@@ -283,6 +291,8 @@ namespace SyteLix.Communication.MCNet.BL32
             for (int i = 0; i < memoryArray.Length; i++)
             {
                 state = 0;
+                previousState = -1;
+                retries = 0;
                 finishResult = FlashResult.Failed;
                 logger.Trace(string.Format("Sektion: {0}", memoryArray[i].AreaNumber));
                 logger.Trace(string.Format("Sektionstartadresse: 0x{0:X}", memoryArray[i].StartAddress));
@@ -293,6 +303,21 @@ namespace SyteLix.Communication.MCNet.BL32
                         ProgressTransferFile((int) progress);
 
                     logger.Trace(string.Format("State: {0}", state));
+
+                    if (state == previousState || previousState == 8)
+                    {
+                        retries++;
+                    }
+                    else if (state == 4 && previousState >= 6)
+                    {
+                        retries = 0;
+                    }
+                    if (retries > 3)
+                    {
+                        logger.Trace("Zu viele Wiederholungen.");
+                        return FlashResult.Failed;
+                    }
+                    previousState = state;
 
                     switch (state)
                     {
@@ -608,8 +633,8 @@ namespace SyteLix.Communication.MCNet.BL32
 
                     WriteMemory(buffer, 0, length, address);
 
-                    // Stops at the first failed chunk with false, but the outer loop still moves
-                    // on to the next section, which can set retVal back to true.
+                    // Stops at the first failed chunk with false, and no further section is
+                    // written.
                     if ((commandStatus != MCNetCommandStatus.OK) ||
                         (clientStatus != MCNetClientStatus.OK))
                     {
@@ -621,6 +646,9 @@ namespace SyteLix.Communication.MCNet.BL32
 
 
                 } while (true);
+
+                if (!retVal)
+                    break;
             }
 
             if (ProgressTransferFile != null)

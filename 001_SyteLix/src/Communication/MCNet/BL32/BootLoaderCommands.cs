@@ -142,9 +142,9 @@ namespace SyteLix.Communication.MCNet.BL32
             data[1] = 0x0E;
             data[2] = (byte)receiver;
             data[3] = 0x20;
-            // Only the low 4 bits of the second byte of message and of its low byte are sent.
-            data[4] = (byte) ((message >> 8) & 0x0F);
-            data[5] = (byte) (message & 0x0F);
+            // The low 16 bits of message are sent, high byte first.
+            data[4] = (byte) ((message >> 8) & 0xFF);
+            data[5] = (byte) (message & 0xFF);
 
             return 6;
         }

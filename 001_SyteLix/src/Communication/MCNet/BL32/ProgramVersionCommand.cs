@@ -174,8 +174,12 @@ namespace SyteLix.Communication.MCNet.BL32
             }
 
             // The text must parse as System.Version, for example "1.2.3". An empty or malformed
-            // string makes the constructor throw.
-            programVersion = new Version(ver);
+            // string is reported as INVALID_LENGTH_BYTE.
+            if (!Version.TryParse(ver, out programVersion))
+            {
+                errorCode = MCNetCommandStatus.INVALID_LENGTH_BYTE;
+                return;
+            }
 
             answerLength = count;
             errorCode = MCNetCommandStatus.OK;
