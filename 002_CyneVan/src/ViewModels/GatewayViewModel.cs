@@ -8,6 +8,7 @@ using SyteLix.NetTerminal;
 using GalaSoft.MvvmLight;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 using CyneVan.Views.ModalWindows;
 using CyneVan.ViewModels.ModalWindows;
 using Microsoft.Practices.Unity;
@@ -47,6 +48,9 @@ namespace CyneVan.ViewModels
         }
 
         private TerminalClientThread terminalClientThread;
+
+        // Set while a connect attempt runs; a second attempt cannot start until it has finished.
+        private bool connectionInProgress;
 
         private bool isConnected;
         public bool IsConnected
@@ -133,7 +137,7 @@ namespace CyneVan.ViewModels
             ConnectGatewayCommand = new SimpleCommand<object, object>(
                 (obj) => 
                     { 
-                        return !IsConnected; 
+                        return !IsConnected && !connectionInProgress; 
                     }, 
                 (obj) =>
                     {
@@ -159,18 +163,19 @@ namespace CyneVan.ViewModels
 
          void ConnectToGateway()
         {
-            // Shared by the blink thread and the completion handler; it is only ever set to false,
-            // so the blink loop ends once the connect attempt finishes.
-            bool connectionInProgress = true;
+            // Shared by the blink thread and the completion handler; the completion handler sets
+            // it back to false, so the blink loop ends once the connect attempt finishes.
+            connectionInProgress = true;
             // While the connect attempt runs, IsConnected is toggled every 300 ms so the tree
             // shows a blinking state; because of this, IsConnected means nothing until
-            // RunWorkerCompleted has run.
+            // RunWorkerCompleted has run. The toggle runs on the UI thread, where the feeders are
+            // added and deleted, and not after the attempt has finished.
             Thread checkConnectionThread = new Thread(
                 (dummyObject) => 
                     {
                         while(connectionInProgress)
                         {
-                            IsConnected = !IsConnected;
+                            DispatcherHelper.UIDispatcher.Invoke(new Action(() => { if (connectionInProgress) IsConnected = !IsConnected; }));
                             Thread.Sleep(300);
                         }
                     });
@@ -198,9 +203,7 @@ namespace CyneVan.ViewModels
             backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
                 (object sender, RunWorkerCompletedEventArgs args) =>
                     {
-                        // Stop the blink loop before the real state is written; the loop may still
-                        // flip IsConnected once more within its 300 ms sleep, after this
-                        // assignment.
+                        // Stop the blink loop before the real state is written.
                         connectionInProgress = false;
                         // The final state is taken from the thread object rather than from the
                         // outcome of DoWork, so failed and successful attempts are both handled

@@ -77,9 +77,9 @@ namespace CyneVan.Helpers.QueryBranding
                 // If registry key does not exists, create
                 if (netTerminalPlusUninstallKey == null)
                 {
-                    // The key returned by CreateSubKey is discarded and the key is reopened for
+                    // The key returned by CreateSubKey is closed and the key is reopened for
                     // writing.
-                    Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\NetTerminal Plus");
+                    Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\NetTerminal Plus").Close();
                     netTerminalPlusUninstallKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\NetTerminal Plus", true);
                 }
 
