@@ -53,6 +53,8 @@ namespace SyteLix.Tests
             Assert.Equal(BTwoCommandStatus.POSITIVE_ACKNOWLEDGE, set.Status);
             var get = Run(new MilchMobilGetParametersCommand { Parameter = MilchMobilParametersCommandBase.MilchMobilParameter.CalibrationValue });
             Assert.Equal(0x0B120B0B, get.Quantity);
+            // A frame without data bytes has no escapes to remove.
+            Assert.Equal("", BTwoProtocol.Remove0BDuplications(""));
 
             Assert.Equal(BTwoCommandStatus.POSITIVE_ACKNOWLEDGE, Run(new FeederDatabaseCommand { DatabaseTask = FeederDatabaseCommand.Task.StartBackup }).Status);
             Assert.Equal(25, Run(new FeederDatabaseCommand { DatabaseTask = FeederDatabaseCommand.Task.ReceiveProgress }).Progress);
