@@ -88,9 +88,16 @@ namespace SyteLix.Communication.Zentevik
 
                         str = client.ReadLine();
 
-                        // A non-numeric reply throws here. The offset and value lines below fall
-                        // back to 0 instead.
-                        dummy = Convert.ToInt32(str);
+                        // A non-numeric reply, such as an echoed command line, is mapped to -1,
+                        // UNKNOWN_ERROR. The offset and value lines below fall back to 0 instead.
+                        try
+                        {
+                            dummy = Convert.ToInt32(str);
+                        }
+                        catch (FormatException)
+                        {
+                            dummy = -1;
+                        }
                         ispReturnCode = (ISPReturnCode)dummy;
 
                         // Any code other than SECTOR_NOT_BLANK ends the command. Offset and Value

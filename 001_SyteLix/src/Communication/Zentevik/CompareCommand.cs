@@ -53,8 +53,13 @@ namespace SyteLix.Communication.Zentevik {
         else if (state == STATE_WAIT_FOR_RETURN_CODE) {
           int returnCode = 0;
           param = client.ReadLine();
-          // A non-numeric reply throws here, unlike the offset read below.
-          returnCode = System.Convert.ToInt32(param);
+          // A non-numeric reply, such as an echoed command line, is mapped to -1, UNKNOWN_ERROR.
+          try {
+            returnCode = System.Convert.ToInt32(param);
+          }
+          catch (FormatException) {
+            returnCode = -1;
+          }
           ispReturnCode = (ISPReturnCode)returnCode;
 
           // Only a compare error is followed by an offset line; any other code ends the exchange.

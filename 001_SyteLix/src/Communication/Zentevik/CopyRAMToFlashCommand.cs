@@ -48,8 +48,7 @@ namespace SyteLix.Communication.Zentevik
             string cmd = string.Empty;
             int state = 0;
 
-            // ReturnCode stays UNKNOWN_ERROR if ReadLine or the parse throws before a reply is
-            // read.
+            // ReturnCode stays UNKNOWN_ERROR if ReadLine throws before a reply is read.
             this.ispReturnCode = ISPReturnCode.UNKNOWN_ERROR;
             while (true)
             {
@@ -65,9 +64,16 @@ namespace SyteLix.Communication.Zentevik
                 {
                     int istat = 0;
                     cmd = client.ReadLine();
-                    // Convert.ToInt32 throws FormatException on a reply that is not a number, and
-                    // that ends the command.
-                    istat = Convert.ToInt32(cmd);
+                    // A reply that is not a number, such as an echoed command line, is mapped
+                    // to -1, UNKNOWN_ERROR, and that ends the command.
+                    try
+                    {
+                        istat = Convert.ToInt32(cmd);
+                    }
+                    catch (FormatException)
+                    {
+                        istat = -1;
+                    }
                     this.ispReturnCode = (ISPReturnCode)istat;
                     // BUSY replies are read again and again. The loop ends on the first other
                     // code, and there is no limit on how many BUSY replies it accepts.

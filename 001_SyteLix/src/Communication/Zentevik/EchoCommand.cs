@@ -80,11 +80,18 @@ namespace SyteLix.Communication.Zentevik
                             receiveString = client.ReadLine();
                             // With echo on, the bootloader first repeats the command line; any
                             // line containing "A 1" or "A 0" is skipped and the next line read.
-                            // The first other line must be a decimal return code, or
-                            // Convert.ToInt32 throws FormatException.
+                            // The first other line must be a decimal return code; anything
+                            // else is mapped to -1, UNKNOWN_ERROR.
                             if(!receiveString.Contains(cmdString))
                             {
-                                result_state_1 = Convert.ToInt32(receiveString);
+                                try
+                                {
+                                    result_state_1 = Convert.ToInt32(receiveString);
+                                }
+                                catch (FormatException)
+                                {
+                                    result_state_1 = -1;
+                                }
                                 ispReturnCode = (ISPReturnCode)result_state_1;
                                 goto finish;
                             }

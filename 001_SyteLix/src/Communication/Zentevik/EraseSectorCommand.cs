@@ -75,10 +75,16 @@ namespace SyteLix.Communication.Zentevik
                         {
                             int result_state_1 = 0;
                             receiveString = client.ReadLine();
-                            // A non-numeric answer, such as an echoed command line, makes
-                            // Convert.ToInt32 throw FormatException; this command does not skip
-                            // echo.
-                            result_state_1 = Convert.ToInt32(receiveString);
+                            // A non-numeric answer, such as an echoed command line, is mapped to
+                            // -1, UNKNOWN_ERROR; this command does not skip echo.
+                            try
+                            {
+                                result_state_1 = Convert.ToInt32(receiveString);
+                            }
+                            catch (FormatException)
+                            {
+                                result_state_1 = -1;
+                            }
                             ispReturnCode = (ISPReturnCode)result_state_1;
                             // While the bootloader answers BUSY, state stays 1 and another line is
                             // read. The loop has no retry limit or timeout of its own, so it ends

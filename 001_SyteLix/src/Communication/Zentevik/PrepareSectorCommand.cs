@@ -73,9 +73,16 @@ namespace SyteLix.Communication.Zentevik
                         {
                             int result_state_1 = 0;
                             receiveString = client.ReadLine();
-                            // A non-numeric answer makes Convert.ToInt32 throw FormatException;
-                            // this command does not skip an echoed line.
-                            result_state_1 = Convert.ToInt32(receiveString);
+                            // A non-numeric answer is mapped to -1, UNKNOWN_ERROR; this command
+                            // does not skip an echoed line.
+                            try
+                            {
+                                result_state_1 = Convert.ToInt32(receiveString);
+                            }
+                            catch (FormatException)
+                            {
+                                result_state_1 = -1;
+                            }
                             ReturnCode = (ISPReturnCode)result_state_1;
                             // While the answer is BUSY another line is read. The loop has no limit
                             // of its own, so it ends only through a non-BUSY code or an exception

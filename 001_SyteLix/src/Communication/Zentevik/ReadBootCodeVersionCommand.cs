@@ -65,7 +65,16 @@ namespace SyteLix.Communication.Zentevik
                         {
                             int result_state_1 = 0;
                             receiveString = client.ReadLine();
-                            result_state_1 = Convert.ToInt32(receiveString);
+                            try
+                            {
+                                result_state_1 = Convert.ToInt32(receiveString);
+                            }
+                            catch (FormatException)
+                            {
+                                // A non-numeric answer, such as an echoed command line, is
+                                // mapped to -1, UNKNOWN_ERROR.
+                                result_state_1 = -1;
+                            }
 
                             ispReturnCode = (ISPReturnCode)result_state_1;
                             // On any failure code the version lines are not read, so bootCode1 and

@@ -41,8 +41,13 @@ namespace SyteLix.Communication.Zentevik {
 
       int ret = 0;
       param = client.ReadLine();
-      // There is no try here, so a non-numeric reply throws to the caller.
-      ret = System.Convert.ToInt32(param);
+      // A non-numeric reply, such as an echoed command line, is mapped to -1, UNKNOWN_ERROR.
+      try {
+        ret = System.Convert.ToInt32(param);
+      }
+      catch (System.FormatException) {
+        ret = -1;
+      }
       ispReturnCode = (ISPReturnCode)ret;      
     }
     

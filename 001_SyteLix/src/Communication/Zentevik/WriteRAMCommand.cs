@@ -71,9 +71,16 @@ namespace SyteLix.Communication.Zentevik
                         {
                             int result_state_1 = 0;
                             receiveString = client.ReadLine();
-                            // A non-numeric answer makes Convert.ToInt32 throw FormatException.
+                            // A non-numeric answer is mapped to -1, UNKNOWN_ERROR.
                             // BUSY is not retried here, unlike the prepare and erase commands.
-                            result_state_1 = Convert.ToInt32(receiveString);
+                            try
+                            {
+                                result_state_1 = Convert.ToInt32(receiveString);
+                            }
+                            catch (FormatException)
+                            {
+                                result_state_1 = -1;
+                            }
                             ReturnCode = (ISPReturnCode)result_state_1;
                             goto finish;
                         }
