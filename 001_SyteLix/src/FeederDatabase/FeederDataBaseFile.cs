@@ -36,7 +36,7 @@ namespace SyteLix.FeederDatabase
 		    byte lByte = (byte)(blockNumber & 0x00FF);
 		    
 		    // Waehle Datensatz
-		    if(type == DataSetType.TRAENKE_ANLAGE)
+		    if(type == DataSetType.BLOCK_DATEN)
 		    {
 		        // Tag bytes are the ASCII letters 'B', 'G', 'C', 'N' and 'T', the same tags the
 		        // writers put at the start of each record.

@@ -89,13 +89,7 @@ namespace SyteLix.NetTerminal
         SELECT = BUTTON_0B,
         ESCAPE = BUTTON_0C,
 
-        // The keys that KeyboardToClient names: the same keys as above where they do the same.
-        Up = UP,
-        Down = DOWN,
-        Escape = ESCAPE,
-        IO = UP,
-        Call = DOWN,
-        Func2 = ESC,
+        // KeyboardToClient's answer for a PC key that no keypad has.
         RadioButton = BUTTON_0D
     }
 
@@ -109,14 +103,6 @@ namespace SyteLix.NetTerminal
         /// </summary>
         PRESSED = 0,
 
-        RELEASED = 1,
-
-        Pressed = PRESSED,
-
-        Released = RELEASED,
-
-        DOWN = PRESSED,
-
-        UP = RELEASED
+        RELEASED = 1
     }
 }

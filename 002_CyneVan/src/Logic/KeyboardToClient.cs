@@ -40,27 +40,27 @@ namespace CyneVan.Logic
                 case Key.Up:
                     switch (keyboardType)
                     {
-                        case KeyboardType.FIFTEEN_KEYS: return SyteLix.NetTerminal.TerminalButtonName.Up;
-                        case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.IO;
+                        case KeyboardType.FIFTEEN_KEYS: return SyteLix.NetTerminal.TerminalButtonName.UP;
+                        case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.UP;
                         case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.GREEN;
                         default: return SyteLix.NetTerminal.TerminalButtonName.RadioButton;
                     }
                 case Key.Down:
                     switch (keyboardType)
                     {
-                        case KeyboardType.FIFTEEN_KEYS: return SyteLix.NetTerminal.TerminalButtonName.Down;
-                        case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.Call;
+                        case KeyboardType.FIFTEEN_KEYS: return SyteLix.NetTerminal.TerminalButtonName.DOWN;
+                        case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.DOWN;
                         case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.CLEAR;
                         default: return SyteLix.NetTerminal.TerminalButtonName.RadioButton;
                     }
                 case Key.Escape:
                     switch (keyboardType)
                     {
-                        // Fifteen-key and multilyser keypads share Escape; the twelve-key keypad
-                        // uses Func2 instead.
+                        // Fifteen-key and multilyser keypads share ESCAPE; the twelve-key keypad
+                        // uses ESC instead.
                         case KeyboardType.FIFTEEN_KEYS:
-                        case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.Escape;
-                        case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.Func2;
+                        case KeyboardType.MULTILYSER: return SyteLix.NetTerminal.TerminalButtonName.ESCAPE;
+                        case KeyboardType.TWELVE_KEYS: return SyteLix.NetTerminal.TerminalButtonName.ESC;
                         default: return SyteLix.NetTerminal.TerminalButtonName.RadioButton;
                     }
                 case Key.Return:

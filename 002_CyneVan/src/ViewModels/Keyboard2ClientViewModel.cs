@@ -34,14 +34,14 @@ namespace CyneVan.ViewModels
             ButtonMouseDownCommand = new SimpleCommand<object, TerminalButtonName>(
             delegate(TerminalButtonName commandParameter)
             {
-                this.ProcessMouseEvent(commandParameter, TerminalButtonState.DOWN);
+                this.ProcessMouseEvent(commandParameter, TerminalButtonState.PRESSED);
             }
             );
 
             ButtonMouseUpCommand = new SimpleCommand<object, TerminalButtonName>(
             delegate(TerminalButtonName commandParameter)
             {
-                this.ProcessMouseEvent(commandParameter, TerminalButtonState.UP);
+                this.ProcessMouseEvent(commandParameter, TerminalButtonState.RELEASED);
             }
             );
             
@@ -91,8 +91,8 @@ namespace CyneVan.ViewModels
                 // A mapped key goes no further: the numpad's Multiply is not sent again as the
                 // text "*", and arrow keys do not switch the feeder tabs.
                 ((RoutedEventArgs)input).Handled = true;
-                this.ProcessMouseEvent(buttonEventArgs.ButtonName, TerminalButtonState.DOWN);
-                this.ProcessMouseEvent(buttonEventArgs.ButtonName, TerminalButtonState.UP);
+                this.ProcessMouseEvent(buttonEventArgs.ButtonName, TerminalButtonState.PRESSED);
+                this.ProcessMouseEvent(buttonEventArgs.ButtonName, TerminalButtonState.RELEASED);
             }
         }
 

@@ -23,7 +23,7 @@ namespace SyteLix.Communication.FeederDatabaseProtocol {
       if (Type == DataSetType.TRAENKE_DATEN) {
         command = 0x74; 
       }
-      else if (Type == DataSetType.STALLBEACHTUNG_DATEN) {
+      else if (Type == DataSetType.BLOCK_DATEN) {
         command = 0x62;
       }
       else if (Type == DataSetType.GERAETE_DATEN) {

@@ -35,7 +35,7 @@ namespace SyteLix.Communication.FeederDatabaseProtocol
 			{
 				command = (byte)'T';
 			}
-			else if (Type == DataSetType.KRAFT_FUTTER_SCHUETTUNG_1)
+			else if (Type == DataSetType.BLOCK_DATEN)
 			{
 				command = (byte)'B';
 			}

@@ -59,7 +59,7 @@ namespace SyteLix.Communication.FeederDatabaseProtocol
 			{
 				command = (byte)'t';
 			}
-			else if (Type == DataSetType.KRAFT_FUTTER_SCHUETTUNG_1)
+			else if (Type == DataSetType.BLOCK_DATEN)
 			{
 				command = (byte)'b';
 			}

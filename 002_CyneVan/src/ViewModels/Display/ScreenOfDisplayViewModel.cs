@@ -452,14 +452,14 @@ namespace CyneVan.ViewModels.Display
             client.SetButton(this, new TerminalButtonEventArgs
                                        {
                                            ButtonName = KeyboardToClient.TerminalButtonName(key, feeder.Handheld.KeyboardType),
-                                           ButtonStatus = TerminalButtonState.Pressed,
+                                           ButtonStatus = TerminalButtonState.PRESSED,
                                            GuidTerminal = feeder.Guid
                                        });
  
             client.SetButton(this, new TerminalButtonEventArgs // "key" is "up"
                            {
                                ButtonName = KeyboardToClient.TerminalButtonName(key, feeder.Handheld.KeyboardType),
-                               ButtonStatus = TerminalButtonState.Released,
+                               ButtonStatus = TerminalButtonState.RELEASED,
                                GuidTerminal = feeder.Guid
                            });
         }
@@ -487,13 +487,13 @@ namespace CyneVan.ViewModels.Display
             {
                 if (numberOfKeystrokes > 0)
                 {
-                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Up, TerminalButtonState.Pressed, this));
-                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Up, TerminalButtonState.Released, this));
+                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Up, TerminalButtonState.PRESSED, this));
+                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Up, TerminalButtonState.RELEASED, this));
                 }
                 else if (numberOfKeystrokes < 0)
                 {
-                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Down, TerminalButtonState.Pressed, this));
-                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Down, TerminalButtonState.Released, this));
+                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Down, TerminalButtonState.PRESSED, this));
+                    Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Down, TerminalButtonState.RELEASED, this));
                 }
             }
         }
@@ -510,8 +510,8 @@ namespace CyneVan.ViewModels.Display
                 return;
             }
 
-            Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Return, TerminalButtonState.Pressed, this));
-            Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Return, TerminalButtonState.Released, this));
+            Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Return, TerminalButtonState.PRESSED, this));
+            Mediator.Instance.NotifyColleagues("SendKeyStroke", new Tuple<Key, TerminalButtonState, ScreenOfDisplayViewModel>(Key.Return, TerminalButtonState.RELEASED, this));
         }
     }
 }
