@@ -143,7 +143,7 @@ namespace SyteLix.Communication {
       while((Environment.TickCount - startTick) < ScanTime) {
         if (client.ReadCANMessage(tempMsg)) {
           // Only priority 2 frames with first data byte 0x01 and direction 0 count as replies.
-          if ((tempMsg.Priority == 0x02) && (tempMsg.Data[0] == 0x01) && (tempMsg.Direction == 0)) {
+          if ((tempMsg.Priority == CANPriority.Low) && (tempMsg.Data[0] == 0x01) && (tempMsg.Direction == CANDirection.SlaveToMaster)) {
             bool messageAlreadyListed = false;
             for (int i = 0; i < canIdentifierList.Count; i++) {
               // Matching is by full ID, so several IDs sharing an address each get their own

@@ -477,8 +477,8 @@ namespace SyteLix.NetTerminal
             // Priority ends up in the top identifier bits. Under CAN arbitration a lower
             // identifier wins, so a key message with priority 1 goes ahead of this priority 2
             // refresh.
-            registerMessage.Priority = 2;
-            registerMessage.Direction = 0;
+            registerMessage.Priority = CANPriority.Low;
+            registerMessage.Direction = CANDirection.SlaveToMaster;
 
             return registerMessage;
         }
@@ -502,8 +502,8 @@ namespace SyteLix.NetTerminal
             SetKeyMessage.Data[1] = Convert.ToByte(state);
             SetKeyMessage.Data[2] = Convert.ToByte(name);
             SetKeyMessage.Length = 3;
-            SetKeyMessage.Priority = 1;
-            SetKeyMessage.Direction = 0;
+            SetKeyMessage.Priority = CANPriority.High;
+            SetKeyMessage.Direction = CANDirection.SlaveToMaster;
 
             return SetKeyMessage;
         }

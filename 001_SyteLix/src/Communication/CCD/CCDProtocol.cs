@@ -68,7 +68,7 @@ namespace SyteLix.Communication.CCD
             {
                 if (this.gateway.ReadCANMessage(this.message) == true)
                 {
-                    if (this.message.Direction != 0x00 ||
+                    if (this.message.Direction != CANDirection.SlaveToMaster ||
                         this.message.Data.Length < 2 ||
                         this.message.Length < 2 ||
                         this.message.Data[0] != this.CommandNumber) 
@@ -126,8 +126,8 @@ namespace SyteLix.Communication.CCD
             // Erstes Byte steht für CommandNumber
             this.message.Data[0] = (byte)this.CommandNumber;
             this.message.Address = this.targetAddress;
-            this.message.Direction = 0x01; // Kommando an Gerät
-            this.message.Priority = 0x01;
+            this.message.Direction = CANDirection.MasterToSlave; // Kommando an Gerät
+            this.message.Priority = CANPriority.High;
 
             for (int fragment = this.indexer.BlockCount - 1; this.indexer.Size != 0; fragment--)
             {

@@ -194,7 +194,7 @@ namespace SyteLix.Communication.MCNet
                 {
                     // Only messages with Direction 0 and Priority 3 count as protocol replies;
                     // anything else is skipped without resetting the timeout.
-                    if (receiveMessage.Direction != 0)
+                    if (receiveMessage.Direction != CANDirection.SlaveToMaster)
                         continue;
                     if (receiveMessage.Priority != 3)
                         continue;
@@ -277,7 +277,7 @@ namespace SyteLix.Communication.MCNet
 
                             if (reader.ReadCANMessage(receiveMessage))
                             {
-                                if (receiveMessage.Direction != 0)
+                                if (receiveMessage.Direction != CANDirection.SlaveToMaster)
                                     continue;
                                 if (receiveMessage.Priority != 3)
                                     continue;
@@ -360,7 +360,7 @@ namespace SyteLix.Communication.MCNet
                             // anything arrives.
                             counter = 3;
 
-                            if (receiveMessage.Direction != 0)
+                            if (receiveMessage.Direction != CANDirection.SlaveToMaster)
                                 continue;
                             if (receiveMessage.Priority != 3)
                                 continue;
@@ -460,7 +460,7 @@ namespace SyteLix.Communication.MCNet
 
                             if (reader.ReadCANMessage(receiveMessage))
                             {
-                                if (receiveMessage.Direction != 0)
+                                if (receiveMessage.Direction != CANDirection.SlaveToMaster)
                                     continue;
                                 if (receiveMessage.Priority != 3)
                                     continue;
@@ -483,7 +483,7 @@ namespace SyteLix.Communication.MCNet
                         if (reader.ReadCANMessage(receiveMessage))
                         {
                             // Here break only leaves the switch, so the loop simply polls again.
-                            if (receiveMessage.Direction != 0)
+                            if (receiveMessage.Direction != CANDirection.SlaveToMaster)
                                 break;
                             if (receiveMessage.Priority != 3)
                                 break;

@@ -132,7 +132,7 @@ namespace SyteLix.Communication.MCNet
 
         public void CreateConnectionSetupMessage(CANMessage message)
         {
-            message.Direction = 1;
+            message.Direction = CANDirection.MasterToSlave;
             message.Address = TargetAddress;
             message.Priority = 3;
             message.Data[0] = 0xC0;
@@ -246,7 +246,7 @@ namespace SyteLix.Communication.MCNet
         {
             sendBufferStream.Read(register, 0, 9);
 
-            message.Direction = 1;
+            message.Direction = CANDirection.MasterToSlave;
             message.Address = TargetAddress;
             message.Priority = 3;
             message.Data[0] = register[0];
@@ -290,7 +290,7 @@ namespace SyteLix.Communication.MCNet
 
         public void CreateAcknowledgeMessage(CANMessage message)
         {
-            message.Direction = 1;
+            message.Direction = CANDirection.MasterToSlave;
             message.Address = TargetAddress;
             message.Priority = 3;
             message.Data[0] = 0xE0;
