@@ -356,11 +356,11 @@ namespace SyteLix.Communication
         {
             SetProgress(0);
 
-            int m = Environment.TickCount;
+            int startTick = Environment.TickCount;
             double stepsUp = 0.0;
             double seconds = value / 1000.0;
             double stepUp = 100.0 / seconds;
-            while ((Environment.TickCount - m) < value)
+            while ((Environment.TickCount - startTick) < value)
             {
                 stepsUp += stepUp;
 

@@ -708,15 +708,15 @@ namespace SyteLix.Communication
             }
 
             ManagementObjectSearcher query = new ManagementObjectSearcher(new SelectQuery(selectStatement));
-            ManagementObjectCollection moShares = query.Get();
+            ManagementObjectCollection hubs = query.Get();
             ManagementObject mo = null;
-            System.Collections.IEnumerator en = moShares.GetEnumerator();
+            System.Collections.IEnumerator en = hubs.GetEnumerator();
             while (en.MoveNext())
             {
                 mo = (ManagementObject)en.Current;
-                PropertyDataCollection diskProperties = mo.Properties;
+                PropertyDataCollection properties = mo.Properties;
 
-                foreach (PropertyData pd in diskProperties)
+                foreach (PropertyData pd in properties)
                 {
                     if (pd.Name != null)
                     {
@@ -725,11 +725,11 @@ namespace SyteLix.Communication
                             string value = mo[pd.Name].ToString();
                             if (value.Contains("SyteLix"))
                                 {
-                                    return FTDIDriverStatus(mo, diskProperties);
+                                    return FTDIDriverStatus(mo, properties);
                                 }
                             else if (value.Contains("USB Serial Converter") || value.Contains("US232R"))
                                 {
-                                    return FTDIDriverStatus(mo, diskProperties);
+                                    return FTDIDriverStatus(mo, properties);
                                 }
                         }
                     }
@@ -739,9 +739,9 @@ namespace SyteLix.Communication
             return false;
         }
 
-        private static bool FTDIDriverStatus(ManagementObject mo, PropertyDataCollection diskProperties)
+        private static bool FTDIDriverStatus(ManagementObject mo, PropertyDataCollection properties)
         {
-            foreach (PropertyData pd in diskProperties)
+            foreach (PropertyData pd in properties)
             {
                 if (pd.Name != null)
                 {

@@ -10,7 +10,7 @@ namespace SyteLix.Communication
     /// </summary>
     public class GatewayReader
     {
-        private Socket stream;
+        private Socket socket;
 
         private byte[] canMessageRegister;
 
@@ -27,9 +27,9 @@ namespace SyteLix.Communication
         /// </summary>
         private int timeout;
 
-        public GatewayReader (Socket stream)
+        public GatewayReader (Socket socket)
 		{
-			this.stream = stream;
+			this.socket = socket;
 			this.canMessageRegister = new byte[300];
 			this.canMessageRegisterIndex = 0;
 			this.canMessageRegisterLength = 0;
@@ -66,8 +66,8 @@ namespace SyteLix.Communication
 			// The difference is taken in int arithmetic, so the TickCount wraparound is still
 			// handled correctly.
 			while ((Environment.TickCount - startTime) < timeout) {
-				if (stream.Available > 0) {
-					stream.Receive (buffer, 1, SocketFlags.None);
+				if (socket.Available > 0) {
+					socket.Receive (buffer, 1, SocketFlags.None);
 					input = buffer [0]; 
 					if (state == 0) {
 						// sync to start of new message
@@ -119,8 +119,8 @@ namespace SyteLix.Communication
 			int input = 0;
 			int startTime = Environment.TickCount;
 			while ((Environment.TickCount - startTime) < timeout) {
-				if (stream.Available > 0) {
-					stream.Receive (buffer, 1, SocketFlags.None);
+				if (socket.Available > 0) {
+					socket.Receive (buffer, 1, SocketFlags.None);
 					input = buffer [0]; 
 					if (state == 0) {
 						// sync to start of new message
@@ -181,8 +181,8 @@ namespace SyteLix.Communication
 			int input = 0;
 			int startTime = Environment.TickCount;
 			while ((Environment.TickCount - startTime) < timeout) {
-				if (stream.Available > 0) {
-					stream.Receive (buffer, 1, SocketFlags.None);
+				if (socket.Available > 0) {
+					socket.Receive (buffer, 1, SocketFlags.None);
 					input = buffer [0]; 
 					if (state == 0) {
 						// sync to start of new message
@@ -240,8 +240,8 @@ namespace SyteLix.Communication
 			int input = 0;
 			int startTime = Environment.TickCount;
 			while ((Environment.TickCount - startTime) < timeout) {
-				if (stream.Available > 0) {
-					stream.Receive (buffer, 1, SocketFlags.None);
+				if (socket.Available > 0) {
+					socket.Receive (buffer, 1, SocketFlags.None);
 					input = buffer [0]; 
 					if (state == 0) {
 						// sync to start of new message
@@ -285,19 +285,19 @@ namespace SyteLix.Communication
         private bool CopyRegisterToCANMessage(CANMessage message)
         {
             // Register bytes 0..3 hold the big-endian ID, 4..11 the data, and 12 the length.
-            uint rfi = (uint) canMessageRegister[0];
-			rfi <<= 8;
-			rfi |= canMessageRegister[1];
-			rfi <<= 8;
-			rfi |= canMessageRegister[2];
-			rfi <<= 8;
-			rfi |= canMessageRegister[3];
-			tmpMessage.ID = rfi;
+            uint id = (uint) canMessageRegister[0];
+			id <<= 8;
+			id |= canMessageRegister[1];
+			id <<= 8;
+			id |= canMessageRegister[2];
+			id <<= 8;
+			id |= canMessageRegister[3];
+			tmpMessage.ID = id;
             // The filter sees only the ID, which is why the ID alone is put into tmpMessage before
             // the check.
             if (filter.PassMessage(tmpMessage))
             {
-                message.ID = rfi;
+                message.ID = id;
                 message.Data[0] = canMessageRegister[4];
                 message.Data[1] = canMessageRegister[5];
                 message.Data[2] = canMessageRegister[6];
@@ -331,27 +331,27 @@ namespace SyteLix.Communication
 		{
 			// Six bytes are assembled big-endian into 48 bits. For example, 00 11 22 33 44 55
 			// gives 0x001122334455.
-			long rfi = (uint)canMessageRegister [0];
-			rfi <<= 8;
-			rfi |= canMessageRegister [1];
-			rfi <<= 8;
-			rfi |= canMessageRegister [2];
-			rfi <<= 8;
-			rfi |= canMessageRegister [3];
-			rfi <<= 8;
-			rfi |= canMessageRegister [4];
-			rfi <<= 8;
-			rfi |= canMessageRegister [5];
+			long macAddress = (uint)canMessageRegister [0];
+			macAddress <<= 8;
+			macAddress |= canMessageRegister [1];
+			macAddress <<= 8;
+			macAddress |= canMessageRegister [2];
+			macAddress <<= 8;
+			macAddress |= canMessageRegister [3];
+			macAddress <<= 8;
+			macAddress |= canMessageRegister [4];
+			macAddress <<= 8;
+			macAddress |= canMessageRegister [5];
 			
-			return rfi;
+			return macAddress;
 		}
 		private int CopyRegisterToCANStatusFrame ()
 		{
-			int rfi = canMessageRegister [0];
-			rfi <<= 8;
-			rfi |= canMessageRegister [1];
+			int status = canMessageRegister [0];
+			status <<= 8;
+			status |= canMessageRegister [1];
 			
-			return rfi;
+			return status;
 		}
     }
 }

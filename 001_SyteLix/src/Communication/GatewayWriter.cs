@@ -7,13 +7,13 @@ namespace SyteLix.Communication
 	/// </summary>
 	public class GatewayWriter
 	{
-        private Socket stream;
+        private Socket socket;
 
         private byte[] buffer = null;
 
-        public GatewayWriter (Socket stream)
+        public GatewayWriter (Socket socket)
 		{
-			this.stream = stream;
+			this.socket = socket;
 			this.buffer = new byte[20];
 		}
 
@@ -51,7 +51,7 @@ namespace SyteLix.Communication
 
 			// Only 16 of the 20 buffer bytes make up a CAN frame: a 3-byte header, a 4-byte ID, 8
 			// data bytes and 1 length byte.
-			stream.Send(buffer, 16, SocketFlags.None);
+			socket.Send(buffer, 16, SocketFlags.None);
         }
 		/// <summary>
 		/// Version and MAC requests share the header 04 00 01 and differ only in the last byte. The
@@ -63,7 +63,7 @@ namespace SyteLix.Communication
 			buffer[1] = 0x00;
 			buffer[2] = 0x01;
 			buffer[3] = 0x05;
-			stream.Send (buffer, 4, SocketFlags.None);
+			socket.Send (buffer, 4, SocketFlags.None);
 		}
 
 		public void WriteGatewayMACMessage ()
@@ -72,7 +72,7 @@ namespace SyteLix.Communication
 			buffer[1] = 0x00;
 			buffer[2] = 0x01;
 			buffer[3] = 0x03;
-			stream.Send(buffer, 4, SocketFlags.None);
+			socket.Send(buffer, 4, SocketFlags.None);
 		}
 
     }

@@ -7,7 +7,7 @@ namespace SyteLix.Exceptions
         /// <summary>
         /// Shows the same texts as SoftwareFileNotFoundException.
         /// </summary>
-        public ZentevikMemoryXmlNotFoundException(FileInfo ZentevikMemoryXmlfile) : base(ZentevikMemoryXmlfile, null)
+        public ZentevikMemoryXmlNotFoundException(FileInfo memoryXmlFile) : base(memoryXmlFile, null)
         {
 
         }

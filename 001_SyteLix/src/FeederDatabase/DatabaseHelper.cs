@@ -24,7 +24,7 @@ namespace SyteLix.FeederDatabase
 
         public static Version GetVersion(string versionInfoMachineCode)
         {
-            int MajorVersion = 0, MinorVersion = 0, Major = 0, Minor = 0;
+            int major = 0, minor = 0, build = 0, revision = 0;
             System.Text.RegularExpressions.Regex r;
             System.Text.RegularExpressions.Match m;
 
@@ -35,10 +35,10 @@ namespace SyteLix.FeederDatabase
             m = r.Match(versionInfoMachineCode);
             if (m.Success)
             {
-                int.TryParse(m.Groups[3].Value, out MajorVersion);
-                int.TryParse(m.Groups[4].Value, out MinorVersion);
-                int.TryParse(m.Groups[5].Value, out Major);
-                int.TryParse(m.Groups[6].Value, out Minor);
+                int.TryParse(m.Groups[3].Value, out major);
+                int.TryParse(m.Groups[4].Value, out minor);
+                int.TryParse(m.Groups[5].Value, out build);
+                int.TryParse(m.Groups[6].Value, out revision);
             }
 	        else
 	        {
@@ -46,7 +46,7 @@ namespace SyteLix.FeederDatabase
 		        throw new InvalidMachineCodeException(versionInfoMachineCode);
 	        }
         	
-            return new Version(MajorVersion, MinorVersion, Major, Minor);
+            return new Version(major, minor, build, revision);
         }
 
         /// <summary>

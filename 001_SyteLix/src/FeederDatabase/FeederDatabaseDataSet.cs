@@ -40,9 +40,9 @@ namespace SyteLix.FeederDatabase
         }
         public abstract void Convert(FeederDataBaseFile dataFile, BinaryWriter writer);
         public abstract void WriteTextFile(FeederDataBaseFile dataFile, StreamWriter writer);
-        public abstract void ReceiveFromFeederDatabase(FeederDatabaseClient varioCommand, 
+        public abstract void ReceiveFromFeederDatabase(FeederDatabaseClient client, 
             BinaryWriter writer);
-        public abstract void SendToFeederDatabase(FeederDatabaseClient varioCommand, 
+        public abstract void SendToFeederDatabase(FeederDatabaseClient client, 
             String fileName);
 
         /// <summary>
@@ -50,28 +50,28 @@ namespace SyteLix.FeederDatabase
         /// become INT32 and up to 8 bytes INT64; anything longer, or any other field type, is read
         /// as STRING.
         /// </summary>
-        protected void CreateStruct(DynamicStruct s, FeederDatabaseDefFileEntry [] d2)
+        protected void CreateStruct(DynamicStruct dynamicStruct, FeederDatabaseDefFileEntry [] entries)
         {
-            s.SetBlockSize(BLOCK_SIZE);
-            for (int i = 0; i < d2.Length; i++)
+            dynamicStruct.SetBlockSize(BLOCK_SIZE);
+            for (int i = 0; i < entries.Length; i++)
             {
-                DynamicStructEntry se = new DynamicStructEntry();
-                if (d2[i].FieldType == 0 && d2[i].ValueLength <= 4)
+                DynamicStructEntry entry = new DynamicStructEntry();
+                if (entries[i].FieldType == 0 && entries[i].ValueLength <= 4)
                 {
-                    se.Type = DynamicStructEntryType.INT32;
+                    entry.Type = DynamicStructEntryType.INT32;
                 }
-                else if (d2[i].FieldType == 0 && d2[i].ValueLength <= 8)
+                else if (entries[i].FieldType == 0 && entries[i].ValueLength <= 8)
                 {
-                    se.Type = DynamicStructEntryType.INT64;
+                    entry.Type = DynamicStructEntryType.INT64;
                 }
                 else
                 {
-                    se.Type = DynamicStructEntryType.STRING;
+                    entry.Type = DynamicStructEntryType.STRING;
                 }
-                se.Begin = d2[i].ValueBegin;
-                se.Length = d2[i].ValueLength;
-                se.Name = d2[i].ValueName;
-                s.AddElement(se);
+                entry.Begin = entries[i].ValueBegin;
+                entry.Length = entries[i].ValueLength;
+                entry.Name = entries[i].ValueName;
+                dynamicStruct.AddElement(entry);
             }
         }
         /// <summary>

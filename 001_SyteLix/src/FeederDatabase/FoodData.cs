@@ -51,16 +51,16 @@ namespace SyteLix.FeederDatabase
 		    
 		    foreach (int iD in iDList)
 		    {
-		        DynamicStruct s = new DynamicStruct();
+		        DynamicStruct dynamicStruct = new DynamicStruct();
 		        
 		        // Setze Blocklaenge
-		        s.SetBlockSize(128);
+		        dynamicStruct.SetBlockSize(128);
 
 		        // Fuege Struktur zur Liste hinzu
-		        oldDataList.Add(s);
+		        oldDataList.Add(dynamicStruct);
 
 		        // Erstelle Eintraege
-		        CreateStruct(s,oldDefFile.GetDataSetFeldNameList(DataSetType.KRAFT_FUTTER,iD));
+		        CreateStruct(dynamicStruct,oldDefFile.GetDataSetFeldNameList(DataSetType.KRAFT_FUTTER,iD));
             }		    
 		}
 
@@ -82,16 +82,16 @@ namespace SyteLix.FeederDatabase
 		    
 		    foreach (int iD in iDList)
 		    {
-		        DynamicStruct s = new DynamicStruct();
+		        DynamicStruct dynamicStruct = new DynamicStruct();
 		        
 		        // Setze Blocklaenge
-		        s.SetBlockSize(128);
+		        dynamicStruct.SetBlockSize(128);
 
 		        // Fuege Struktur zur Liste hinzu
-		        newDataList.Add(s);
+		        newDataList.Add(dynamicStruct);
 
 		        // Erstelle Eintraege
-		        CreateStruct(s,newDefFile.GetDataSetFeldNameList(DataSetType.KRAFT_FUTTER,iD));
+		        CreateStruct(dynamicStruct,newDefFile.GetDataSetFeldNameList(DataSetType.KRAFT_FUTTER,iD));
                 
                 // Every selected animal gets a zeroed 128-byte block in each new structure, so
                 // Convert can later SetValue on that animal's ID.
@@ -100,7 +100,7 @@ namespace SyteLix.FeederDatabase
                     // check if only anitmal shoild be updated
                     if((animalStatusList[i]<<28)!=0)
                     {
-                        s.AddBlock(animalNumberList[i], blockData, 0);
+                        dynamicStruct.AddBlock(animalNumberList[i], blockData, 0);
                     } // update animal?	
                 } // ende for(.. i<anmielaNumberList.Length()          
             } // ende foreach (int iD in iDList)		    
@@ -146,11 +146,11 @@ namespace SyteLix.FeederDatabase
 		        {
 		            // Fields are copied by name from the old layout, so a field missing from the
 		            // new definition depends on how SetValue handles an unknown name.
-		            foreach (string Name in oldFoodData.GetElementNameList())
+		            foreach (string name in oldFoodData.GetElementNameList())
 		            {
 		                // Lese Block aus
-		                var Baustein = oldFoodData.GetValue(animalNumberList[i],Name);
-		                newFoodData.SetValue(animalNumberList[i],Baustein);
+		                var valueItem = oldFoodData.GetValue(animalNumberList[i],name);
+		                newFoodData.SetValue(animalNumberList[i],valueItem);
 		            }
 		        } // update animal?	
             }		                 
@@ -208,19 +208,19 @@ namespace SyteLix.FeederDatabase
             }
             
             // Schreibe alle Tiere mit Kraftfutter
-            DynamicStruct s = oldDataList[0];
-            string[] elementNameList = s.GetElementNameList();
+            DynamicStruct oldFoodData = oldDataList[0];
+            string[] elementNameList = oldFoodData.GetElementNameList();
             
             for(int animalCount=0;animalCount<animalNumberList.Length;animalCount++)
             {
                 if((animalStatusList[animalCount]<<28)!=0)
                 {
                     writer.WriteLine("{0,-100}: {1}","Kraftfutter",animalNumberList[animalCount]);
-                    foreach (string Name in elementNameList) 
+                    foreach (string name in elementNameList) 
                     {
                         // Lese Block aus
-                        var Baustein = s.GetValue(animalNumberList[animalCount],Name);
-                        writer.WriteLine("{0,-100}: {1}", Baustein.Item1, Baustein.Item2);
+                        var valueItem = oldFoodData.GetValue(animalNumberList[animalCount],name);
+                        writer.WriteLine("{0,-100}: {1}", valueItem.Item1, valueItem.Item2);
                     } 
                     writer.WriteLine();
                     writer.WriteLine();
@@ -265,7 +265,7 @@ namespace SyteLix.FeederDatabase
 			{
 				return;
 			}
-			BinaryReader mybw = new BinaryReader(myfs);
+			BinaryReader reader = new BinaryReader(myfs);
 			
 			byte[] blockTypeLength = new byte[131];
 			byte[] data = new byte[128]; 
@@ -274,7 +274,7 @@ namespace SyteLix.FeederDatabase
 			StartCommunication(client);
 			while (true)
 			{
-				int count = mybw.Read(blockTypeLength,0,131);
+				int count = reader.Read(blockTypeLength,0,131);
 				// A short read ends the loop, so a trailing partial record is ignored.
 				if(count < 131)
 				{
@@ -293,7 +293,7 @@ namespace SyteLix.FeederDatabase
 				}
 			} // Ende while(true)
 
-			mybw.Close();	
+			reader.Close();	
 			EndCommunication(client);
 		}
 	} // ende class FoodData

@@ -43,16 +43,16 @@ namespace SyteLix.FeederDatabase
 		    
 		    foreach (int iD in iDList)
 		    {
-		        DynamicStruct s = new DynamicStruct();
+		        DynamicStruct dynamicStruct = new DynamicStruct();
 		        
 		        // Setze Blocklaenge
-		        s.SetBlockSize(128);
+		        dynamicStruct.SetBlockSize(128);
 
 		        // Fuege Struktur zur Liste hinzu
-		        oldDataList.Add(s);
+		        oldDataList.Add(dynamicStruct);
 
 		        // Erstelle Eintraege
-		        CreateStruct(s,oldDefFile.GetDataSetFeldNameList(DataSetType.NOTIZEN,iD));
+		        CreateStruct(dynamicStruct,oldDefFile.GetDataSetFeldNameList(DataSetType.NOTIZEN,iD));
             }		    
 		}
 
@@ -73,23 +73,23 @@ namespace SyteLix.FeederDatabase
 		    
 		    foreach (int iD in iDList)
 		    {
-		        DynamicStruct s = new DynamicStruct();
+		        DynamicStruct dynamicStruct = new DynamicStruct();
 		        
 		        // Setze Blocklaenge
-		        s.SetBlockSize(128);
+		        dynamicStruct.SetBlockSize(128);
 
 		        // Fuege Struktur zur Liste hinzu
-		        newDataList.Add(s);
+		        newDataList.Add(dynamicStruct);
 
 		        // Erstelle Eintraege
-		        CreateStruct(s,newDefFile.GetDataSetFeldNameList(DataSetType.NOTIZEN,iD));
+		        CreateStruct(dynamicStruct,newDefFile.GetDataSetFeldNameList(DataSetType.NOTIZEN,iD));
 		        
                 for(int i=0;i<animalNumberList.Length;i++)
                 {
                     // check if only anitmal shoild be updated
                     if((animalStatusList[i]<<28)!=0)
                     {
-                        s.AddBlock(animalNumberList[i], blockData, 0);
+                        dynamicStruct.AddBlock(animalNumberList[i], blockData, 0);
                     } // update animal?	
                 } // ende for(.. i<anmielaNumberList.Length()                  
             } // ende foreach (int iD in iDList)		    
@@ -132,11 +132,11 @@ namespace SyteLix.FeederDatabase
 		        // check if only anitmal shoild be updated
 		        if((animalStatusList[i]<<28)!=0)
 		        {
-		            foreach (string Name in oldNotebookData.GetElementNameList())
+		            foreach (string name in oldNotebookData.GetElementNameList())
 		            {
 		                // Lese Block aus
-		                var Baustein = oldNotebookData.GetValue(animalNumberList[i],Name);
-		                newNotebookData.SetValue(animalNumberList[i],Baustein);
+		                var valueItem = oldNotebookData.GetValue(animalNumberList[i],name);
+		                newNotebookData.SetValue(animalNumberList[i],valueItem);
 		            }
 		        } // update animal?	
             }		                 
@@ -188,18 +188,18 @@ namespace SyteLix.FeederDatabase
             }
             
             // Schreibe alle Tiere mit Notizen
-            DynamicStruct s = oldDataList[0];
-            string[] elementNameList = s.GetElementNameList();
+            DynamicStruct oldNotebookData = oldDataList[0];
+            string[] elementNameList = oldNotebookData.GetElementNameList();
             for(int animalCount=0;animalCount<animalNumberList.Length;animalCount++)
             {
                 if((animalStatusList[animalCount]<<28)!=0)
                 {
                     writer.WriteLine("{0,-100}: {1}","Notizen",animalNumberList[animalCount]);
-                    foreach (string Name in elementNameList) 
+                    foreach (string name in elementNameList) 
                     {
                         // Lese Block aus
-                        var Baustein = s.GetValue(animalNumberList[animalCount],Name);
-                        writer.WriteLine("{0,-100}: {1}", Baustein.Item1, Baustein.Item2);
+                        var valueItem = oldNotebookData.GetValue(animalNumberList[animalCount],name);
+                        writer.WriteLine("{0,-100}: {1}", valueItem.Item1, valueItem.Item2);
                     } 
                     writer.WriteLine();
                     writer.WriteLine();

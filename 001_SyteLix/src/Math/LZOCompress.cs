@@ -88,10 +88,10 @@ namespace SyteLix.Math
 		{
 			get
 			{
-				int num1 = (int) LZOCompress.lzo_version();
+				int version = (int) LZOCompress.lzo_version();
                 // The major and minor parts come from bits 12 to 19 and 4 to 11 of the native
                 // version value.
-                return new System.Version((num1 & 0xff000) >> 12, (num1 & 0xff0) >> 4, 0, 0);
+                return new System.Version((version & 0xff000) >> 12, (version & 0xff0) >> 4, 0, 0);
 			}
 		}
         #endregion

@@ -494,18 +494,18 @@ namespace SyteLix.NetTerminal
         /// </returns>
         private CANMessage CreateSendKeyMessage(int address, TerminalButtonState state, TerminalButtonName name)
         {
-            CANMessage SetKeyMessage = new CANMessage();
+            CANMessage keyMessage = new CANMessage();
 
-            SetKeyMessage.Address = address;
-            SetKeyMessage.Data[0] = 0x14;
+            keyMessage.Address = address;
+            keyMessage.Data[0] = 0x14;
             // Both Convert.ToByte calls throw OverflowException if an enum value is above 255.
-            SetKeyMessage.Data[1] = Convert.ToByte(state);
-            SetKeyMessage.Data[2] = Convert.ToByte(name);
-            SetKeyMessage.Length = 3;
-            SetKeyMessage.Priority = CANPriority.High;
-            SetKeyMessage.Direction = CANDirection.SlaveToMaster;
+            keyMessage.Data[1] = Convert.ToByte(state);
+            keyMessage.Data[2] = Convert.ToByte(name);
+            keyMessage.Length = 3;
+            keyMessage.Priority = CANPriority.High;
+            keyMessage.Direction = CANDirection.SlaveToMaster;
 
-            return SetKeyMessage;
+            return keyMessage;
         }
 
         /// <summary>

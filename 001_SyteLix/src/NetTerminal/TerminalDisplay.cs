@@ -11,7 +11,7 @@ namespace SyteLix.NetTerminal
     {
 
         /// <summary>Picture constants.</summary>
-        private const int PictureHeigth = 8;
+        private const int PictureHeight = 8;
         private const int PictureWidth = 8;
         private const int PictureCount = 31;
 
@@ -448,7 +448,7 @@ namespace SyteLix.NetTerminal
             this.specialLetter = new Bitmap[PictureCount];
             for (int idx = 0; idx < PictureCount; idx++)
             {
-                this.specialLetter[idx] = new Bitmap(PictureWidth, PictureHeigth);
+                this.specialLetter[idx] = new Bitmap(PictureWidth, PictureHeight);
             }
 
             this.TerminalAddress = 0;

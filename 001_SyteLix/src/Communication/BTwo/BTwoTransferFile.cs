@@ -88,22 +88,22 @@ namespace SyteLix.Communication.BTwo
 
                 while (arrayIndexer.Size != 0)
                 {
-                    var bytes_read = readElement.Read(buffer, 0, arrayIndexer.Size);
+                    var bytesRead = readElement.Read(buffer, 0, arrayIndexer.Size);
 
                     logger.Trace("Flashadresse: 0x{0:X}", startAddress);
 
-                    successFlag = WriteMemory(buffer, 0, (int)bytes_read, startAddress);
+                    successFlag = WriteMemory(buffer, 0, (int)bytesRead, startAddress);
 
                     if (!successFlag)
                         return false;
 
                     // Advances by the bytes actually read, so each chunk lands right after the one
                     // before it, starting from the area's own address.
-                    startAddress += (uint)bytes_read;
+                    startAddress += (uint)bytesRead;
 
                     arrayIndexer.Next();
 
-                    progressValue += (bytes_read * stepsPerRead);
+                    progressValue += (bytesRead * stepsPerRead);
                     if (ProgressTransferFile != null)
                         ProgressTransferFile((int)progressValue);
                 }
@@ -167,14 +167,14 @@ namespace SyteLix.Communication.BTwo
                 return false;
             }
 
-            WriteFlashCommand input_cmd = new WriteFlashCommand();
-            input_cmd.BlockSize = BlockSize;
-            input_cmd.SetSendData(data, offset, count);
-            client.ProcessCommand(input_cmd);
+            WriteFlashCommand writeCmd = new WriteFlashCommand();
+            writeCmd.BlockSize = BlockSize;
+            writeCmd.SetSendData(data, offset, count);
+            client.ProcessCommand(writeCmd);
 
-            if (input_cmd.Status != BTwoCommandStatus.SUCCESS && input_cmd.Status != BTwoCommandStatus.POSITIVE_ACKNOWLEDGE)
+            if (writeCmd.Status != BTwoCommandStatus.SUCCESS && writeCmd.Status != BTwoCommandStatus.POSITIVE_ACKNOWLEDGE)
             {
-                status = input_cmd.Status;
+                status = writeCmd.Status;
                 return false;
             }
 

@@ -131,7 +131,7 @@ namespace SyteLix.Communication.FeederDatabaseProtocol
 					{
 						if (state == 0)
 						{
-							for (int tst=0; tst<stream.BytesToRead; tst++)
+							for (int i=0; i<stream.BytesToRead; i++)
 							{
 								stream.Read (readBuffer, 0, 1);
 								// An error reply starts with 'F' and has the 5 bytes of a short answer.

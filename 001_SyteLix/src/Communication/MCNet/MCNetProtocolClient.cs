@@ -11,7 +11,7 @@ namespace SyteLix.Communication.MCNet
     /// </summary>
     public class MCNetProtocolClient : IMCNetClient
     {
-        private IGateway reader;
+        private IGateway gateway;
         private StaticProtocolFunctions staticProtocol;
 
         private int sendMessageDelay;
@@ -31,11 +31,11 @@ namespace SyteLix.Communication.MCNet
         /// ausgehende Daten für die Kommunikationsschnittstelle zugänglich gemacht. Über Properties
         /// werden die Settings des Clients gesetzt.
         /// </summary>
-        /// <param name="reader">Eine bestimmte Kommunikationsschnittstelle (Physikalischen Anbindung) 
+        /// <param name="gateway">Eine bestimmte Kommunikationsschnittstelle (Physikalischen Anbindung) 
         /// zu einem CAN-Bus</param>
-        public MCNetProtocolClient(IGateway reader)
+        public MCNetProtocolClient(IGateway gateway)
         {
-            this.reader = reader;
+            this.gateway = gateway;
 
             // Both buffers are sized once; a command whose Create output or an answer longer than
             // MAX_BUFFER_SIZE does not fit.
@@ -66,8 +66,8 @@ namespace SyteLix.Communication.MCNet
                 // station's messages reach the read loops.
                 staticProtocol.TargetAddress = value;
 
-                reader.Filter.MinTargetAddress = value;
-                reader.Filter.MaxTargetAddress = value;
+                gateway.Filter.MinTargetAddress = value;
+                gateway.Filter.MaxTargetAddress = value;
             }
         }
 
@@ -179,7 +179,7 @@ namespace SyteLix.Communication.MCNet
             CANMessage sendMessage = new CANMessage();
             staticProtocol.CreateConnectionSetupMessage(sendMessage);
 
-            reader.WriteCANMessage(sendMessage);
+            gateway.WriteCANMessage(sendMessage);
             staticProtocol.ResetReceiveTimeout();
 
             CANMessage receiveMessage = new CANMessage();
@@ -190,7 +190,7 @@ namespace SyteLix.Communication.MCNet
                     return MCNetClientStatus.TIMEOUT;
                 }
 
-                if (reader.ReadCANMessage(receiveMessage))
+                if (gateway.ReadCANMessage(receiveMessage))
                 {
                     // Only messages with Direction 0 and Priority 3 count as protocol replies;
                     // anything else is skipped without resetting the timeout.
@@ -249,7 +249,7 @@ namespace SyteLix.Communication.MCNet
                         continue;
                     case 2:
                         Thread.Sleep(sendMessageDelay);
-                        reader.WriteCANMessage(sendMessage);
+                        gateway.WriteCANMessage(sendMessage);
                         state = 3;
                         continue;
                     case 3:
@@ -275,7 +275,7 @@ namespace SyteLix.Communication.MCNet
                                 break;
                             }
 
-                            if (reader.ReadCANMessage(receiveMessage))
+                            if (gateway.ReadCANMessage(receiveMessage))
                             {
                                 if (receiveMessage.Direction != CANDirection.SlaveToMaster)
                                     continue;
@@ -354,7 +354,7 @@ namespace SyteLix.Communication.MCNet
                 switch (state)
                 {
                     case 0:
-                        if (reader.ReadCANMessage(receiveMessage))
+                        if (gateway.ReadCANMessage(receiveMessage))
                         {
                             // The retry counter for out-of-sequence messages is reset whenever
                             // anything arrives.
@@ -395,7 +395,7 @@ namespace SyteLix.Communication.MCNet
                     case 3:
                         // The acknowledge is sent even for an out-of-sequence message; it carries
                         // the still-expected number so the server can resend from there.
-                        reader.WriteCANMessage(sendMessage);
+                        gateway.WriteCANMessage(sendMessage);
 
                         if (staticProtocol.IsReceiveSequenceNumberIsOk())
                         {
@@ -458,7 +458,7 @@ namespace SyteLix.Communication.MCNet
                                 return MCNetClientStatus.OK;
                             }
 
-                            if (reader.ReadCANMessage(receiveMessage))
+                            if (gateway.ReadCANMessage(receiveMessage))
                             {
                                 if (receiveMessage.Direction != CANDirection.SlaveToMaster)
                                     continue;
@@ -467,7 +467,7 @@ namespace SyteLix.Communication.MCNet
 
                                 staticProtocol.ResetReceiveTimeout();
 
-                                if (staticProtocol.CompareWidthLastMessage(receiveMessage))
+                                if (staticProtocol.CompareWithLastMessage(receiveMessage))
                                 {
                                     state = 3;
                                     break;
@@ -480,7 +480,7 @@ namespace SyteLix.Communication.MCNet
                         }
                         continue;
                     case 5:
-                        if (reader.ReadCANMessage(receiveMessage))
+                        if (gateway.ReadCANMessage(receiveMessage))
                         {
                             // Here break only leaves the switch, so the loop simply polls again.
                             if (receiveMessage.Direction != CANDirection.SlaveToMaster)
@@ -492,7 +492,7 @@ namespace SyteLix.Communication.MCNet
 
                             // A repeat of the last stored message means the previous acknowledge
                             // was lost; it is acknowledged again instead of stored.
-                            if (staticProtocol.CompareWidthLastMessage(receiveMessage))
+                            if (staticProtocol.CompareWithLastMessage(receiveMessage))
                             {
                                 state = 3;
                                 continue;

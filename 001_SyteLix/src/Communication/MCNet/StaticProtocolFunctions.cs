@@ -299,7 +299,7 @@ namespace SyteLix.Communication.MCNet
             message.Length = 1;
         }
 
-        public Boolean CompareWidthLastMessage(CANMessage message)
+        public Boolean CompareWithLastMessage(CANMessage message)
         {
             // Compares against register, which still holds the last stored or read record.
             for (int i = 0; i < 8; i++)

@@ -84,7 +84,7 @@ namespace SyteLix.Communication.Zentevik
                     if (state == 1)
                     {
                         // Darauf warten was ich als Antwort bekomme
-                        int dummy = 0;
+                        int returnCode = 0;
 
                         str = client.ReadLine();
 
@@ -92,13 +92,13 @@ namespace SyteLix.Communication.Zentevik
                         // UNKNOWN_ERROR. The offset and value lines below fall back to 0 instead.
                         try
                         {
-                            dummy = Convert.ToInt32(str);
+                            returnCode = Convert.ToInt32(str);
                         }
                         catch (FormatException)
                         {
-                            dummy = -1;
+                            returnCode = -1;
                         }
-                        ispReturnCode = (ISPReturnCode)dummy;
+                        ispReturnCode = (ISPReturnCode)returnCode;
 
                         // Any code other than SECTOR_NOT_BLANK ends the command. Offset and Value
                         // are only read, and only valid, in that case.

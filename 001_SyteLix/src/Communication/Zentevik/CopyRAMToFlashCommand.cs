@@ -62,19 +62,19 @@ namespace SyteLix.Communication.Zentevik
                 }
                 else if (state == 1)
                 {
-                    int istat = 0;
+                    int returnCode = 0;
                     cmd = client.ReadLine();
                     // A reply that is not a number, such as an echoed command line, is mapped
                     // to -1, UNKNOWN_ERROR, and that ends the command.
                     try
                     {
-                        istat = Convert.ToInt32(cmd);
+                        returnCode = Convert.ToInt32(cmd);
                     }
                     catch (FormatException)
                     {
-                        istat = -1;
+                        returnCode = -1;
                     }
-                    this.ispReturnCode = (ISPReturnCode)istat;
+                    this.ispReturnCode = (ISPReturnCode)returnCode;
                     // BUSY replies are read again and again. The loop ends on the first other
                     // code, and there is no limit on how many BUSY replies it accepts.
                     if (this.ispReturnCode != ISPReturnCode.BUSY)

@@ -76,7 +76,7 @@ namespace SyteLix.Communication.Zentevik
                         }
                     case 1:
                         {
-                            int result_state_1 = 0;
+                            int returnCode = 0;
                             receiveString = client.ReadLine();
                             // With echo on, the bootloader first repeats the command line; any
                             // line containing "A 1" or "A 0" is skipped and the next line read.
@@ -86,13 +86,13 @@ namespace SyteLix.Communication.Zentevik
                             {
                                 try
                                 {
-                                    result_state_1 = Convert.ToInt32(receiveString);
+                                    returnCode = Convert.ToInt32(receiveString);
                                 }
                                 catch (FormatException)
                                 {
-                                    result_state_1 = -1;
+                                    returnCode = -1;
                                 }
-                                ispReturnCode = (ISPReturnCode)result_state_1;
+                                ispReturnCode = (ISPReturnCode)returnCode;
                                 goto finish;
                             }
                             break;

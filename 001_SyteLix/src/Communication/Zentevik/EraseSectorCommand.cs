@@ -73,19 +73,19 @@ namespace SyteLix.Communication.Zentevik
 
                     case 1:
                         {
-                            int result_state_1 = 0;
+                            int returnCode = 0;
                             receiveString = client.ReadLine();
                             // A non-numeric answer, such as an echoed command line, is mapped to
                             // -1, UNKNOWN_ERROR; this command does not skip echo.
                             try
                             {
-                                result_state_1 = Convert.ToInt32(receiveString);
+                                returnCode = Convert.ToInt32(receiveString);
                             }
                             catch (FormatException)
                             {
-                                result_state_1 = -1;
+                                returnCode = -1;
                             }
-                            ispReturnCode = (ISPReturnCode)result_state_1;
+                            ispReturnCode = (ISPReturnCode)returnCode;
                             // While the bootloader answers BUSY, state stays 1 and another line is
                             // read. The loop has no retry limit or timeout of its own, so it ends
                             // only through a non-BUSY code or an exception from the client.

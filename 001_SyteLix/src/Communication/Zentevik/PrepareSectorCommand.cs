@@ -71,19 +71,19 @@ namespace SyteLix.Communication.Zentevik
                         
                     case 1:
                         {
-                            int result_state_1 = 0;
+                            int returnCode = 0;
                             receiveString = client.ReadLine();
                             // A non-numeric answer is mapped to -1, UNKNOWN_ERROR; this command
                             // does not skip an echoed line.
                             try
                             {
-                                result_state_1 = Convert.ToInt32(receiveString);
+                                returnCode = Convert.ToInt32(receiveString);
                             }
                             catch (FormatException)
                             {
-                                result_state_1 = -1;
+                                returnCode = -1;
                             }
-                            ReturnCode = (ISPReturnCode)result_state_1;
+                            ReturnCode = (ISPReturnCode)returnCode;
                             // While the answer is BUSY another line is read. The loop has no limit
                             // of its own, so it ends only through a non-BUSY code or an exception
                             // from the client.

@@ -63,20 +63,20 @@ namespace SyteLix.Communication.Zentevik
 
                     case 1:
                         {
-                            int result_state_1 = 0;
+                            int returnCode = 0;
                             receiveString = client.ReadLine();
                             try
                             {
-                                result_state_1 = Convert.ToInt32(receiveString);
+                                returnCode = Convert.ToInt32(receiveString);
                             }
                             catch (FormatException)
                             {
                                 // A non-numeric answer, such as an echoed command line, is
                                 // mapped to -1, UNKNOWN_ERROR.
-                                result_state_1 = -1;
+                                returnCode = -1;
                             }
 
-                            ispReturnCode = (ISPReturnCode)result_state_1;
+                            ispReturnCode = (ISPReturnCode)returnCode;
                             // On any failure code the version lines are not read, so bootCode1 and
                             // bootCode2 keep their earlier values.
                             if (ispReturnCode != ISPReturnCode.CMD_SUCCESS) goto finish;

@@ -72,19 +72,19 @@ namespace SyteLix.Communication.Zentevik
         // Only the return-code line is read here; the memory data that follows a success is left
         // for the caller to read from the client.
         finish:
-            int result_state_1 = 0;
+            int returnCode = 0;
             receiveString = client.ReadLine();
             try
             {
-                result_state_1 = Convert.ToInt32(receiveString);
+                returnCode = Convert.ToInt32(receiveString);
             }
             catch (FormatException)
             {
                 // A non-numeric answer, such as an echoed command line, is mapped to -1,
                 // UNKNOWN_ERROR.
-                result_state_1 = -1;
+                returnCode = -1;
             }
-            ReturnCode = (ISPReturnCode)result_state_1;
+            ReturnCode = (ISPReturnCode)returnCode;
 
         }
 

@@ -61,21 +61,21 @@ namespace SyteLix.Communication.Zentevik
                         }
                     case 1:
                         {
-                            int result_state_1 = 0;
+                            int returnCode = 0;
                             receiveString = client.ReadLine();
                             try
                             {
                                 // A non-numeric answer, such as an echoed "J", is mapped to -1.
                                 // That value is cast to ISPReturnCode and is treated as failure
                                 // unless it equals CMD_SUCCESS.
-                                result_state_1 = Convert.ToInt32(receiveString);
+                                returnCode = Convert.ToInt32(receiveString);
                             }
                             catch (FormatException f)
                             {
-                                result_state_1 = -1;
+                                returnCode = -1;
                             }
 
-                            ispReturnCode = (ISPReturnCode)result_state_1;
+                            ispReturnCode = (ISPReturnCode)returnCode;
                             // The part-ID line is read only after CMD_SUCCESS; on failure partID
                             // keeps its earlier value.
                             if (ispReturnCode != ISPReturnCode.CMD_SUCCESS)

@@ -61,7 +61,7 @@ namespace SyteLix.Communication.Zentevik
             // Checksums cover only the bytes decoded since the last accepted group, so this start
             // moves forward after each OK.
             int startPosition = uucoderWriter.Position;
-            int intermediateChecksymsCount = 0;
+            int lineCount = 0;
 
             while (true)
             {
@@ -70,9 +70,9 @@ namespace SyteLix.Communication.Zentevik
                     receivedLine = client.ReadLine();
                     uucoderWriter.WriteLine(receivedLine);
 
-                    intermediateChecksymsCount++;
+                    lineCount++;
 
-                    if ((intermediateChecksymsCount % 20 == 0)
+                    if ((lineCount % 20 == 0)
                         || (uucoderWriter.Ready))
                     {
                         state = 1;

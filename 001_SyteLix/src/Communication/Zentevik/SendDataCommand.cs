@@ -65,7 +65,7 @@ namespace SyteLix.Communication.Zentevik
 
             uucoderReader.SetData(data, offset, count);
             int startPosition = uucoderReader.Position;
-            int intermediateChecksymsCount = 0;
+            int lineCount = 0;
     
             while (true)
             {
@@ -94,10 +94,10 @@ namespace SyteLix.Communication.Zentevik
                     }
                     else
                     {
-                        intermediateChecksymsCount++;
+                        lineCount++;
                         client.WriteLine(receivedLine);
 
-                        if (intermediateChecksymsCount % 20 == 0)
+                        if (lineCount % 20 == 0)
                         {
                             int dataCount = uucoderReader.Position - startPosition;
                             int checksum = uucoderReader.ComputeChecksum(startPosition, dataCount);

@@ -116,14 +116,14 @@ namespace SyteLix.Communication.Zentevik
 
                     case 6:
                         {
-                            goto processing_error;
+                            goto read_part_id;
                         }
                 }
             }
 
         // If the bootloader is already synchronised, reading the part ID checks that it still
         // answers; that command's return code is taken as the result.
-        processing_error:
+        read_part_id:
             ReadPartIDCommand part = new ReadPartIDCommand();
              part.ProcessCommand(client);
              ReturnCode = part.ReturnCode;

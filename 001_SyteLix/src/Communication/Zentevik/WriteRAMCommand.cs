@@ -69,19 +69,19 @@ namespace SyteLix.Communication.Zentevik
 
                     case 1:
                         {
-                            int result_state_1 = 0;
+                            int returnCode = 0;
                             receiveString = client.ReadLine();
                             // A non-numeric answer is mapped to -1, UNKNOWN_ERROR.
                             // BUSY is not retried here, unlike the prepare and erase commands.
                             try
                             {
-                                result_state_1 = Convert.ToInt32(receiveString);
+                                returnCode = Convert.ToInt32(receiveString);
                             }
                             catch (FormatException)
                             {
-                                result_state_1 = -1;
+                                returnCode = -1;
                             }
-                            ReturnCode = (ISPReturnCode)result_state_1;
+                            ReturnCode = (ISPReturnCode)returnCode;
                             goto finish;
                         }
                 }

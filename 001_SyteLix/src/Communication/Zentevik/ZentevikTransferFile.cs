@@ -111,7 +111,7 @@ namespace SyteLix.Communication.Zentevik
 
             MemoryArea[] partitionTemplateList;
             MemoryDataArea[] fileList;
-            int remainder;
+            int bytesRead;
 
             bool result;
 
@@ -190,14 +190,14 @@ namespace SyteLix.Communication.Zentevik
                         }
 
                         // read data
-                        remainder = section.Read(buffer, 0, bufferSize);
-                        if (remainder <= 0) break;
+                        bytesRead = section.Read(buffer, 0, bufferSize);
+                        if (bytesRead <= 0) break;
                         // A short last block is padded with 0xFF so that always a whole bufferSize
                         // is written and copied; flashAddress and progress still advance only by
                         // the real byte count.
-                        if (remainder < bufferSize)
+                        if (bytesRead < bufferSize)
                         {
-                            for (int i = remainder; i < bufferSize; i++)
+                            for (int i = bytesRead; i < bufferSize; i++)
                             {
                                 buffer[i] = 0xFF;
                             }
@@ -231,9 +231,9 @@ namespace SyteLix.Communication.Zentevik
                                 return false;
                             }
                         }
-                        progress = progress + (progressFactor * remainder);
-                        flashAddress = flashAddress + (uint)remainder;
-                    } while (remainder >= bufferSize);
+                        progress = progress + (progressFactor * bytesRead);
+                        flashAddress = flashAddress + (uint)bytesRead;
+                    } while (bytesRead >= bufferSize);
                 }
             }
 
@@ -303,9 +303,9 @@ namespace SyteLix.Communication.Zentevik
 
         public bool WriteFileToRAM()
         {
-            uint flashAddress;
+            uint ramAddress;
                 
-            flashAddress = FreeRAMBlockAddress;
+            ramAddress = FreeRAMBlockAddress;
 
             if (!CheckFreeRAMBlock())
             {
@@ -330,11 +330,11 @@ namespace SyteLix.Communication.Zentevik
                             buffer[i] = 0xFF;
                         }
                     }
-                    bool result = WriteMemory(buffer, 0, bufferSize, flashAddress);
+                    bool result = WriteMemory(buffer, 0, bufferSize, ramAddress);
                     if (!result)
                         return false;
 
-                    flashAddress = flashAddress + (uint)bytesRead;
+                    ramAddress = ramAddress + (uint)bytesRead;
                 }
             }
 

@@ -146,19 +146,19 @@ namespace SyteLix.File.IntelHexFile
         /// Data longer than 255 bytes does not fit the single count byte and is truncated by the
         /// cast.
         /// </summary>
-        public void WriteRecord(IntelHexRecord db)
+        public void WriteRecord(IntelHexRecord record)
         {
             byte checksum = 0x00; // Prüfsumme
-            byte[] array = new byte[4 + db.Data.Length];
+            byte[] array = new byte[4 + record.Data.Length];
 
-            array[0] = (byte)db.Data.Length;
-            array[1] = (byte)(db.Offset >> 8);
-            array[2] = (byte)(db.Offset);
+            array[0] = (byte)record.Data.Length;
+            array[1] = (byte)(record.Offset >> 8);
+            array[2] = (byte)(record.Offset);
             // This reverses the +1 mapping used by the reader to get the file's record type code.
-            array[3] = (byte)((int)db.RecordType - 1);
-            for (int i = 0; i < db.Data.Length; i++)
+            array[3] = (byte)((int)record.RecordType - 1);
+            for (int i = 0; i < record.Data.Length; i++)
             {
-                array[i + 4] = db.Data[i];
+                array[i + 4] = record.Data[i];
             }
 
             checksum = ComputeCheckSum(array);
@@ -455,7 +455,7 @@ namespace SyteLix.File.IntelHexFile
             UInt32 dataLen = 0;  // Länge der zu schreibenden Daten
             UInt32 flashAddr = 0; // Zieladresse im Flash
             UInt32 nextFlashAddr; // Die nächste Zieladresse
-            UInt32 sdKBlockBoundaryAddress; // Addresse, die an der Grenze eines Speicherblocks liegt
+            UInt32 blockBoundaryAddress; // Addresse, die an der Grenze eines Speicherblocks liegt
             UInt32 length; // Anzahl der zu schreibenden Daten
             Byte[] defaultData = new byte[16]; // Default Daten, wenn SD-Karten-Datei leer
 
@@ -489,13 +489,13 @@ namespace SyteLix.File.IntelHexFile
                     nextFlashAddr = flashAddr + length;
 
                     // Grenze des Flash-Blocks erkannt
-                    sdKBlockBoundaryAddress = flashAddr | 0xFFFF;
+                    blockBoundaryAddress = flashAddr | 0xFFFF;
                     // If a chunk runs past the last byte of the current 64 KB page, it is cut there
                     // so that the 16-bit offset does not wrap. For example, at 0x1FFF8 only 8
                     // bytes are written, then a new address record follows.
-                    if (sdKBlockBoundaryAddress < nextFlashAddr)
+                    if (blockBoundaryAddress < nextFlashAddr)
                     {
-                        length = sdKBlockBoundaryAddress - flashAddr + 1;
+                        length = blockBoundaryAddress - flashAddr + 1;
                         record.Data = new Byte[length];
                         area.Read(record.Data, 0, (int)length);
                         record.Offset = (int)(flashAddr & 0xFFFF);

@@ -276,7 +276,7 @@ namespace SyteLix.Communication.MCNet.BL32
 
             
             int length = 0;
-            uint source = 0;
+            uint transferChecksum = 0;
             uint target = 0;
             uint checksum = 0;
             MemoryDataArea[] dataArray = null;
@@ -450,8 +450,8 @@ namespace SyteLix.Communication.MCNet.BL32
                             logger.Trace(string.Format("Anzahl der Bytes: {0}", length));
 
                             //Daten in den Arbeitsspeicher schreiben
-                            source = WriteMemory(buffer, 0, length, FreeRAMBlockAddress);
-                            logger.Trace(string.Format("Checksumme von TransferExit: 0x{0:X}", source));
+                            transferChecksum = WriteMemory(buffer, 0, length, FreeRAMBlockAddress);
+                            logger.Trace(string.Format("Checksumme von TransferExit: 0x{0:X}", transferChecksum));
 
                             if (clientStatus == MCNetClientStatus.NO_RECEIVE)
                             {
@@ -467,7 +467,7 @@ namespace SyteLix.Communication.MCNet.BL32
                             else if (commandStatus == MCNetCommandStatus.OK)
                             { 
                                 // Checksummenvergleich: MCNet-Checksumme und Datenarray Checksumme 
-                                if (checksum == source)
+                                if (checksum == transferChecksum)
                                 {
                                     state = 6;
                                 }
@@ -670,7 +670,7 @@ namespace SyteLix.Communication.MCNet.BL32
             CRCCommand command = new CRCCommand();
             // Entries follow the order File enumerates its sections. Null means the connection or
             // a device command failed, and is not the same as a mismatch.
-            bool [] comparsion = new bool [this.File.CountOfSections];
+            bool [] comparison = new bool [this.File.CountOfSections];
             int index = 0;
 
             while (en.MoveNext())
@@ -689,11 +689,11 @@ namespace SyteLix.Communication.MCNet.BL32
                     return null;
                 }
 
-                comparsion[index] = command.Checksum == data.Checksum;
+                comparison[index] = command.Checksum == data.Checksum;
                 index++;
             }
 
-            return comparsion;
+            return comparison;
         }
 
 

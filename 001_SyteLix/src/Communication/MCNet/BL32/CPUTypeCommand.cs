@@ -163,11 +163,11 @@ namespace SyteLix.Communication.MCNet.BL32
             // The low nibble gives the number of ID bytes, read big endian. At least one byte is
             // always read, even when the nibble is 0, and a nibble above 4 shifts the earlier
             // bytes out of the uint.
-            uint idLenght = (uint)(data[3] & 0x0F);
+            uint idLength = (uint)(data[3] & 0x0F);
 
             cpuID = data[offset];
             offset++;
-            for (int i = 1; i < idLenght; i++)
+            for (int i = 1; i < idLength; i++)
             {
                 cpuID <<= 8;
                 cpuID |= data[offset];
