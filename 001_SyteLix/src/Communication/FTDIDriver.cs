@@ -436,7 +436,7 @@ namespace SyteLix.Communication
                 this.readTimeout = (uint)value;
                 if (this.IsOpen)
                 {
-                    FT_SetTimeouts(this.ftHandle, (uint)this.readTimeout, (uint)this.writeTimeout);
+                    FT_SetTimeouts(this.ftHandle, this.readTimeout, this.writeTimeout);
                 }
             }
         }
@@ -452,7 +452,7 @@ namespace SyteLix.Communication
                 this.writeTimeout = (uint)value;
                 if (this.IsOpen)
                 {
-                    FT_SetTimeouts(this.ftHandle, (uint)this.readTimeout, (uint)this.writeTimeout);
+                    FT_SetTimeouts(this.ftHandle, this.readTimeout, this.writeTimeout);
                 }
             }
         }
@@ -699,7 +699,7 @@ namespace SyteLix.Communication
         {
             string selectStatement;
 
-            selectStatement = String.Format("select * from win32_usbhub");
+            selectStatement = "select * from win32_usbhub";
 
             bool ftdiAvailable = SearchFTDIDriverInterface();
             if (ftdiAvailable == false)

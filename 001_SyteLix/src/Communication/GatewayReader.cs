@@ -285,7 +285,7 @@ namespace SyteLix.Communication
         private bool CopyRegisterToCANMessage(CANMessage message)
         {
             // Register bytes 0..3 hold the big-endian ID, 4..11 the data, and 12 the length.
-            uint id = (uint) canMessageRegister[0];
+            uint id = canMessageRegister[0];
 			id <<= 8;
 			id |= canMessageRegister[1];
 			id <<= 8;
@@ -331,7 +331,7 @@ namespace SyteLix.Communication
 		{
 			// Six bytes are assembled big-endian into 48 bits. For example, 00 11 22 33 44 55
 			// gives 0x001122334455.
-			long macAddress = (uint)canMessageRegister [0];
+			long macAddress = canMessageRegister [0];
 			macAddress <<= 8;
 			macAddress |= canMessageRegister [1];
 			macAddress <<= 8;

@@ -19,8 +19,6 @@ namespace SyteLix.Communication
 
         public void WriteCANMessage(CANMessage message)
         {
-			byte hByte = 0;
-
 			// Every frame begins with 0x01 0x00 0x0D; GatewayReader.ReadCANMessage syncs on the
 			// same three bytes and then reads 13 payload bytes.
 			buffer[0] = 0x01;
@@ -28,14 +26,10 @@ namespace SyteLix.Communication
 			buffer[2] = 0x0D;
 
 			// id
-			hByte = (byte) ((message.ID & 0xFF000000) >> 24);
-			buffer[3] = hByte;
-			hByte = (byte) ((message.ID & 0x00FF0000) >> 16);
-			buffer[4] = hByte;
-			hByte = (byte) ((message.ID & 0x0000FF00) >> 8);
-			buffer[5] = hByte;
-			hByte = (byte) (message.ID & 0x000000FF);
-			buffer[6] = hByte;
+			buffer[3] = (byte) ((message.ID & 0xFF000000) >> 24);
+			buffer[4] = (byte) ((message.ID & 0x00FF0000) >> 16);
+			buffer[5] = (byte) ((message.ID & 0x0000FF00) >> 8);
+			buffer[6] = (byte) (message.ID & 0x000000FF);
 
 			// All eight data bytes are always sent, whatever Length says, so message.Data must
 			// hold at least eight bytes.

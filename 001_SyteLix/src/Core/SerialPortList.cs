@@ -59,16 +59,13 @@ namespace SyteLix.Core
             Sort();    
 
             // Use WMI to get portname relation to description            
-            string query = string.Format("select name, status from win32_pnpentity");
+            string query = "select name, status from win32_pnpentity";
 
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(new SelectQuery(query));
             ManagementObjectCollection collection = searcher.Get();
 
-            ManagementObject mo = null;
-
-            foreach (ManagementObject item in collection)
+            foreach (ManagementObject mo in collection)
             {
-                mo = item;
                 // Each management object is disposed as soon as its name has been matched.
                 AddDescription(mo);
                 mo.Dispose();

@@ -170,7 +170,7 @@ namespace SyteLix.FeederDatabase
 		        
 		        // Record layout is 'C', high byte, low byte, then 128 data bytes, 131 in all.
 		        // Animal 300 (0x012C) gives 'C', 0x01, 0x2C.
-		        writer.Write(System.Convert.ToChar('C'));
+		        writer.Write('C');
 		        // Only the low 16 bits of the animal number are stored; 70000 would be written as
 		        // 4464.
 		        writer.Write((byte)((animalList[animalCount] & 0xFF00) >> 8));
@@ -245,7 +245,7 @@ namespace SyteLix.FeederDatabase
                 if((animalStatusList[i]<<28)!=0) // update Tier?
                 {                
                     GetData(client,animalNumberList[i],DataSetType.KRAFT_FUTTER, blockData);
-                    writer.Write(System.Convert.ToChar('C'));
+                    writer.Write('C');
                     writer.Write((byte)((animalNumberList[i] & 0xFF00) >> 8));
                     writer.Write((byte)(animalNumberList[i] & 0x00FF));
                     writer.Write(blockData, 0, 128);

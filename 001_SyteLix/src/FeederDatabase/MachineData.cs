@@ -220,7 +220,7 @@ namespace SyteLix.FeederDatabase
                 newDataList[deviceCount].SetValue(devices[deviceCount],"MaschinenNummer",machineNumber);            
                 newDataList[deviceCount].GetBlock(devices[deviceCount], blockData, 0);
                 
-                writer.Write(System.Convert.ToChar('G'));
+                writer.Write('G');
                 writer.Write((byte)((devices[deviceCount] & 0xFF00) >> 8));
                 writer.Write((byte)(devices[deviceCount] & 0x00FF));
                 writer.Write(blockData, 0, 128);
@@ -282,7 +282,7 @@ namespace SyteLix.FeederDatabase
             {
 			    GetData(client,devices[i],DataSetType.GERAETE_DATEN, blockData);
 			    
-			    writer.Write(System.Convert.ToChar('G'));
+			    writer.Write('G');
 			    writer.Write((byte)((devices[i] & 0xFF00) >> 8));
 			    writer.Write((byte)(devices[i] & 0x00FF));
 			    writer.Write(blockData, 0, 128);

@@ -153,7 +153,7 @@ namespace SyteLix.FeederDatabase
 		        newNotebookData.GetBlock(animalList[animalCount], blockData, 0);
 
 		        // Layout is 'N', ID high byte, ID low byte, then 128 data bytes.
-		        writer.Write(System.Convert.ToChar('N'));
+		        writer.Write('N');
 		        writer.Write((byte)((animalList[animalCount] & 0xFF00) >> 8));
 		        writer.Write((byte)((animalList[animalCount] & 0x00FF)));
 		        writer.Write(blockData, 0, 128);
@@ -222,7 +222,7 @@ namespace SyteLix.FeederDatabase
                 if((animalStatusList[i]<<28)!=0) // update Tier?
                 {                
                     GetData(client,animalNumberList[i],DataSetType.NOTIZEN, blockData);
-                    writer.Write(System.Convert.ToChar('N'));
+                    writer.Write('N');
                     writer.Write((byte)((animalNumberList[i] & 0xFF00) >> 8));
                     writer.Write((byte)(animalNumberList[i] & 0x00FF));
                     writer.Write(blockData, 0, 128);

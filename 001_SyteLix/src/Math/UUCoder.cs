@@ -180,7 +180,7 @@ namespace SyteLix.Math
             // Zero is written as 0x60 instead of a space, so lines do not end in blanks.
             if (b == 0)
             {
-                return (byte)0x60;
+                return 0x60;
             }
 
             return (byte)(b + 0x20);
@@ -192,7 +192,7 @@ namespace SyteLix.Math
         {
             if (b == 0x60)
             {
-                return (byte)0;   
+                return 0;   
             }
 
             return (byte)(b - 0x20);

@@ -513,7 +513,6 @@ namespace SyteLix.NetTerminal
         /// </summary>
         private void Initialize()
         {
-            this.display = null;
             this.display = new List<TerminalDisplay>();
             this.sendMessage = new Queue<CANMessage>();
             this.receiveMessage = new Queue<CANMessage>();

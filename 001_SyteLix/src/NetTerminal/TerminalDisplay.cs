@@ -287,12 +287,7 @@ namespace SyteLix.NetTerminal
             {
                 for (int columnIndex = 0; columnIndex < this.columnCount; columnIndex++)
                 {
-                    char tmp = this.terminalEncoder.AsciiToUnicode(this.display[rowIndex, columnIndex]);
-                    string convertedChar = System.Convert.ToString(tmp);
-                    if (convertedChar != null)
-                    {
-                        row += convertedChar;
-                    }
+                    row += this.terminalEncoder.AsciiToUnicode(this.display[rowIndex, columnIndex]);
                 }
                 rows[rowIndex] = row;
                 row = string.Empty;
@@ -308,14 +303,13 @@ namespace SyteLix.NetTerminal
         /// <param name="data">Dot Teleramm-Daten</param>
         private void DrawLine(int letterCode, int columnIndex, byte data)
         {
-            int tmpData = Convert.ToInt32(data);
             try
             {
                 for (int i = 0; i < 8; ++i)
                 {
                     // Bit 0 is drawn at x = 7 and bit 7 at x = 0, so the most significant bit is
                     // the leftmost pixel. For example, data 0x81 lights x = 0 and x = 7.
-                    int pixel = (tmpData >> i) & 1;
+                    int pixel = (data >> i) & 1;
                     if (pixel == 0)
                     {
                         // columnIndex is used as the y coordinate, so each data byte fills one
@@ -547,7 +541,7 @@ namespace SyteLix.NetTerminal
                             this.status |= TerminalDisplayStatus.RESOLUTION_DISPLAY_CHANGED;
                             break;
                         case 0x06: // CodePage 
-                            this.terminalEncoder.CodePage = (int)message.Data[2];
+                            this.terminalEncoder.CodePage = message.Data[2];
                             break;
                     }
                     // Every 0x14 message is flagged as a text change, whatever its sub-function,

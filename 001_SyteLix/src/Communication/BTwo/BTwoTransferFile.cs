@@ -92,7 +92,7 @@ namespace SyteLix.Communication.BTwo
 
                     logger.Trace("Flashadresse: 0x{0:X}", startAddress);
 
-                    successFlag = WriteMemory(buffer, 0, (int)bytesRead, startAddress);
+                    successFlag = WriteMemory(buffer, 0, bytesRead, startAddress);
 
                     if (!successFlag)
                         return false;

@@ -29,7 +29,7 @@ namespace SyteLix.Communication.BTwo
                     // than 0x01 means the flash failed.
                     if (data[1] == 2)
                     {
-                        byte result = (data[2]);
+                        byte result = data[2];
 
                         if (result == 0x01)
                         {

@@ -41,7 +41,7 @@ namespace SyteLix.Communication.BTwo {
           MachineCode = string.Empty;
           // Reads data[1] to data[40], so the reply buffer must hold at least 41 bytes.
           for (int i = 0; i < 40; i++) {
-            MachineCode += System.Convert.ToString(Convert.ToChar(data[i + 1]));
+            MachineCode += Convert.ToChar(data[i + 1]);
           }
           Status = BTwoCommandStatus.SUCCESS;
           return true;

@@ -103,8 +103,7 @@ namespace SyteLix.Communication.BTwo
 				}
 				else if (state == 2)
 				{
-					int result = 0;
-					result = reader.Read (receiveBuffer);
+					int result = reader.Read (receiveBuffer);
 					if (result > 0)
 					{
 						// 0x06 is ACK and moves on to the next block. 0x15 is NAK and resends the

@@ -29,7 +29,7 @@ namespace SyteLix.Communication.FeederDatabaseProtocol {
     public override void Parse(byte[] data, int count) {
       // A 0x46 reply is an error frame whose bytes 1 and 2 form a big-endian error code.
       if (data[0] == 0x46) {
-        errorCode =  (int)data[1];
+        errorCode = data[1];
         errorCode <<= 8;
         errorCode |= data[2];
         result = FeederDatabaseCommandStatus.ERROR_MESSAGE;

@@ -54,7 +54,7 @@ namespace SyteLix.Communication.FeederDatabaseProtocol {
     
     public override void Parse(byte[] data, int count) {
       if (data[0] == 0x46) {
-        errorCode =  (int)data[1];
+        errorCode = data[1];
         errorCode <<= 8;
         errorCode |= data[2];
         result = FeederDatabaseCommandStatus.ERROR_MESSAGE;

@@ -176,7 +176,7 @@ namespace SyteLix.Communication.MCNet
 
                     // letzte Message soll bestätigt werden
                     // jetzt ist aber bekannt, dass dies die letzte zu schreibende message ist. Somit kann das EOM (bit 5) gesetzt werden. 
-                    register[0] = (byte) (register[0] | (byte) 0x20);
+                    register[0] = (byte)(register[0] | 0x20);
 
                     // A final message never gets bit 6, so it always requests an acknowledge,
                     // independent of the BufferSize count.
@@ -197,7 +197,7 @@ namespace SyteLix.Communication.MCNet
                 {
                     register[0] = 0x00;
                     register[0] = (byte)(register[0] | (byte)sequenceCounter & 0x1F);
-                    register[0] = (byte)(register[0] | (byte)0x40); // Bit 6 gesetzt: keine Bestätigung angefordert
+                    register[0] = (byte)(register[0] | 0x40); // Bit 6 gesetzt: keine Bestätigung angefordert
                     sendBufferStream.Write(register, 0, 9);
                 }
                 sequenceCounter = (sequenceCounter + 1) % sendSequenceNumberMax;

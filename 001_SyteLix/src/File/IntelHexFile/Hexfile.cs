@@ -68,7 +68,7 @@ namespace SyteLix.File.IntelHexFile
             for (i = 1; i < line.Length; i += 2)
             {
                 token = line.Substring(i, 2);
-                buffer[j] = (byte)Convert.ToByte(token, 16);
+                buffer[j] = Convert.ToByte(token, 16);
                 j++;
             }
 

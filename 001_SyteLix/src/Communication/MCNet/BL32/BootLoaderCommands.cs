@@ -124,13 +124,13 @@ namespace SyteLix.Communication.MCNet.BL32
 
         public int Message
         {
-            get { return (int)message; }
+            get { return message; }
             set { message = value; }
         }
 
         public int Receiver
         {
-            get { return (int)receiver; }
+            get { return receiver; }
             set { receiver = value; }
         }
 

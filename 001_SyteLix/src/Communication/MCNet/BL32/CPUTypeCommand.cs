@@ -151,7 +151,7 @@ namespace SyteLix.Communication.MCNet.BL32
             cpuName = string.Empty;
             // The high nibble gives the number of name characters, 0 to 15. Each byte becomes one
             // char without any encoding step.
-            uint nameLength = (uint)((int)(data[3] & 0xF0) >> 4);
+            uint nameLength = (uint)((data[3] & 0xF0) >> 4);
             int offset = 4;
             for (int i = 0; i < nameLength; i++)
             {

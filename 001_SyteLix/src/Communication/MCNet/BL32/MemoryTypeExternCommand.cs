@@ -161,7 +161,7 @@ namespace SyteLix.Communication.MCNet.BL32
             // the hardware code. For example, 0x12 means one vendor byte at 4 and two hardware
             // bytes at 5 and 6.
             int offset = 4;
-            uint numberOfBytes = (uint)((int)(data[3] & 0xF0) >> 4);
+            uint numberOfBytes = (uint)((data[3] & 0xF0) >> 4);
             // A width of 0 skips the field and keeps its previous value. Unlike the CPU ID, no
             // byte is consumed.
             if (numberOfBytes > 0)

@@ -156,7 +156,7 @@ namespace SyteLix.Communication.MCNet.BL32
             int hardwareType = data[3];
 
             machineType = string.Empty;
-            int machineTypeNameLength = (int)((data[4] & 0xF0) >> 4);
+            int machineTypeNameLength = (data[4] & 0xF0) >> 4;
             int offset = 5;
             for (int i = 0; i < machineTypeNameLength; i++)
             {
@@ -166,7 +166,7 @@ namespace SyteLix.Communication.MCNet.BL32
 
             string ver = string.Empty;
             // The variable is reused here for the length of the version text.
-            machineTypeNameLength = (int)(data[4] & 0x0F);
+            machineTypeNameLength = data[4] & 0x0F;
             for (int i = 0; i < machineTypeNameLength; i++)
             {
                 ver += (char)data[offset];
