@@ -128,7 +128,7 @@ namespace SyteLix.FeederDatabase
                 // round trip.
                 writer.Write((byte)((blockIDList[i] & 0xFF00) >> 8));
                 writer.Write((byte)(blockIDList[i] & 0xFF));
-                writer.Write(blockData, 0, 128);
+                writer.Write(blockData, 0, BLOCK_SIZE);
             }
         }
         /// <summary>
@@ -192,7 +192,7 @@ namespace SyteLix.FeederDatabase
                     writer.Write('T');
                     writer.Write((byte)((animalNumberList[i] & 0xFF00) >> 8));
                     writer.Write((byte)(animalNumberList[i] & 0xFF));
-                    writer.Write(blockData, 0, 128);
+                    writer.Write(blockData, 0, BLOCK_SIZE);
                 }
             }
             EndCommunication(client);

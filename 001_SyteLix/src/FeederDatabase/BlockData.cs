@@ -140,7 +140,7 @@ namespace SyteLix.FeederDatabase
                 writer.Write('B');
                 writer.Write((byte)((dataSetIDList[i] & 0xFF00) >> 8));
                 writer.Write((byte)(dataSetIDList[i] & 0xFF));
-                writer.Write(blockData, 0, 128);
+                writer.Write(blockData, 0, BLOCK_SIZE);
             }
         }
         /// <summary>
@@ -161,7 +161,7 @@ namespace SyteLix.FeederDatabase
                 writer.Write('B');
                 writer.Write((byte)((dataSetIDList[i] & 0xFF00) >> 8));
                 writer.Write((byte)(dataSetIDList[i] & 0xFF));
-                writer.Write(blockData, 0, 128);
+                writer.Write(blockData, 0, BLOCK_SIZE);
             }
             EndCommunication(client);
         }

@@ -54,7 +54,7 @@ namespace SyteLix.FeederDatabase
 		        DynamicStruct dynamicStruct = new DynamicStruct();
 		        
 		        // Setze Blocklaenge
-		        dynamicStruct.SetBlockSize(128);
+		        dynamicStruct.SetBlockSize(BLOCK_SIZE);
 
 		        // Fuege Struktur zur Liste hinzu
 		        oldDataList.Add(dynamicStruct);
@@ -85,7 +85,7 @@ namespace SyteLix.FeederDatabase
 		        DynamicStruct dynamicStruct = new DynamicStruct();
 		        
 		        // Setze Blocklaenge
-		        dynamicStruct.SetBlockSize(128);
+		        dynamicStruct.SetBlockSize(BLOCK_SIZE);
 
 		        // Fuege Struktur zur Liste hinzu
 		        newDataList.Add(dynamicStruct);
@@ -175,7 +175,7 @@ namespace SyteLix.FeederDatabase
 		        // 4464.
 		        writer.Write((byte)((animalList[animalCount] & 0xFF00) >> 8));
 		        writer.Write((byte)((animalList[animalCount] & 0x00FF)));
-		        writer.Write(blockData, 0, 128);
+		        writer.Write(blockData, 0, BLOCK_SIZE);
 		    }
 		}
 		
@@ -248,7 +248,7 @@ namespace SyteLix.FeederDatabase
                     writer.Write('C');
                     writer.Write((byte)((animalNumberList[i] & 0xFF00) >> 8));
                     writer.Write((byte)(animalNumberList[i] & 0x00FF));
-                    writer.Write(blockData, 0, 128);
+                    writer.Write(blockData, 0, BLOCK_SIZE);
                 }
             }
 		    EndCommunication(client);
@@ -267,16 +267,16 @@ namespace SyteLix.FeederDatabase
 			}
 			BinaryReader reader = new BinaryReader(myfs);
 			
-			byte[] blockTypeLength = new byte[131];
-			byte[] data = new byte[128]; 
+			byte[] blockTypeLength = new byte[BLOCK_SIZE + 3];
+			byte[] data = new byte[BLOCK_SIZE]; 
 			
 			// Sende Daten aus Datei zur Futtermanagement
 			StartCommunication(client);
 			while (true)
 			{
-				int count = reader.Read(blockTypeLength,0,131);
+				int count = reader.Read(blockTypeLength,0,BLOCK_SIZE + 3);
 				// A short read ends the loop, so a trailing partial record is ignored.
-				if(count < 131)
+				if(count < BLOCK_SIZE + 3)
 				{
 					break;
 				}
@@ -288,7 +288,7 @@ namespace SyteLix.FeederDatabase
 					int id = blockTypeLength[1];
 					id = id << 8;
 					id = id | blockTypeLength[2];					
-					Array.Copy(blockTypeLength, 3, data, 0, 128);					
+					Array.Copy(blockTypeLength, 3, data, 0, BLOCK_SIZE);					
 					SetData(client,id,DataSetType.KRAFT_FUTTER,data);
 				}
 			} // Ende while(true)

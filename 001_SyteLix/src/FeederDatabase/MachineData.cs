@@ -50,7 +50,7 @@ namespace SyteLix.FeederDatabase
 		        deviceData = new DynamicStruct();
 
 		        // Setze Blocklaenge fuer Geraetedaten
-		        deviceData.SetBlockSize(128);
+		        deviceData.SetBlockSize(BLOCK_SIZE);
 
 		        // Fuege Struktur zur Liste hinzu
 		        oldDataList.Add(deviceData);
@@ -82,7 +82,7 @@ namespace SyteLix.FeederDatabase
 		        deviceData = new DynamicStruct();
 
 		        // Setze Blocklaenge fuer Geraetedaten
-		        deviceData.SetBlockSize(128);
+		        deviceData.SetBlockSize(BLOCK_SIZE);
 		        
 
 		        
@@ -121,7 +121,7 @@ namespace SyteLix.FeederDatabase
 		    for(int count=0;count<iDList.Length;count++)
 		    {
 		        deviceData = new DynamicStruct();
-		        deviceData.SetBlockSize(128);
+		        deviceData.SetBlockSize(BLOCK_SIZE);
 		        newDataList.Add(deviceData);
 		        things = newDefFile.GetDataSetFeldNameList(DataSetType.GERAETE_DATEN,iDList[count]);
 		        CreateStruct(deviceData,things);
@@ -223,7 +223,7 @@ namespace SyteLix.FeederDatabase
                 writer.Write('G');
                 writer.Write((byte)((devices[deviceCount] & 0xFF00) >> 8));
                 writer.Write((byte)(devices[deviceCount] & 0x00FF));
-                writer.Write(blockData, 0, 128);
+                writer.Write(blockData, 0, BLOCK_SIZE);
             }		    
 		} // Ende public override void Convert
 		
@@ -285,7 +285,7 @@ namespace SyteLix.FeederDatabase
 			    writer.Write('G');
 			    writer.Write((byte)((devices[i] & 0xFF00) >> 8));
 			    writer.Write((byte)(devices[i] & 0x00FF));
-			    writer.Write(blockData, 0, 128);
+			    writer.Write(blockData, 0, BLOCK_SIZE);
             }
 		    EndCommunication(client);
 		}
@@ -303,7 +303,7 @@ namespace SyteLix.FeederDatabase
             
             // The buffer is 131 bytes but GetData fills only the first 128, so the last 3 keep
             // their initial value of zero.
-            byte[] block = new byte[131];
+            byte[] block = new byte[BLOCK_SIZE + 3];
             int[] deviceIDList = null;
             
             // Daten für Geräteverwaltung sollen gesendet werden

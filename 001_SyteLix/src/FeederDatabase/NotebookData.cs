@@ -46,7 +46,7 @@ namespace SyteLix.FeederDatabase
 		        DynamicStruct dynamicStruct = new DynamicStruct();
 		        
 		        // Setze Blocklaenge
-		        dynamicStruct.SetBlockSize(128);
+		        dynamicStruct.SetBlockSize(BLOCK_SIZE);
 
 		        // Fuege Struktur zur Liste hinzu
 		        oldDataList.Add(dynamicStruct);
@@ -76,7 +76,7 @@ namespace SyteLix.FeederDatabase
 		        DynamicStruct dynamicStruct = new DynamicStruct();
 		        
 		        // Setze Blocklaenge
-		        dynamicStruct.SetBlockSize(128);
+		        dynamicStruct.SetBlockSize(BLOCK_SIZE);
 
 		        // Fuege Struktur zur Liste hinzu
 		        newDataList.Add(dynamicStruct);
@@ -156,7 +156,7 @@ namespace SyteLix.FeederDatabase
 		        writer.Write('N');
 		        writer.Write((byte)((animalList[animalCount] & 0xFF00) >> 8));
 		        writer.Write((byte)((animalList[animalCount] & 0x00FF)));
-		        writer.Write(blockData, 0, 128);
+		        writer.Write(blockData, 0, BLOCK_SIZE);
 		    }	
 		}
 		
@@ -225,7 +225,7 @@ namespace SyteLix.FeederDatabase
                     writer.Write('N');
                     writer.Write((byte)((animalNumberList[i] & 0xFF00) >> 8));
                     writer.Write((byte)(animalNumberList[i] & 0x00FF));
-                    writer.Write(blockData, 0, 128);
+                    writer.Write(blockData, 0, BLOCK_SIZE);
                 }
             }
 		    EndCommunication(client);
@@ -235,19 +235,19 @@ namespace SyteLix.FeederDatabase
 		/// </summary>
 		public override void SendToFeederDatabase(SyteLix.Communication.FeederDatabaseProtocol.FeederDatabaseClient client, String fileName)
 		{
-		    byte[] blockTypeLength = new byte[131];
-		    byte[] data = new byte[128];
+		    byte[] blockTypeLength = new byte[BLOCK_SIZE + 3];
+		    byte[] data = new byte[BLOCK_SIZE];
 		    
                 FileStream myfs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                BinaryReader mybw = new BinaryReader(myfs);
+                BinaryReader reader = new BinaryReader(myfs);
                 
                 // Sende Daten aus Datei zur Futtermanagement
                 StartCommunication(client);
                 while (true)
                 {
-                    int count = mybw.Read(blockTypeLength,0,131);
+                    int count = reader.Read(blockTypeLength,0,BLOCK_SIZE + 3);
                     // A trailing partial record shorter than 131 bytes ends the loop unsent.
-                    if(count < 131)
+                    if(count < BLOCK_SIZE + 3)
                     {
                         break;
                     }
@@ -258,13 +258,13 @@ namespace SyteLix.FeederDatabase
                         int id = blockTypeLength[1];
                         id = id << 8;
                         id = id | blockTypeLength[2];					
-                        Array.Copy(blockTypeLength, 3, data, 0, 128);					
+                        Array.Copy(blockTypeLength, 3, data, 0, BLOCK_SIZE);					
                         SetData(client,id,DataSetType.NOTIZEN,data);
                     }
                 } // Ende while(true)
 
                 // Schließe Datein
-                mybw.Close();	
+                reader.Close();	
                 EndCommunication(client);
 		}
 	} // ende class

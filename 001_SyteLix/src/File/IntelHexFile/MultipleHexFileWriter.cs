@@ -22,7 +22,7 @@ namespace SyteLix.File.IntelHexFile
             // Reflected CRC-32 with polynomial 0x04C11DB7 and start value 0xFFFFFFFF.
             crc.CRCMethod = CRCChecksum.Method.TABLE_FAST;
             crc.Order = 32;
-            crc.Polynom = 79764919u;
+            crc.Polynom = 0x04C11DB7;
             crc.InitValue = UInt32.MaxValue;
             crc.Direct = true;
             crc.RefIn = true;
@@ -198,10 +198,10 @@ namespace SyteLix.File.IntelHexFile
 
             // The header CRC covers bytes 0 to 383 only, before the table is written, so the table
             // itself is not included.
-            UInt32 blockCheckSum = crc.ComputeChecksum(block, 0, 384);
+            UInt32 blockCheckSum = crc.ComputeChecksum(block, 0, startPositionOfAddress);
 
             index = UintToBin(index, memory.StartAddress, block);
-            index = UintToBin(index, 384, block);
+            index = UintToBin(index, startPositionOfAddress, block);
             index = UintToBin(index, blockCheckSum, block);
 
             // The first section must be longer than 512 bytes, or the unsigned subtraction wraps
