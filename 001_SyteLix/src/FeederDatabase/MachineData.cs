@@ -40,7 +40,7 @@ namespace SyteLix.FeederDatabase
 		    oldDefFile = new FeederDatabaseDefFile();
 		    oldDefFile.ReadDataSetDescription(fileName);
 		    
-		    FeederDatabaseDefFileEntry[] things;
+		    FeederDatabaseDefFileEntry[] entries;
 		    int[] iDList;		    
 		    DynamicStruct deviceData;
 		    
@@ -56,8 +56,8 @@ namespace SyteLix.FeederDatabase
 		        oldDataList.Add(deviceData);
 
 		        // Erstelle Eintraege
-		        things = oldDefFile.GetDataSetFeldNameList(DataSetType.GERAETE_DATEN,iD);
-		        CreateStruct(deviceData,things);
+		        entries = oldDefFile.GetDataSetFeldNameList(DataSetType.GERAETE_DATEN,iD);
+		        CreateStruct(deviceData,entries);
             }		    
 		}
 
@@ -72,7 +72,7 @@ namespace SyteLix.FeederDatabase
 		    newDefFile = new FeederDatabaseDefFile();
 		    newDefFile.ReadDataSetDescription(fileName);
 		    
-		    FeederDatabaseDefFileEntry[] things;
+		    FeederDatabaseDefFileEntry[] entries;
 		    int[] iDList;		    
 		    DynamicStruct deviceData;
 		    
@@ -90,8 +90,8 @@ namespace SyteLix.FeederDatabase
 		        newDataList.Add(deviceData);
 
 		        // Erstelle Eintraege
-		        things = newDefFile.GetDataSetFeldNameList(DataSetType.GERAETE_DATEN,iD);
-		        CreateStruct(deviceData,things);
+		        entries = newDefFile.GetDataSetFeldNameList(DataSetType.GERAETE_DATEN,iD);
+		        CreateStruct(deviceData,entries);
 		        
 		        deviceData.AddBlock(iD, blockData, 0);
             }		    
@@ -113,7 +113,7 @@ namespace SyteLix.FeederDatabase
 		        blockData[counter]=0;
 		    }
 		    
-		    FeederDatabaseDefFileEntry[] things;
+		    FeederDatabaseDefFileEntry[] entries;
 		    int[] iDList;		    
 		    DynamicStruct deviceData;
 		    
@@ -123,12 +123,12 @@ namespace SyteLix.FeederDatabase
 		        deviceData = new DynamicStruct();
 		        deviceData.SetBlockSize(BLOCK_SIZE);
 		        newDataList.Add(deviceData);
-		        things = newDefFile.GetDataSetFeldNameList(DataSetType.GERAETE_DATEN,iDList[count]);
-		        CreateStruct(deviceData,things);
+		        entries = newDefFile.GetDataSetFeldNameList(DataSetType.GERAETE_DATEN,iDList[count]);
+		        CreateStruct(deviceData,entries);
 		        
 		        
-		        var test=dataFile.GetData(iDList[count], DataSetType.GERAETE_DATEN, blockData);
-		        if(test==false)
+		        var found=dataFile.GetData(iDList[count], DataSetType.GERAETE_DATEN, blockData);
+		        if(found==false)
 		        {
 		            throw new ArgumentException( string.Format("Fehler beim Einlesen der Gerätedaten, bei Index: {0}", iDList[count]));
 		        }
@@ -200,10 +200,10 @@ namespace SyteLix.FeederDatabase
 		                if(newStruct!=null)
 		                {
                             string[] OldNameList=oldStruct.GetElementNameList();
-    		                foreach (string Name in OldNameList) 
+    		                foreach (string name in OldNameList) 
     		                {
-    		                    var Baustein = oldStruct.GetValue(OldIDList[0],Name);
-    		                    newStruct.SetValue(NewIDList[0],Baustein);
+    		                    var valueItem = oldStruct.GetValue(OldIDList[0],name);
+    		                    newStruct.SetValue(NewIDList[0],valueItem);
 						    } // copy all old stuff to new definition		                    
                         } // copy data?
 		            } //  ignore block 6		    		         		            
@@ -258,10 +258,10 @@ namespace SyteLix.FeederDatabase
                 if (iDList.Length > 0)
                 {
                     writer.WriteLine("{0,-100}: {1}", "GeraeteDaten", iDList[0]);
-                    foreach (string Name in nameList)
+                    foreach (string name in nameList)
                     {
-                        var Baustein = devData.GetValue(iDList[0], Name);
-                        writer.WriteLine("{0,-100}: {1}", Baustein.Item1, Baustein.Item2);
+                        var valueItem = devData.GetValue(iDList[0], name);
+                        writer.WriteLine("{0,-100}: {1}", valueItem.Item1, valueItem.Item2);
                     }
                     writer.WriteLine();
                     writer.WriteLine();
