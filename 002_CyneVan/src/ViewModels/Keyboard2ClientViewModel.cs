@@ -124,8 +124,8 @@ namespace CyneVan.ViewModels
     #region Private Methods
 
         /// <summary>
-        /// Each mouse press sends a DOWN event and each release sends an UP event, so the terminal
-        /// sees a complete press and release pair.
+        /// Each mouse press sends a PRESSED event and each release sends a RELEASED event, so the
+        /// terminal sees a complete press and release pair.
         /// </summary>
         private void ProcessMouseEvent(TerminalButtonName commandParameter, TerminalButtonState buttonState)
         {
