@@ -29,7 +29,7 @@ namespace CyneVan.ViewModels
         protected KeyboardBaseViewModel(ITerminalClient client, Guid feederGuid)
         {
             this.feederGuid = feederGuid;
-            this.Keyboard2Client = new KeyboardToClient(client);
+            this.KeyboardToClient = new KeyboardToClient(client);
 
             ButtonMouseDownCommand = new SimpleCommand<object, TerminalButtonName>(
             delegate(TerminalButtonName commandParameter)
@@ -49,7 +49,7 @@ namespace CyneVan.ViewModels
         }
 
     #region Properties
-        public KeyboardToClient Keyboard2Client
+        public KeyboardToClient KeyboardToClient
         {
             get;
             set;
@@ -135,7 +135,7 @@ namespace CyneVan.ViewModels
                 GuidTerminal = feederGuid,
                 ButtonStatus = buttonState
             };
-            Keyboard2Client.TransferButton(null, buttonEventArgs);
+            KeyboardToClient.TransferButton(null, buttonEventArgs);
         }
 
         #endregion
