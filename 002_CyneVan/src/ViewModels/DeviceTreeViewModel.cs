@@ -235,7 +235,7 @@ namespace CyneVan.ViewModels
     #endregion
 
     #region Private Methods
-        private void RefreshDeviceCollectionView(NotificationMessage<DeviceViewModel> locationViewModel)
+        private void RefreshDeviceCollectionView(NotificationMessage<DeviceViewModel> message)
         {
             ICollectionView dataView = CollectionViewSource.GetDefaultView(this.TreeDataSource);
             dataView.Refresh();

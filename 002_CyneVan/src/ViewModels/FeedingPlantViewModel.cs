@@ -23,8 +23,8 @@ namespace CyneVan.ViewModels
             // its own gateways.
             foreach (Location location in locations)
             {
-                LocationViewModel LocationViewModel = new LocationViewModel(location, this);
-                Children.Add(LocationViewModel);
+                LocationViewModel locationViewModel = new LocationViewModel(location, this);
+                Children.Add(locationViewModel);
             }
 
         }

@@ -206,9 +206,9 @@ namespace CyneVan.ViewModels
                 ((GatewayViewModel)child).DisconnectGatewayCommand.Execute(null);
                 // Every gateway child must be a GatewayViewModel and every grandchild a
                 // FeederViewModel, or the casts throw.
-                foreach (var childChild in child.Children)
+                foreach (var feeder in child.Children)
                 {
-                    Messenger.Default.Send(new NotificationMessage<Telerik.Windows.Controls.RadPane>(this, ((FeederViewModel)childChild).FeederTab, "RemoveNotify"), "Remove");
+                    Messenger.Default.Send(new NotificationMessage<Telerik.Windows.Controls.RadPane>(this, ((FeederViewModel)feeder).FeederTab, "RemoveNotify"), "Remove");
                 }
             }
         }

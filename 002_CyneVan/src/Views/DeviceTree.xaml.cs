@@ -22,11 +22,11 @@ namespace CyneVan.Views {
             // Loaded fires again whenever the control re-enters the visual tree. The flag keeps
             // the view models and DataContext from being rebuilt.
             if (!this.isInitialised) {
-                var viewModel = new CyneVan.ViewModels.FeedingPlantViewModel(
+                var feedingPlantViewModel = new CyneVan.ViewModels.FeedingPlantViewModel(
                     CyneVan.DataAccess.XmlDatabase.Locations);
 
                 this.viewModel = new CyneVan.ViewModels.DeviceTreeViewModel(
-                    viewModel.Children, viewModel);
+                    feedingPlantViewModel.Children, feedingPlantViewModel);
 
                 this.DataContext = this.viewModel;
                 this.isInitialised = true;

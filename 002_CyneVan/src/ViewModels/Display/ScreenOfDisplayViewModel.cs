@@ -290,14 +290,14 @@ namespace CyneVan.ViewModels.Display
                                                                                            SolidColorBrush(Foreground)
                                                                                    };
 
-                                                                         var DashCollection =
+                                                                         var dashCollection =
                                                                              new DoubleCollection();
                                                                          // Dash and gap of 2 stroke widths each give an
                                                                          // evenly dashed vertical line.
-                                                                         DashCollection.Add(2);
-                                                                         DashCollection.Add(2);
+                                                                         dashCollection.Add(2);
+                                                                         dashCollection.Add(2);
                                                                          verticalDashedLine.StrokeDashArray =
-                                                                             DashCollection;
+                                                                             dashCollection;
 
                                                                          verticalDashedLine.StrokeDashCap =
                                                                              PenLineCap.Round;
@@ -368,7 +368,7 @@ namespace CyneVan.ViewModels.Display
         /// </summary>
         private Action ShowBitmap(TerminalDisplayEventArgs args, int row, int column)
         {
-            return (new Action(() => { var img = new Image { Source = GetImageFromBitMap(specialCharacter[(int)args.Rows[row].Substring(column, 1)[0]]), Width = 15.1, Height = 28d }; rows[row].Columns[column].Content = img; }));
+            return (new Action(() => { var img = new Image { Source = GetImageFromBitMap(specialCharacter[args.Rows[row].Substring(column, 1)[0]]), Width = 15.1, Height = 28d }; rows[row].Columns[column].Content = img; }));
         }
 
         private Action ShowString(int row, int column, string cellChar)

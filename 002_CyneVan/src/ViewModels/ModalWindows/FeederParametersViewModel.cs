@@ -44,9 +44,9 @@ namespace CyneVan.ViewModels.ModalWindows
                           return true;
                   }
               },
-              delegate(int InOrDecrement)
+              delegate(int inOrDecrement)
               {
-                  CANAddressTerminal += InOrDecrement;
+                  CANAddressTerminal += inOrDecrement;
               });
 
             this.AddFeederCommand = new SimpleCommand<object, bool?>(CanExecuteAddFeederCommand,

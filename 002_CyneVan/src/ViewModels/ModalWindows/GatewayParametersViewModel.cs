@@ -18,7 +18,7 @@ namespace CyneVan.ViewModels.ModalWindows
     {
         #region Feldvariablen
         private string descriptionGateway;
-        private String ipAdressGateway;
+        private String ipAddressGateway;
         private int portNumberGateway;
         private Boolean isConnected;
         private Boolean tryReconnect = true;
@@ -34,7 +34,7 @@ namespace CyneVan.ViewModels.ModalWindows
             this.descriptionGateway = CyneVan.Resources.Views.ModalWindows.GatewayParameterControl.TEXT_DEFAULT_TEXTBOX_DESCRIPTION_GATEWAYFormat(numberNewGateway);
             // The default IP uses the gateway number as its last octet, so gateway 5 gets
             // 192.168.1.5. A number above 255 produces an address that fails validation.
-            this.ipAdressGateway = string.Format("192.168.1.{0}", numberNewGateway);
+            this.ipAddressGateway = string.Format("192.168.1.{0}", numberNewGateway);
             this.portNumberGateway = 30001;
 
             this.feederParametersViewModel = feederParametersViewModel;
@@ -113,15 +113,15 @@ namespace CyneVan.ViewModels.ModalWindows
         {
             get
             {
-                return this.ipAdressGateway;
+                return this.ipAddressGateway;
             }
 
             set
             {
-                if (value == ipAdressGateway)
+                if (value == ipAddressGateway)
                     return;
 
-                ipAdressGateway = value;
+                ipAddressGateway = value;
                 NotifyPropertyChanged("IPAddressGateway");
             }
         }

@@ -15,12 +15,12 @@ namespace CyneVan.Views.WinForms
         private readonly Feeder feeder;
         private readonly GatewayViewModel gatewayViewModel;
         
-        public TerminalHost(string ipAddressGateway = "192.168.1.1", int portNumberGateway = 30001, int canAddressTerminal = 1, KeyboardType keyboardtype = KeyboardType.FIFTEEN_KEYS)
+        public TerminalHost(string ipAddressGateway = "192.168.1.1", int portNumberGateway = 30001, int canAddressTerminal = 1, KeyboardType keyboardType = KeyboardType.FIFTEEN_KEYS)
         {
             Gateway gateway = new Gateway("Gateway 1", ipAddressGateway, portNumberGateway);
             gatewayViewModel = new GatewayViewModel(gateway, new LocationViewModel(new Location("Location 1"), new FeedingPlantViewModel(new System.Collections.ObjectModel.Collection<Location>())));
 
-            feeder = new Feeder("Feeder 1", canAddressTerminal, keyboardtype);
+            feeder = new Feeder("Feeder 1", canAddressTerminal, keyboardType);
 
             var terminal = new Terminal(new TerminalViewModel(gatewayViewModel.TerminalClient, feeder, 8, 21));
             Child = terminal;
