@@ -110,7 +110,7 @@ namespace SyteLix.Math
         public bool Decode(string str, byte[] data, int offset, int count)
         {
             Int32 byteGroup = 0;
-            Int32 sixBitGroup = 0;
+            Int32 decodedByte = 0;
             Int32 j = offset;
 
             int strIndex = 1;
@@ -155,16 +155,16 @@ namespace SyteLix.Math
                 byteGroup |= DecodeByte((byte)str[strIndex]);
                 strIndex++;
 
-                sixBitGroup = (byteGroup & 0xff0000) >> 16;
-                data[j] = (byte)sixBitGroup;
+                decodedByte = (byteGroup & 0xff0000) >> 16;
+                data[j] = (byte)decodedByte;
                 j++;
 
-                sixBitGroup = (byteGroup & 0xff00) >> 8;
-                data[j] = (byte)sixBitGroup;
+                decodedByte = (byteGroup & 0xff00) >> 8;
+                data[j] = (byte)decodedByte;
                 j++;
 
-                sixBitGroup = (byteGroup & 0xff);
-                data[j] = (byte)sixBitGroup;
+                decodedByte = (byteGroup & 0xff);
+                data[j] = (byte)decodedByte;
                 j++;
 
                 indexer.Next();

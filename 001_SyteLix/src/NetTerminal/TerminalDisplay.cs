@@ -296,11 +296,11 @@ namespace SyteLix.NetTerminal
         } //end function GetRows
 
         /// <summary>
-        /// Zeichnet eine Zeile eines 8 * 8 (8 Puktea breite und 8 h?hed) Bitmaps fuer ein Sonderzeichen/Grafik
+        /// Zeichnet eine Zeile eines 8 * 8 (8 Punkte breit und 8 hoch) Bitmaps fuer ein Sonderzeichen/Grafik
         /// </summary>
         /// <param name="letterCode">Index der Grafik / Sonderzeichen</param>
         /// <param name="columnIndex">Aktuelle Spalte der Grafik / Sonderzeichen</param>
-        /// <param name="data">Dot Teleramm-Daten</param>
+        /// <param name="data">Dot Telegramm-Daten</param>
         private void DrawLine(int letterCode, int columnIndex, byte data)
         {
             try
